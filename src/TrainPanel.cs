@@ -1,0 +1,198 @@
+using UnityEngine;
+using UnityEngine.UI;
+using SmartLocalization;
+
+/// <summary>
+/// One train type on the train screen (prefab GameUI_TrainScreen.prefab_train_screen_panel_1):
+/// buy it, or for an owned train select it, add a carriage, refuel and repair it (coins or an ad).
+/// Too few coins opens the coin store. Each action reports back to GameUI_TrainScreen.
+/// </summary>
+public class TrainPanel : MonoBehaviour
+{
+	// ------------------ Inspector Variables ------------------ 
+	public Text trainNameText;
+	public Text seatsText;
+	public Text carriagesText;
+	public Text fuelText;
+	public Text repairText;
+
+	public GameObject detailUI;				// the part shown only when the panel is expanded (the action buttons)
+	public float expandedHeight = 300;		// RectTransform height when expanded / collapsed (the train screen lays panels out by it)
+	public float collapsedHeight = 100;
+
+	public GameObject buyButton;			// not owned: buy for trainCost
+	public Text buyButtonText;
+	public GameObject selectButton;			// owned but not the current train
+	public GameObject addCarriageButton;	// owned and another carriage can be added
+	public Text addCarriageButtonText;
+	public GameObject refuelButton;			// owned and not full: refuel for coins
+	public Text refuelButtonText;
+	public GameObject refuelAdButton;		// owned and not full: refuel by watching an ad
+	public GameObject repairButton;			// owned and not fully repaired: repair for coins
+	public Text repairButtonText;
+	public GameObject repairAdButton;		// owned and not fully repaired: repair by watching an ad
+
+	// ------------------- member variables -------------------
+
+	public TrainTypes.TrainType trainType { get; private set; }
+	public CLsaveData.OwnedTrain ownedTrain { get; private set; }
+
+	public void Populate(TrainTypes.TrainType _trainType, CLsaveData.OwnedTrain _ownedTrain) {
+		trainType = _trainType;
+		ownedTrain = _ownedTrain;
+
+		trainNameText.text = LanguageManager.Instance.GetTextValue (trainType.nameKey);
+
+		bool owned = ownedTrain != null;
+		int numCarriages = owned ? ownedTrain.numCarriages : trainType.startCarriages;
+
+		seatsText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.SeatsTextFormat"), trainType.seatsPerCarriage * numCarriages);
+		carriagesText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.CarriagesTextFormat"), numCarriages, trainType.maxCarriages);
+
+		fuelText.gameObject.SetActive (owned);
+		repairText.gameObject.SetActive (owned);
+
+		buyButton.SetActive (!owned);
+		selectButton.SetActive (owned && ownedTrain != CLsaveData.GetInstance ().currentTrain);
+		addCarriageButton.SetActive (owned && ownedTrain.CanAddCarriage ());
+		refuelButton.SetActive (owned && ownedTrain.GetFuelPercentage () < 100);
+		refuelAdButton.SetActive (owned && ownedTrain.GetFuelPercentage () < 100);
+		repairButton.SetActive (owned && ownedTrain.GetRepairPercentage () < 100);
+		repairAdButton.SetActive (owned && ownedTrain.GetRepairPercentage () < 100);
+
+		buyButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.BuyButtonTextFormat"), CLutil.FormatCost (trainType.trainCost));
+		addCarriageButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.AddCarriageButtonTextFormat"), CLutil.FormatCost (trainType.extraCarriageCost));
+		refuelButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.RefuelButtonTextFormat"), CLutil.FormatCost (trainType.refuelCost));
+		repairButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.RepairButtonTextFormat"), CLutil.FormatCost (trainType.repairCost));
+
+		if (owned) {
+			fuelText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.FuelTextFormat"), Mathf.RoundToInt (ownedTrain.GetFuelPercentage ()));
+			repairText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.RepairTextFormat"), Mathf.RoundToInt (ownedTrain.GetRepairPercentage ()));
+		}
+	}
+
+	public void Expand() {
+		detailUI.SetActive (true);
+		setHeight (expandedHeight);
+	}
+
+	public void Collapse() {
+		detailUI.SetActive (false);
+		setHeight (collapsedHeight);
+	}
+
+	void setHeight(float height) {
+		RectTransform rt = GetComponent<RectTransform> ();
+		rt.sizeDelta = new Vector2 (rt.sizeDelta.x, height);
+	}
+
+	/// <summary>
+	/// Takes the coins (recording the spend first, as GroundTypePanel does), or opens the coin
+	/// store and returns false when there are too few.
+	/// </summary>
+	bool trySpend(int cost, string purchaseType, string itemPurchased) {
+		CLsaveData saveData = CLsaveData.GetInstance ();
+
+		if (saveData.money < cost) {
+			Game.GetInstance ().gameUI_coinStore.Show (cost);
+			return false;
+		}
+
+		GameManager.GetInstance ().GetComponent<CLanalytics> ().RecordSpend (cost, purchaseType, itemPurchased, saveData.totalMoneyRemoved + cost);
+		saveData.RemoveMoney (cost);
+		return true;
+	}
+
+	public void OnBuyButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain == null && trySpend (trainType.trainCost, "Buy Train", "Buy " + trainType.editorLabel)) {
+			ownedTrain = CLsaveData.GetInstance ().BuyTrain (trainType);
+			CLsaveData.GetInstance ().Save ();
+
+			Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidBuy (this);
+		}
+	}
+
+	public void OnSelectButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null) {
+			CLsaveData.GetInstance ().SetCurrentTrain (ownedTrain);
+			CLsaveData.GetInstance ().Save ();
+
+			// The train screen rebuilds the train (Game.RecreateTrain) as it closes.
+			Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidSelect (this);
+		}
+	}
+
+	public void OnAddCarriageButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null && ownedTrain.CanAddCarriage () && trySpend (trainType.extraCarriageCost, "Buy Carriage", "Carriage for " + trainType.editorLabel)) {
+			CLsaveData.GetInstance ().AddCarriage (ownedTrain);
+			CLsaveData.GetInstance ().Save ();
+
+			Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidBuy (this);
+		}
+	}
+
+	public void OnRefuelButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null && trySpend (trainType.refuelCost, "Refuel", "Refuel " + trainType.editorLabel)) {
+			refuel ();
+		}
+	}
+
+	public void OnRefuelAdButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null) {
+			showAd (CLadManager.e_adLocation.Refuel, CLanalytics.AdViewReason.Refuel, refuel);
+		}
+	}
+
+	public void OnRepairButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null && trySpend (trainType.repairCost, "Repair", "Repair " + trainType.editorLabel)) {
+			repair ();
+		}
+	}
+
+	public void OnRepairAdButtonPressed() {
+		Game.GetInstance ().PlayDefaultButtonSound ();
+
+		if (ownedTrain != null) {
+			showAd (CLadManager.e_adLocation.Repair, CLanalytics.AdViewReason.Repair, repair);
+		}
+	}
+
+	void showAd(CLadManager.e_adLocation location, CLanalytics.AdViewReason reason, CLadManager.AdResultAction onWatched) {
+		CLanalytics analytics = GameManager.GetInstance ().GetComponent<CLanalytics> ();
+
+		// Only a finished ad refuels or repairs; a skipped or failed one changes nothing.
+		if (GameManager.GetInstance ().GetComponent<CLadManager> ().ShowAd (location, onWatched, null, null)) {
+			analytics.RecordAdView (reason);
+		} else {
+			analytics.RecordAdNotAvailable (reason);
+		}
+	}
+
+	void refuel() {
+		CLsaveData.GetInstance ().Refuel (ownedTrain);
+		CLsaveData.GetInstance ().Save ();
+
+		Populate (trainType, ownedTrain);
+
+		Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidRefuel (this);
+	}
+
+	void repair() {
+		CLsaveData.GetInstance ().Repair (ownedTrain);
+		CLsaveData.GetInstance ().Save ();
+
+		Populate (trainType, ownedTrain);
+	}
+}
