@@ -76,9 +76,13 @@ public class Host
 					return "error: unknown command '" + words[0] + "' (frames N, up, down, left, right, back, tap [x y], drag x1 y1 x2 y2, press Type.Method [arg], screen, quit)\n";
 			}
 		}
-		catch (TargetInvocationException e)
+		catch (Exception e)
 		{
-			return "error: " + e.InnerException.GetType().Name + ": " + e.InnerException.Message + "\n";
+			// As Unity logs a script's exception and goes on, the command reports it and the
+			// program goes on with the next one.
+			Exception inner = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			Debug.LogError(inner.ToString());
+			return "error: " + inner.GetType().Name + ": " + inner.Message + "\n";
 		}
 	}
 
@@ -141,7 +145,8 @@ public class Host
 		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
 	}
 
-	// press Type.Method [arg]: what a UI button's onClick does.
+	// press Type.Method [arg]: what a UI button's onClick does, on the first active component of
+	// that type (Type[i].Method: the i-th, from 0, in creation order).
 	string press(string[] words)
 	{
 		if (words.Length < 2 || words[1].IndexOf('.') <= 0)
@@ -152,16 +157,25 @@ public class Host
 		string methodName = words[1].Substring(words[1].LastIndexOf('.') + 1);
 		string arg = words.Length > 2 ? string.Join(" ", words, 2, words.Length - 2) : null;
 
+		// Type[i]: the i-th (from 0) active component of that type, when there are several (panels).
+		int index = 0;
+		Match indexed = Regex.Match(typeName, @"^(\w+)\[(\d+)\]$");
+		if (indexed.Success)
+		{
+			typeName = indexed.Groups[1].Value;
+			index = int.Parse(indexed.Groups[2].Value, CultureInfo.InvariantCulture);
+		}
 		Type type = gameAssembly.GetType(typeName);
 		if (type == null || !typeof(Component).IsAssignableFrom(type))
 		{
 			return "error: no component type '" + typeName + "'\n";
 		}
-		Component target = FindActiveComponent(type);
-		if (target == null)
+		UnityEngine.Object[] found = UnityEngine.Object.FindObjectsOfType(type);
+		if (index >= found.Length)
 		{
-			return "error: no active " + typeName + " in the scene\n";
+			return "error: no active " + typeName + (index > 0 ? "[" + index + "]" : "") + " in the scene\n";
 		}
+		Component target = (Component)found[index];
 
 		MethodInfo method = null;
 		foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))
@@ -216,14 +230,6 @@ public class Host
 			catch (ArgumentException) { return false; }
 		}
 		return false;
-	}
-
-	/// <summary>
-	/// The first component of that type on an active object of the scene (creation order).
-	/// </summary>
-	public Component FindActiveComponent(Type type)
-	{
-		return (Component)UnityEngine.Object.FindObjectOfType(type);
 	}
 
 	/// <summary>

@@ -104,6 +104,7 @@ public static partial class SceneBuilder
 		scene.gameManager = gameManager;
 
 		adManager.adProvider = CLadManager.e_adProvider.UnityAds;
+		adManager.prefab_chartBoost = asset(prefabRoot("Chartboost", false));
 		groundData.groundTypes = makeGroundTypes();
 		groundList.groundData = groundData;
 

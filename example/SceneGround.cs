@@ -9,7 +9,7 @@ using UnityEngine;
 // Ground piece geometry (Ground.cs, GroundList.cs): a piece of length 2n has n + 2 rows of 13
 // cells, stored furthest row first; row r (0 = the row before the piece) is centred at local
 // z = 2r - 1, so the first and last rows overlap the neighbouring pieces. Cell columns are centred
-// at x = -12, -10, ..., 12. The end edge type of a piece doubles as its ground type number, so
+// at x = -12, -10, ..., 12; the two outermost are never walkable. The end edge type of a piece doubles as its ground type number, so
 // type 0 is Alpine, 1 Desert and 2 Ice.
 public static partial class SceneBuilder
 {
@@ -89,7 +89,7 @@ public static partial class SceneBuilder
 		string label = type == GroundAlpine ? "Alpine" : type == GroundDesert ? "Desert" : "Ice";
 		List<GroundData.GroundPrefab> pieces = new List<GroundData.GroundPrefab>();
 
-		// 0: all walkable, the filler (createSetup lays it before and after the start piece).
+		// 0: all walkable (but for the edge columns), the filler (createSetup lays it before and after the start piece).
 		pieces.Add(piece(emptyPiece(label + "_Empty", 4), edge, edge, 5f, 0f, 0f));
 		// 1: the start piece laid at z 0 in every game; never chosen at random.
 		pieces.Add(piece(emptyPiece(label + "_Start", 8), edge, edge, 1f, 999999f, 999999f));
@@ -331,7 +331,7 @@ public static partial class SceneBuilder
 	// ---------- piece helpers ----------
 
 	/// <summary>
-	/// An all-walkable piece of the given length (a multiple of 2), built inactive so that its
+	/// A piece of the given length, walkable everywhere but its edge columns (a multiple of 2), built inactive so that its
 	/// components wake only in the copies GroundList places.
 	/// </summary>
 	static Ground emptyPiece(string name, int length)
@@ -351,9 +351,11 @@ public static partial class SceneBuilder
 		{
 			g.walkableCells[r] = new Ground.WalkableCells();
 			g.walkableCells[r].isWalkable = new bool[13];
+			// The outermost columns (x -12 and 12) are the ground's edge: never walkable, so the
+			// track never reaches them and GroundList never tests a cell beyond them.
 			for (int c = 0; c < 13; c++)
 			{
-				g.walkableCells[r].isWalkable[c] = true;
+				g.walkableCells[r].isWalkable[c] = c > 0 && c < 12;
 			}
 		}
 		g.minSafeHeights = new float[rows - 1];

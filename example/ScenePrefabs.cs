@@ -39,14 +39,16 @@ public static partial class SceneBuilder
 		return t;
 	}
 
-	// The engine: a trigger box on layer TrainEngine, 1.4 units long (Train puts the engine's
-	// centre 1 unit behind the front and the lookahead, 0.5 long, at the front when it resets),
-	// with its two sound sources and its steam (or, for a hand car, the two seats).
+	// The engine: a trigger box on layer TrainEngine, with its two sound sources and its steam
+	// (or, for a hand car, the two seats). Engine and carriage boxes are 0.6 x 0.8: the cars'
+	// centres are 2 units apart along the track, and on a quarter turn (radius 1) larger boxes
+	// would touch and count as the train hitting itself; the lookahead (0.5 long) starts at the
+	// front, 1 unit ahead of the engine's centre.
 	static GameObject enginePrefab(string name, bool handCar)
 	{
 		GameObject root = prefabRoot(name, false);
 		root.layer = LayerMask.NameToLayer("TrainEngine");
-		trigger(root, new Vector3(1f, 1f, 1.4f));
+		trigger(root, new Vector3(0.6f, 1f, 0.8f));
 		TrainEngine engine = root.AddComponent<TrainEngine>();
 		engine.loopingAudioSource = Obj("LoopingAudio", root.transform).AddComponent<AudioSource>();
 		engine.oneShotAudioSource = Obj("OneShotAudio", root.transform).AddComponent<AudioSource>();
@@ -70,7 +72,7 @@ public static partial class SceneBuilder
 	{
 		GameObject root = prefabRoot(name, false);
 		root.layer = LayerMask.NameToLayer("TrainCarriage");
-		trigger(root, new Vector3(1f, 1f, 1.8f));
+		trigger(root, new Vector3(0.6f, 1f, 0.8f));
 		root.AddComponent<TrainCarriage>();
 		return asset(root);
 	}

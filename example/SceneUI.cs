@@ -41,6 +41,16 @@ public static partial class SceneBuilder
 		game.gameUI_coinStore = coinStore();
 		game.gameUI_dialogManager = dialogManager();
 
+		// The train distance debug bar (shown only with Game.trainDistanceDebugEnabled).
+		game.trainDistanceDebugUI = UI("TrainDistanceDebug", canvasTransform);
+		game.trainDistanceDebug_min = UI("trainDistanceDebug_min", game.trainDistanceDebugUI.transform);
+		game.trainDistanceDebug_mid = UI("trainDistanceDebug_mid", game.trainDistanceDebugUI.transform);
+		game.trainDistanceDebug_max = UI("trainDistanceDebug_max", game.trainDistanceDebugUI.transform);
+		game.trainDistanceDebug_trainTarget = UI("trainDistanceDebug_trainTarget", game.trainDistanceDebugUI.transform);
+		game.trainDistanceDebug_trainActual = UI("trainDistanceDebug_trainActual", game.trainDistanceDebugUI.transform);
+		game.trainDistanceDebugUI.SetActive(false);
+		addScreen("TrainDistanceDebug", game.trainDistanceDebugUI, () => true);
+
 		// The 2D score text drawn into the screenshot; not part of the player's canvas.
 		GameObject shotCanvas = UI("ScreenShotCanvas", null);
 		shotCanvas.AddComponent<Canvas>();
@@ -202,6 +212,7 @@ public static partial class SceneBuilder
 		c.trainScreenAnimator = slider(go, "OnDisappearAnimationCompleted", "OnAppearAnimationCompleted");
 		c.trainScreenUI = UI("trainScreenUI", go.transform);
 		Fill(c, c.trainScreenUI.transform);
+		c.trainScreenScrollView.content = (RectTransform)c.trainScreenScrollViewContent.transform;
 		scene.offscreenWhenFalse.Add(c.trainScreenAnimator);
 
 		GameObject panel = prefabRoot("TrainPanel", true);

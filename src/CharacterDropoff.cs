@@ -45,4 +45,12 @@ public class CharacterDropoff : MonoBehaviour
 		numCharactersDroppedOff++;
 		return character;
 	}
+
+	void OnTriggerEnter(Collider other)
+	{
+		if (other.gameObject.layer == LayerMask.NameToLayer("TrainEngine"))
+		{
+			Game.GetInstance().OnCharacterDropoffCollision(this);
+		}
+	}
 }

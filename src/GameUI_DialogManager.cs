@@ -14,7 +14,7 @@ public class GameUI_DialogManager : MonoBehaviour
 	public Transform dialogParent;					// the UI object the dialogs are created under (above the other screens)
 
 	[Header("Prefabs")]
-	public GameObject prefab_dialog;				// root has a CLdialog with all its widgets set; button onClicks: CLdialog.OnButton1Pressed / OnButton2Pressed
+	public GameObject prefab_dialog;				// root has a CLdialog with all its widgets set (both buttons); button onClicks: CLdialog.OnButton1Pressed / OnButton2Pressed
 
 	public string ratingURL;						// the store page the rating dialog's rate button opens
 
@@ -32,21 +32,21 @@ public class GameUI_DialogManager : MonoBehaviour
 	// ---------- Dialogs ----------
 
 	public void ShowStandardDialog(string bodyText, string buttonText, CLdialog.ButtonAction buttonAction, bool hideBackground) {
-		createDialog ().Setup_1button (bodyText, buttonText, wrap (buttonAction), hideBackground);
+		createDialog (false).Setup_1button (bodyText, buttonText, wrap (buttonAction), hideBackground);
 	}
 
 	/// <summary>
 	/// The text is typed out, and the button appears (and the back button works) only after it.
 	/// </summary>
 	public void ShowTutorialDialog(string bodyText, string buttonText, CLdialog.ButtonAction buttonAction, bool hideBackground) {
-		createDialog ().Setup_1button_slow (bodyText, buttonText, wrap (buttonAction), hideBackground);
+		createDialog (false).Setup_1button_slow (bodyText, buttonText, wrap (buttonAction), hideBackground);
 	}
 
 	/// <summary>
 	/// Button 1 is the one the back button presses, so callers put the cancelling answer there.
 	/// </summary>
 	public void Show2ButtonDialog(string bodyText, string button1Text, CLdialog.ButtonAction button1Action, string button2Text, CLdialog.ButtonAction button2Action) {
-		createDialog ().Setup_2buttons (bodyText, button1Text, wrap (button1Action), button2Text, wrap (button2Action));
+		createDialog (true).Setup_2buttons (bodyText, button1Text, wrap (button1Action), button2Text, wrap (button2Action));
 	}
 
 	/// <summary>
@@ -102,11 +102,13 @@ public class GameUI_DialogManager : MonoBehaviour
 		return true;
 	}
 
-	CLdialog createDialog() {
+	// One prefab serves both kinds: its button 2 shows only in two-button dialogs.
+	CLdialog createDialog(bool twoButtons) {
 		GameObject newDialog = Instantiate (prefab_dialog) as GameObject;
 		newDialog.transform.SetParent (dialogParent, false);
 
 		CLdialog dialog = newDialog.GetComponent<CLdialog> ();
+		dialog.button2.gameObject.SetActive (twoButtons);
 		openDialogs.Add (dialog);
 		return dialog;
 	}

@@ -46,7 +46,8 @@ public class GameUI_GameOverText : MonoBehaviour
 		Game game = Game.GetInstance ();
 		bool gameOver = game.gameState == Game.e_gameState.GameOver_Continue || game.gameState == Game.e_gameState.GameOver_End;
 
-		if (gameOver && !game.gameOverHaveSeenGameOverText) {
+		// Not while a continue is leaving: DoContinue has already cleared the flag for the next crash.
+		if (gameOver && !game.currentStateIsExiting && !game.gameOverHaveSeenGameOverText) {
 			game.gameOverHaveSeenGameOverText = true;
 			Show ();
 		} else if (gameOverTextUI.activeSelf) {

@@ -33,10 +33,11 @@ public class GameUI_Language : MonoBehaviour
 	// ---------- Language Screen ----------
 
 	public void Show() {
-		populate ();
-
+		// Shown first: the buttons' texts are found among active children only.
 		languageUI.SetActive (true);
 		languageAnimator.SetBool ("onscreen", true);
+
+		populate ();
 	}
 
 	public void Hide() {

@@ -106,6 +106,8 @@ public class GameUI_Store : MonoBehaviour
 			coinMultiplierButtonTitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.CoinTriplerTitleText");
 			coinMultiplierButtonSubtitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.CoinTriplerSubtitleText");
 		}
+		disableAdsButtonTitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.DisableAdsButtonTitle");
+		disableAdsButtonSubtitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.DisableAdsButtonSubtitle");
 	}
 
 	public void _Update() {
@@ -252,6 +254,7 @@ public class GameUI_Store : MonoBehaviour
 		}
 
 		state = newState;
+		stateAge = 0;
 
 		switch (state) {
 		case State.NotInitialised:

@@ -16,11 +16,12 @@ public class TrainPanel : MonoBehaviour
 	public Text fuelText;
 	public Text repairText;
 
-	public GameObject detailUI;				// the part shown only when the panel is expanded (the action buttons)
+	public GameObject detailUI;				// shown only when expanded (the current train): the add carriage, refuel and repair buttons
 	public float expandedHeight = 300;		// RectTransform height when expanded / collapsed (the train screen lays panels out by it)
 	public float collapsedHeight = 100;
 
-	public GameObject buyButton;			// not owned: buy for trainCost
+	// buyButton and selectButton must sit OUTSIDE detailUI: collapsed panels (the other trains) need them
+	public GameObject buyButton;			// not owned: buy for trainCost (the bought train becomes the current one)
 	public Text buyButtonText;
 	public GameObject selectButton;			// owned but not the current train
 	public GameObject addCarriageButton;	// owned and another carriage can be added

@@ -75,6 +75,7 @@ namespace UnityEngine
             QualitySettings.Reset();
             AudioListener.volume = 1f;
             AudioListener.pause = false;
+            ServiceStandIns.Reset();
         }
 
         /// <summary>One frame of dt unscaled seconds.</summary>
