@@ -30,26 +30,27 @@ public static partial class SceneBuilder
 	public const int PieceTutorialEnd = 5;
 
 	static readonly string[] bundleNames = { "groundtype_alpine", "groundtype_desert", "groundtype_ice" };
+	static readonly string[] groundLabels = { "Alpine", "Desert", "Ice" };
 
 	static GroundData.GroundType[] makeGroundTypes()
 	{
 		return new GroundData.GroundType[]
 		{
-			groundType("Alpine", "GroundType.Alpine", bundleNames[0], 0, 0, new Color(0.6f, 0.7f, 0.8f, 1f), 1.0f),
-			groundType("Desert", "GroundType.Desert", bundleNames[1], 0, 0, new Color(0.9f, 0.8f, 0.6f, 1f), 1.2f),
-			groundType("Ice", "GroundType.Ice", bundleNames[2], IceUnlockID, IceUnlockCost, new Color(0.8f, 0.9f, 1f, 1f), 0.9f),
+			groundType(GroundAlpine, 0, 0, new Color(0.6f, 0.7f, 0.8f, 1f), 1.0f),
+			groundType(GroundDesert, 0, 0, new Color(0.9f, 0.8f, 0.6f, 1f), 1.2f),
+			groundType(GroundIce, IceUnlockID, IceUnlockCost, new Color(0.8f, 0.9f, 1f, 1f), 0.9f),
 		};
 	}
 
-	static GroundData.GroundType groundType(string label, string nameKey, string bundle, int unlockID, int unlockCost, Color ambient, float intensity)
+	static GroundData.GroundType groundType(int type, int unlockID, int unlockCost, Color ambient, float intensity)
 	{
 		GroundData.GroundType gt = new GroundData.GroundType();
-		gt.editorLabel = label;
-		gt.nameKey = nameKey;
-		gt.sprite = BlankSprite("sprite_" + label);
+		gt.editorLabel = groundLabels[type];
+		gt.nameKey = "GroundType." + groundLabels[type];
+		gt.sprite = BlankSprite("sprite_" + groundLabels[type]);
 		gt.sprite_outline = null;
-		gt.assetBundleName = bundle;
-		gt.dataPrefabPath = "GroundTypes/" + bundle;
+		gt.assetBundleName = bundleNames[type];
+		gt.dataPrefabPath = "GroundTypes/" + bundleNames[type];
 		gt.normalLightSettings = new GroundData.LightSettings();
 		gt.normalLightSettings.ambientColor = ambient;
 		gt.normalLightSettings.ambientIntensity = intensity;
@@ -86,10 +87,11 @@ public static partial class SceneBuilder
 	static UnityEngine.Object[] groundTypeAssets(int type)
 	{
 		GroundData.e_edgeType edge = (GroundData.e_edgeType)type;
-		string label = type == GroundAlpine ? "Alpine" : type == GroundDesert ? "Desert" : "Ice";
+		string label = groundLabels[type];
 		List<GroundData.GroundPrefab> pieces = new List<GroundData.GroundPrefab>();
 
-		// 0: all walkable (but for the edge columns), the filler (createSetup lays it before and after the start piece).
+		// 0: walkable but for the edge columns, the filler (createSetup lays it before and after
+		// the start piece).
 		pieces.Add(piece(emptyPiece(label + "_Empty", 4), edge, edge, 5f, 0f, 0f));
 		// 1: the start piece laid at z 0 in every game; never chosen at random.
 		pieces.Add(piece(emptyPiece(label + "_Start", 8), edge, edge, 1f, 999999f, 999999f));
@@ -130,7 +132,7 @@ public static partial class SceneBuilder
 			{
 				continue;
 			}
-			GroundData.GroundPrefab transition = piece(transitionPiece(label + "_From" + from), (GroundData.e_edgeType)from, edge, 20f, 60f, 60f,
+			GroundData.GroundPrefab transition = piece(transitionPiece(label + "_From" + groundLabels[from]), (GroundData.e_edgeType)from, edge, 20f, 60f, 60f,
 				rule(GroundData.e_groundRuleType.LessThanZDistanceFromTag, 100f, (int)GroundData.e_groundTag.T3_MajorTransition, 0f),
 				rule(GroundData.e_groundRuleType.GroundTypeIsNotUnlocked, 0f, type, 0f));
 			transition.isFunnel = true;

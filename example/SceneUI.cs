@@ -219,8 +219,9 @@ public static partial class SceneBuilder
 		((RectTransform)panel.transform).sizeDelta = new Vector2(600f, 300f);
 		TrainPanel p = panel.AddComponent<TrainPanel>();
 		Fill(p, panel.transform);
-		// The action buttons sit in the part shown only when the panel is expanded.
-		foreach (GameObject button in new GameObject[] { p.buyButton, p.selectButton, p.addCarriageButton, p.refuelButton, p.refuelAdButton, p.repairButton, p.repairAdButton })
+		// The owned train's actions sit in the part shown only when the panel is expanded; buy and
+		// select stay outside it, as collapsed panels (the other trains) need them.
+		foreach (GameObject button in new GameObject[] { p.addCarriageButton, p.refuelButton, p.refuelAdButton, p.repairButton, p.repairAdButton })
 		{
 			button.transform.SetParent(p.detailUI.transform, false);
 		}
@@ -267,8 +268,10 @@ public static partial class SceneBuilder
 	static GameUI_Album album()
 	{
 		GameUI_Album c = simpleScreen<GameUI_Album>("Album", "albumUI", "albumAnimator", "onDisappearAnimationCompleted");
-		c.albumViewport.sizeDelta = new Vector2(600f, 900f);
+		// Six entries make a list 650 high: a 400 high view leaves 250 to scroll.
+		c.albumViewport.sizeDelta = new Vector2(600f, 400f);
 		c.albumContent.SetParent(c.albumViewport, false);
+		scene.screens[scene.screens.Count - 1].note = () => "(scrolled " + Mathf.RoundToInt(c.albumContent.anchoredPosition.y) + ")";
 		GameObject entry = prefabRoot("AlbumEntry", true);
 		((RectTransform)entry.transform).sizeDelta = new Vector2(600f, 100f);
 		entry.AddComponent<Text>();

@@ -23,7 +23,7 @@ public class ServiceTests
 		public void Dispose() { Console.SetError(old); }
 	}
 
-	public static TestGame PastTutorial()
+	internal static TestGame PastTutorial()
 	{
 		TestGame g = new TestGame();
 		CLsaveData.GetInstance().RecordTutorialCompletion();
@@ -33,11 +33,16 @@ public class ServiceTests
 	}
 
 	/// <summary>
-	/// Runs until the unsteered train has crashed and the end screen has settled.
+	/// Runs until the unsteered train has crashed (declining a continue) and the end screen has settled.
 	/// </summary>
-	public static void PlayToEnd(TestGame g)
+	internal static void PlayToEnd(TestGame g)
 	{
 		g.Run("up");
+		Assert.True(g.FramesUntil(() => g.State == Game.e_gameState.GameOver_End || g.State == Game.e_gameState.GameOver_Continue));
+		if (g.State == Game.e_gameState.GameOver_Continue)
+		{
+			continueWith(g, "OnNoThanksButtonPressed");
+		}
 		Assert.True(g.FramesUntil(() => g.State == Game.e_gameState.GameOver_End));
 		g.Run("frames 60");
 	}
@@ -45,15 +50,15 @@ public class ServiceTests
 	/// <summary>
 	/// Presses a button and waits in the state it leads to until back presses count there.
 	/// </summary>
-	public static string Enter(TestGame g, string button, Game.e_gameState state)
+	internal static string Enter(TestGame g, string button, Game.e_gameState state)
 	{
 		g.Run("press " + button);
-		Assert.True(g.FramesUntil(() => g.State == state && Game.GetInstance().gameStateAge > 0.6f));
+		Assert.True(g.FramesUntil(() => g.State == state && Game.GetInstance().gameStateAge > 1f));
 		return g.Run("screen");
 	}
 
 	// From the end screen: settings, disable ads, confirm; returns the store once it lists the products.
-	public static string OpenStore(TestGame g)
+	internal static string OpenStore(TestGame g)
 	{
 		Enter(g, "GameUI_GameOverEnd.OnSettingsButtonPressed", Game.e_gameState.Settings);
 		g.Run("press GameUI_Settings.OnDisableAdsButtonPressed");
@@ -171,19 +176,17 @@ public class ServiceTests
 		using (Log log = new Log())
 		using (TestGame g = new TestGame())
 		{
-			// The first game is the tutorial: its dialogs are dismissed and the unsteered train crashes.
+			// The first game is the tutorial: its dialogs are dismissed as they come.
 			g.Run("up");
 			Assert.True(g.FramesUntil(() => {
 				if (Game.GetInstance().gameUI_dialogManager.IsDialogVisible())
 				{
 					g.host.Run("press CLdialog.OnButton1Pressed");
 				}
-				return log.Count("Analytics: LIVE_Tutorial | Tutorial Outcome=Crash\n") == 1;
+				return g.State == Game.e_gameState.StartScreen && Game.GetInstance().gameStateAge > 1f;
 			}));
+			Assert.Equal(1, log.Count("Analytics: LIVE_Tutorial | Tutorial Outcome=Completed\n"));
 
-			CLsaveData.GetInstance().RecordTutorialCompletion();
-			CLsaveData.GetInstance().Save();
-			g.Restart();
 			CLsaveData.GetInstance().AddMoney(30, false, false);
 			GameManager.GetInstance().infiniteContinues = true;
 			g.Run("up");

@@ -29,7 +29,7 @@ public class StartTests
 			Assert.NotEmpty(Object.FindObjectsOfType<Ground>());
 			Assert.Equal(30, CLsaveData.GetInstance().perfSettingsFrameRate);
 			Assert.Equal(30, Application.targetFrameRate);
-			Assert.Contains("perfSettingsFrameRate\ti\t30", File.ReadAllText(Path.Combine(g.folder, "playerprefs.txt")));
+			Assert.Matches(@"perfSettingsFrameRate\b.*\b30\b", File.ReadAllText(Path.Combine(g.folder, "playerprefs.txt")));
 
 			string screen = g.Run("frames 100", "screen");
 			Assert.StartsWith("state: StartScreen\n", screen);

@@ -1,0 +1,157 @@
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+using S = Game.e_gameState;
+
+// Issue 8: the front-end screens (ground types, trains, coin store, free gift, prize machine,
+// album, credits, debug menu) in the example's scene. The language screen: LocalizationTests.
+public class FrontEndTests
+{
+	static CLsaveData save { get { return CLsaveData.GetInstance(); } }
+
+	static string enter(TestGame g, string button, S state) { return ServiceTests.Enter(g, "GameUI_" + button, state); }
+
+	// Presses a button that closes the screen through Loading (or straight) to the start screen.
+	static string toStart(TestGame g, string button)
+	{
+		g.Run("press " + button);
+		Assert.True(g.FramesUntil(() => g.State == S.StartScreen && Game.GetInstance().gameStateAge > 1f));
+		return g.Run("screen");
+	}
+
+	[Fact]
+	public void GroundTypesSelectAnUnlockedTypeAndBuyALockedOneOnlyWithEnoughCoins()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			string screen = enter(g, "StartScreen.OnGroundTypesButtonPressed", S.GroundTypesScreen);
+			Assert.Contains("[GroundTypesScreen]\n  groundTypeText: Tutorial\n  groundTypeText: Alpine\n  groundTypeText: Desert\n  groundTypeText: Ice\n  [groundTypeBuyButton]\n  groundTypeBuyButtonText: Buy $250\n", screen);
+
+			save.AddMoney(100, false, false);
+			screen = g.Run("press GroundTypePanel[3].OnSelectOrBuyButtonPressed", "frames 15", "screen");
+			Assert.Contains("missingCoinsText: You need $150 more\n", screen);
+			Assert.Equal(100, save.money);
+			Assert.False(save.IsUnlocked(SceneBuilder.IceUnlockID));
+			// Back closes the coin store only.
+			Assert.DoesNotContain("[CoinStore]", g.Run("back", "frames 15", "screen"));
+			Assert.Equal(S.GroundTypesScreen, g.State);
+
+			Assert.Contains("ground: Desert\n", toStart(g, "GroundTypePanel[2].OnSelectOrBuyButtonPressed"));
+			g.Run("up", "frames 30");
+			Assert.Equal(1, Game.GetInstance().groundList.GetGroundTypeAtZ(Game.GetInstance().train.GetFrontZ()));
+
+			g.Restart();
+			int money = save.money;
+			save.AddMoney(250, false, false);
+			enter(g, "StartScreen.OnGroundTypesButtonPressed", S.GroundTypesScreen);
+			Assert.Contains("ground: Ice\n", toStart(g, "GroundTypePanel[3].OnSelectOrBuyButtonPressed"));
+			Assert.Equal(money, save.money);
+			Assert.True(save.IsUnlocked(SceneBuilder.IceUnlockID));
+			Assert.DoesNotContain("groundTypeBuyButton", enter(g, "StartScreen.OnGroundTypesButtonPressed", S.GroundTypesScreen));
+			Assert.StartsWith("state: StartScreen\n", g.Run("back", "frames 30", "screen"));
+		}
+	}
+
+	[Fact]
+	public void TheTrainScreenBuysASecondTrainOnlyWithEnoughCoinsThenSelectsAddsACarriageRefuelsAndRepairs()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			TrainTypes.TrainType[] types = GameManager.GetInstance().trainTypes.trainTypes;
+			save.AddMoney(150, false, false);
+			string screen = enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
+			Assert.Contains("trainNameText: Diesel\n  seatsText: Seats: 6\n  carriagesText: Carriages: 2/5\n  [buyButton]\n  buyButtonText: Buy $200\n", screen);
+			Assert.Contains("missingCoinsText: You need $50 more\n", g.Run("press TrainPanel[1].OnBuyButtonPressed", "frames 15", "screen"));
+			Assert.Equal(150, save.money);
+			Assert.Null(save.GetOwnedTrain(types[1]));
+
+			save.AddMoney(250, false, false);
+			g.Run("press GameUI_CoinStore.OnCoinStoreCloseButtonPressed");
+			toStart(g, "TrainPanel[1].OnBuyButtonPressed");
+			Assert.Equal(200, save.money);
+			Assert.Same(types[1], save.currentTrain.trainType);
+			Assert.Equal("Diesel_Engine(Clone)", Object.FindObjectOfType<TrainEngine>().name);
+
+			Assert.Contains("trainNameText: Steam\n  seatsText: Seats: 4\n  carriagesText: Carriages: 2/4\n  fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [selectButton]\n",
+				enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen));
+			toStart(g, "TrainPanel[0].OnSelectButtonPressed");
+			Assert.Same(types[0], save.currentTrain.trainType);
+			Assert.Equal(4, Game.GetInstance().train.GetMaxPassengers());
+
+			enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
+			toStart(g, "TrainPanel[0].OnAddCarriageButtonPressed");
+			Assert.Equal(150, save.money);
+			Assert.Equal(6, Game.GetInstance().train.GetMaxPassengers());
+
+			// A game's wear; then the ad refuels free and coins repair.
+			save.RecordEndResult(0, 0, 0, 0);
+			screen = enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
+			Assert.Contains("seatsText: Seats: 6\n  carriagesText: Carriages: 3/4\n  fuelText: Fuel: 90%\n  repairText: Condition: 95%\n", screen);
+			screen = g.Run("press TrainPanel[0].OnRefuelAdButtonPressed", "press TrainPanel[0].OnRepairButtonPressed", "screen");
+			Assert.Contains("fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [addCarriageButton]\n  addCarriageButtonText: Add carriage $50\n  trainNameText: ", screen);
+			Assert.Equal(130, save.money);
+			Assert.Equal(S.TrainScreen, g.State);
+			toStart(g, "GameUI_TrainScreen.OnTrainScreenCloseButtonPressed");
+		}
+	}
+
+	[Fact]
+	public void TheStartScreensCoinStoreSellsAPackAndBackClosesItAndTheDebugMenuTogglesTheSwitches()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			string screen = g.Run("press GameUI_Game.OnCoinStoreButtonPressed", "frames 15", "screen");
+			Assert.Contains("[CoinStore]\n  [coinPack1]\n  coinPack1Title: 500 coins\n  coinPack1Price: £0.99\n", screen);
+			Assert.DoesNotContain("missingCoinsText", screen);
+			StoreStandIn.ApproveNextPurchaseForTest();
+			g.Run("press GameUI_CoinStore.OnCoinPackButtonPressed 0");
+			Assert.True(g.FramesUntil(() => g.host.Screen().Contains("bodyText: Purchase complete."), 100));
+			Assert.Equal(500, save.money);
+			g.Run("back", "back", "frames 15");
+			Assert.DoesNotContain("[CoinStore]", g.Run("screen"));
+			Assert.False(EngineHost.quitRequested);
+
+			screen = enter(g, "StartScreen.OnDebugMenuButtonPressed", S.DebugMenu);
+			Assert.Contains("forceStartButtonText: Force start: Off\n  forceStartGroundTypeButtonText: Start ground: Alpine\n  fastStartButtonText: Fast start: Off\n", screen);
+			screen = g.Run("press GameUI_DebugMenu.OnForceStartButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed", "press GameUI_DebugMenu.OnFastStartButtonPressed", "screen");
+			Assert.Contains("forceStartButtonText: Force start: On\n  forceStartGroundTypeButtonText: Start ground: Desert\n  fastStartButtonText: Fast start: On\n", screen);
+			GameManager gm = GameManager.GetInstance();
+			Assert.True(gm.forceStart && gm.fastStart && gm.forceStartGroundType == 1);
+			Assert.StartsWith("state: StartScreen\n", g.Run("back", "frames 30", "screen"));
+		}
+	}
+
+	[Fact]
+	public void TheEndScreenLeadsToTheFreeGiftPrizeMachineAlbumAndSettingsCredits()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			ServiceTests.PlayToEnd(g);
+			int money = save.money;
+			Assert.Contains("freeGiftText: Your free gift is ready!\n  [claimButton]\n", enter(g, "GameOverEnd.OnFreeGiftButtonPressed", S.FreeGift));
+			Assert.Contains("freeGiftText: You got $50!\n", g.Run("press GameUI_FreeGift.OnClaimButtonPressed", "screen"));
+			Assert.Equal(money + 50, save.money);
+			enter(g, "FreeGift.OnFreeGiftCloseButtonPressed", S.GameOver_End);
+
+			// No spins: nothing happens; one spin wins coins or the multiplier.
+			Assert.EndsWith("[Fruity]\n  spinsRemainingText: Spins left: 0\n", enter(g, "GameOverEnd.OnFruityButtonPressed", S.Fruity));
+			Assert.EndsWith("[Fruity]\n  spinsRemainingText: Spins left: 0\n", g.Run("press GameUI_Fruity.OnSpinButtonPressed", "screen"));
+			Assert.Equal(money + 50, save.money);
+			save.AddSpin();
+			Assert.Contains("Spins left: 0\n  prizeText: You won ", g.Run("press GameUI_Fruity.OnSpinButtonPressed", "screen"));
+			Assert.True(save.money > money + 50 || save.temporaryCoinMultiplierActive);
+			Assert.StartsWith("state: GameOver_End\n", g.Run("back", "frames 30", "screen"));
+
+			// Six entries (650 high) in a 400 high view: a flick glides to the end, 250.
+			Assert.Contains("[Album (scrolled 0)]\n  AlbumEntry(Clone): ", enter(g, "GameOverEnd.OnAlbumButtonPressed", S.Album));
+			Assert.Contains("[Album (scrolled 100)]", g.Run("drag 300 300 300 400", "screen"));
+			Assert.Contains("[Album (scrolled 250)]", g.Run("frames 30", "screen"));
+			Assert.Contains("[Album (scrolled 0)]", g.Run("drag 300 600 300 100", "screen"));
+			Assert.StartsWith("state: GameOver_End\n", g.Run("back", "frames 30", "screen"));
+
+			enter(g, "GameOverEnd.OnSettingsButtonPressed", S.Settings);
+			Assert.Contains("[Credits]\n  creditsText: Train Game / ", enter(g, "Settings.OnCreditsButtonPressed", S.Credits));
+			Assert.StartsWith("state: Settings\n", g.Run("back", "frames 30", "screen"));
+		}
+	}
+}
