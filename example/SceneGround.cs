@@ -293,8 +293,9 @@ public static partial class SceneBuilder
 	}
 
 	// A river across rows at local z 3 to 7 (the two outer columns each side stay dry), crossed
-	// in the middle by the fixed track of the bridge: track laid up to its start (x 0, local z 2,
-	// heading +z) is joined by the bridge's track to local z 8.
+	// at x 4 by the fixed track of the bridge: track laid up to its start (x 4, local z 2,
+	// heading +z) is joined by the bridge's track to local z 8. The bridge's cells are walkable:
+	// Game lays the piece before the bridge only if the cell after it is.
 	static Ground bridgePiece(string name)
 	{
 		Ground g = emptyPiece(name, 10);
@@ -302,14 +303,17 @@ public static partial class SceneBuilder
 		{
 			for (int x = -8; x <= 8; x += 2)
 			{
-				block(g, x, z);
+				if (x != 4)
+				{
+					block(g, x, z);
+				}
 			}
 		}
-		GameObject bridge = child(g, "Bridge", 0f, 2f);
+		GameObject bridge = child(g, "Bridge", 4f, 2f);
 		TrackLocators locators = bridge.AddComponent<TrackLocators>();
-		locators.pathStart = child(g, "PathStart", 0f, 2f);
+		locators.pathStart = child(g, "PathStart", 4f, 2f);
 		locators.pathPoints = new GameObject[0];
-		locators.pathEnd = child(g, "PathEnd", 0f, 8f);
+		locators.pathEnd = child(g, "PathEnd", 4f, 8f);
 		return g;
 	}
 

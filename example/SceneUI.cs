@@ -173,7 +173,7 @@ public static partial class SceneBuilder
 		Transform root = c.startScreenUI.transform;
 
 		c.logoAnimator = UI("logo", root).AddComponent<Animator>();
-		T("title", c.logoAnimator.transform).text = Application.productName;
+		T("title", c.logoAnimator.transform).gameObject.AddComponent<SmartLocalization.LocalizedText>().localizedKey = "FrontEnd.Title";
 		scene.offscreenWhenFalse.Add(c.logoAnimator);
 
 		GameObject sale = UI("saleButton", root);

@@ -41,6 +41,8 @@ public class GameUI_Game : MonoBehaviour
 		HidePause ();
 		HideGo ();
 		SetPauseButtonText (false);
+
+		LanguageManager.Instance.OnChangeLanguage += (languageManager) => { if (bestDistanceUI.activeSelf) ShowBestDistance (); };
 	}
 
 	// ---------- Distance ----------

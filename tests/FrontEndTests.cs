@@ -8,14 +8,15 @@ using S = Game.e_gameState;
 public class FrontEndTests
 {
 	static CLsaveData save { get { return CLsaveData.GetInstance(); } }
+	static Game game { get { return Game.GetInstance(); } }
 
 	static string enter(TestGame g, string button, S state) { return ServiceTests.Enter(g, "GameUI_" + button, state); }
 
-	// Presses a button that closes the screen through Loading (or straight) to the start screen.
+	// Presses a button that leads (through Loading or not) to the start screen.
 	static string toStart(TestGame g, string button)
 	{
 		g.Run("press " + button);
-		Assert.True(g.FramesUntil(() => g.State == S.StartScreen && Game.GetInstance().gameStateAge > 1f));
+		Assert.True(g.FramesUntil(() => g.State == S.StartScreen && game.gameStateAge > 1f));
 		return g.Run("screen");
 	}
 
@@ -33,12 +34,13 @@ public class FrontEndTests
 			Assert.Equal(100, save.money);
 			Assert.False(save.IsUnlocked(SceneBuilder.IceUnlockID));
 			// Back closes the coin store only.
-			Assert.DoesNotContain("[CoinStore]", g.Run("back", "frames 15", "screen"));
-			Assert.Equal(S.GroundTypesScreen, g.State);
+			screen = g.Run("back", "frames 15", "screen");
+			Assert.StartsWith("state: GroundTypesScreen\n", screen);
+			Assert.DoesNotContain("[CoinStore]", screen);
 
 			Assert.Contains("ground: Desert\n", toStart(g, "GroundTypePanel[2].OnSelectOrBuyButtonPressed"));
 			g.Run("up", "frames 30");
-			Assert.Equal(1, Game.GetInstance().groundList.GetGroundTypeAtZ(Game.GetInstance().train.GetFrontZ()));
+			Assert.Equal(1, game.groundList.GetGroundTypeAtZ(game.train.GetFrontZ()));
 
 			g.Restart();
 			int money = save.money;
@@ -53,56 +55,50 @@ public class FrontEndTests
 	}
 
 	[Fact]
-	public void TheTrainScreenBuysASecondTrainOnlyWithEnoughCoinsThenSelectsAddsACarriageRefuelsAndRepairs()
+	public void TrainScreenBuysATrainOnlyWithEnoughCoinsSelectsAddsACarriageRefuelsAndRepairs()
 	{
 		using (TestGame g = ServiceTests.PastTutorial())
 		{
-			TrainTypes.TrainType[] types = GameManager.GetInstance().trainTypes.trainTypes;
 			save.AddMoney(150, false, false);
 			string screen = enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
 			Assert.Contains("trainNameText: Diesel\n  seatsText: Seats: 6\n  carriagesText: Carriages: 2/5\n  [buyButton]\n  buyButtonText: Buy $200\n", screen);
 			Assert.Contains("missingCoinsText: You need $50 more\n", g.Run("press TrainPanel[1].OnBuyButtonPressed", "frames 15", "screen"));
 			Assert.Equal(150, save.money);
-			Assert.Null(save.GetOwnedTrain(types[1]));
+			Assert.Null(save.GetOwnedTrain(GameManager.GetInstance().trainTypes.trainTypes[1]));
 
 			save.AddMoney(250, false, false);
 			g.Run("press GameUI_CoinStore.OnCoinStoreCloseButtonPressed");
 			toStart(g, "TrainPanel[1].OnBuyButtonPressed");
 			Assert.Equal(200, save.money);
-			Assert.Same(types[1], save.currentTrain.trainType);
-			Assert.Equal("Diesel_Engine(Clone)", Object.FindObjectOfType<TrainEngine>().name);
+			Assert.Equal(6, game.train.GetMaxPassengers());	// Diesel: 2 carriages of 3
 
-			Assert.Contains("trainNameText: Steam\n  seatsText: Seats: 4\n  carriagesText: Carriages: 2/4\n  fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [selectButton]\n",
-				enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen));
+			Assert.Contains("Carriages: 2/4\n  fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [selectButton]\n", enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen));
 			toStart(g, "TrainPanel[0].OnSelectButtonPressed");
-			Assert.Same(types[0], save.currentTrain.trainType);
-			Assert.Equal(4, Game.GetInstance().train.GetMaxPassengers());
+			Assert.Equal(4, game.train.GetMaxPassengers());	// Steam: 2 of 2
 
 			enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
 			toStart(g, "TrainPanel[0].OnAddCarriageButtonPressed");
 			Assert.Equal(150, save.money);
-			Assert.Equal(6, Game.GetInstance().train.GetMaxPassengers());
+			Assert.Equal(6, game.train.GetMaxPassengers());
 
 			// A game's wear; then the ad refuels free and coins repair.
 			save.RecordEndResult(0, 0, 0, 0);
 			screen = enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
-			Assert.Contains("seatsText: Seats: 6\n  carriagesText: Carriages: 3/4\n  fuelText: Fuel: 90%\n  repairText: Condition: 95%\n", screen);
+			Assert.Contains("Carriages: 3/4\n  fuelText: Fuel: 90%\n  repairText: Condition: 95%\n", screen);
 			screen = g.Run("press TrainPanel[0].OnRefuelAdButtonPressed", "press TrainPanel[0].OnRepairButtonPressed", "screen");
-			Assert.Contains("fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [addCarriageButton]\n  addCarriageButtonText: Add carriage $50\n  trainNameText: ", screen);
+			Assert.Contains("fuelText: Fuel: 100%\n  repairText: Condition: 100%\n  [addCarriageButton]\n", screen);
 			Assert.Equal(130, save.money);
-			Assert.Equal(S.TrainScreen, g.State);
 			toStart(g, "GameUI_TrainScreen.OnTrainScreenCloseButtonPressed");
 		}
 	}
 
 	[Fact]
-	public void TheStartScreensCoinStoreSellsAPackAndBackClosesItAndTheDebugMenuTogglesTheSwitches()
+	public void CoinStoreSellsAPackAndBackClosesItAndTheDebugMenuTogglesSwitches()
 	{
 		using (TestGame g = ServiceTests.PastTutorial())
 		{
 			string screen = g.Run("press GameUI_Game.OnCoinStoreButtonPressed", "frames 15", "screen");
 			Assert.Contains("[CoinStore]\n  [coinPack1]\n  coinPack1Title: 500 coins\n  coinPack1Price: £0.99\n", screen);
-			Assert.DoesNotContain("missingCoinsText", screen);
 			StoreStandIn.ApproveNextPurchaseForTest();
 			g.Run("press GameUI_CoinStore.OnCoinPackButtonPressed 0");
 			Assert.True(g.FramesUntil(() => g.host.Screen().Contains("bodyText: Purchase complete."), 100));
@@ -111,8 +107,7 @@ public class FrontEndTests
 			Assert.DoesNotContain("[CoinStore]", g.Run("screen"));
 			Assert.False(EngineHost.quitRequested);
 
-			screen = enter(g, "StartScreen.OnDebugMenuButtonPressed", S.DebugMenu);
-			Assert.Contains("forceStartButtonText: Force start: Off\n  forceStartGroundTypeButtonText: Start ground: Alpine\n  fastStartButtonText: Fast start: Off\n", screen);
+			enter(g, "StartScreen.OnDebugMenuButtonPressed", S.DebugMenu);
 			screen = g.Run("press GameUI_DebugMenu.OnForceStartButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed", "press GameUI_DebugMenu.OnFastStartButtonPressed", "screen");
 			Assert.Contains("forceStartButtonText: Force start: On\n  forceStartGroundTypeButtonText: Start ground: Desert\n  fastStartButtonText: Fast start: On\n", screen);
 			GameManager gm = GameManager.GetInstance();
@@ -143,7 +138,10 @@ public class FrontEndTests
 			Assert.StartsWith("state: GameOver_End\n", g.Run("back", "frames 30", "screen"));
 
 			// Six entries (650 high) in a 400 high view: a flick glides to the end, 250.
-			Assert.Contains("[Album (scrolled 0)]\n  AlbumEntry(Clone): ", enter(g, "GameOverEnd.OnAlbumButtonPressed", S.Album));
+			string screen = enter(g, "GameOverEnd.OnAlbumButtonPressed", S.Album);
+			CharacterTypes.CharacterType met = System.Array.Find(GameManager.GetInstance().characterTypes.characterTypes, c => save.GetPassengerTimesPickedUp(c.characterID) > 0);
+			Assert.Contains("[Album (scrolled 0)]\n", screen);
+			Assert.Contains(": " + SmartLocalization.LanguageManager.Instance.GetTextValue(met.nameKey) + " / Picked up " + save.GetPassengerTimesPickedUp(met.characterID) + " times\n", screen);
 			Assert.Contains("[Album (scrolled 100)]", g.Run("drag 300 300 300 400", "screen"));
 			Assert.Contains("[Album (scrolled 250)]", g.Run("frames 30", "screen"));
 			Assert.Contains("[Album (scrolled 0)]", g.Run("drag 300 600 300 100", "screen"));

@@ -38,6 +38,7 @@ public class LocalizationTests
 			GameUI_Store store = Game.GetInstance().gameUI_store;
 			Assert.Equal("Doubleur de pièces", store.coinMultiplierButtonTitleText.text);
 			Assert.Equal("Sans pub", store.disableAdsButtonTitleText.text);
+			Assert.Equal("Le jeu du train", Game.GetInstance().gameUI_startScreen.logoAnimator.transform.Find("title").GetComponent<UnityEngine.UI.Text>().text);
 
 			screen = ServiceTests.Enter(g, "GameUI_Language.OnLanguageCloseButtonPressed", Game.e_gameState.Settings);
 			Assert.Contains("GPGSSignInOutButtonText: Se déconnecter de Google Play Jeux\n", screen);
