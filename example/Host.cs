@@ -15,7 +15,6 @@ public class Host
 	public const float FrameTime = 1f / 30f;
 
 	public Scene scene { get; private set; }
-	public string saveFolder { get; private set; }
 
 	static readonly Assembly gameAssembly = typeof(Game).Assembly;
 
@@ -35,7 +34,6 @@ public class Host
 		EngineHost.SetLayers("Default", "Buffer", "TrainEngine", "TrainCarriage", "TrainLookahead");
 
 		Host host = new Host();
-		host.saveFolder = saveFolder;
 		host.scene = SceneBuilder.Build(streamingFolder);
 		host.scene.StartSplash();
 		return host;

@@ -28,15 +28,11 @@ public class ScreenEntry
 }
 
 /// <summary>
-/// What the builder made that the host needs: the Game Manager, the canvas, the screens in
-/// hierarchy order and the objects whose texts are hidden while their animator is off screen.
+/// What the builder made that the host needs: the screens in hierarchy order, the objects whose
+/// texts are hidden while their animator is off screen, and the splash animator.
 /// </summary>
 public class Scene
 {
-	public GameObject gameManagerObject;
-	public Game game;
-	public GameManager gameManager;
-	public GameObject canvas;
 	public List<ScreenEntry> screens = new List<ScreenEntry>();
 	public List<Animator> offscreenWhenFalse = new List<Animator>();
 	public Animator splashAnimator;
@@ -85,7 +81,6 @@ public static partial class SceneBuilder
 		EngineHost.BeginScene();
 
 		GameObject gm = new GameObject("Game Manager");
-		scene.gameManagerObject = gm;
 		GameManager gameManager = gm.AddComponent<GameManager>();
 		Game game = gm.AddComponent<Game>();
 		GroundList groundList = gm.AddComponent<GroundList>();
@@ -94,14 +89,12 @@ public static partial class SceneBuilder
 		Train train = gm.AddComponent<Train>();
 		gm.AddComponent<CharacterGroupsLookahead>();
 		GameUI3D gameUI3D = gm.AddComponent<GameUI3D>();
-		ScreenShot screenShot = gm.AddComponent<ScreenShot>();
+		gm.AddComponent<ScreenShot>();
 		gm.AddComponent<CLanalytics>();
 		CLadManager adManager = gm.AddComponent<CLadManager>();
 		gm.AddComponent<CLpurchaseManager>();
 		gm.AddComponent<CLgameCenterManager>();
 		gm.AddComponent<CLnotificationsManager>();
-		scene.game = game;
-		scene.gameManager = gameManager;
 
 		adManager.adProvider = CLadManager.e_adProvider.UnityAds;
 		adManager.prefab_chartBoost = asset(prefabRoot("Chartboost", false));
@@ -113,8 +106,8 @@ public static partial class SceneBuilder
 		setupGame(game);
 		setupPrefabs(game);
 		setupTrack(game, trackList);
-		setupTrain(game, train);
-		setupGameUI3D(game, gameUI3D, screenShot);
+		setupTrain(train);
+		setupGameUI3D(game, gameUI3D);
 		buildCanvas(game);
 
 		EngineHost.EndScene();
@@ -280,13 +273,14 @@ public static partial class SceneBuilder
 		return go;
 	}
 
-	static GameObject Obj(string name, Transform parent)
+	/// <summary>
+	/// A blank object under parent at a local position.
+	/// </summary>
+	static GameObject Obj(string name, Transform parent, Vector3 localPosition = default(Vector3))
 	{
 		GameObject go = new GameObject(name);
-		if (parent != null)
-		{
-			go.transform.SetParent(parent, false);
-		}
+		go.transform.SetParent(parent, false);
+		go.transform.localPosition = localPosition;
 		return go;
 	}
 
@@ -312,7 +306,14 @@ public static partial class SceneBuilder
 
 	public static Button B(string name, Transform parent)
 	{
-		GameObject go = UI(name, parent);
+		return addButton(UI(name, parent));
+	}
+
+	/// <summary>
+	/// An Image and a Button drawn by it on the object.
+	/// </summary>
+	static Button addButton(GameObject go)
+	{
 		Image image = go.AddComponent<Image>();
 		Button b = go.AddComponent<Button>();
 		b.image = image;
@@ -321,9 +322,9 @@ public static partial class SceneBuilder
 
 	/// <summary>
 	/// Fills every empty UI and sound field of a component with a blank object under `under`,
-	/// named after the field (a GameObject field named ...Button gets a Button). An object whose name extends another field's (moneyText and moneyUI,
-	/// trainButtonNumberOverlay and trainButtonUI) goes inside that one. Prefab fields and arrays
-	/// are left for the builder to set.
+	/// named after the field (a GameObject field named ...Button gets a Button). An object whose
+	/// name extends another field's (moneyText and moneyUI) goes inside that one. Prefab fields
+	/// and arrays are left for the builder to set.
 	/// </summary>
 	public static void Fill(Component c, Transform under)
 	{

@@ -9,8 +9,8 @@ using UnityEngine;
 // Ground piece geometry (Ground.cs, GroundList.cs): a piece of length 2n has n + 2 rows of 13
 // cells, stored furthest row first; row r (0 = the row before the piece) is centred at local
 // z = 2r - 1, so the first and last rows overlap the neighbouring pieces. Cell columns are centred
-// at x = -12, -10, ..., 12; the two outermost are never walkable. The end edge type of a piece doubles as its ground type number, so
-// type 0 is Alpine, 1 Desert and 2 Ice.
+// at x = -12, -10, ..., 12; the two outermost are never walkable. The end edge type of a piece
+// doubles as its ground type number, so type 0 is Alpine, 1 Desert and 2 Ice.
 public static partial class SceneBuilder
 {
 	public const int GroundAlpine = 0;
@@ -140,8 +140,7 @@ public static partial class SceneBuilder
 			pieces.Add(transition);
 		}
 
-		GameObject main = new GameObject(bundleNames[type]);
-		main.SetActive(false);
+		GameObject main = prefabRoot(bundleNames[type], false);
 		GroundTypeData data = main.AddComponent<GroundTypeData>();
 		data.emptyPrefabNum = PieceEmpty;
 		data.tutorialPrefabNum = PieceStart;
@@ -268,21 +267,15 @@ public static partial class SceneBuilder
 			block(g, x, 5);
 		}
 
-		GameObject bargeObject = new GameObject("Barge");
-		bargeObject.transform.SetParent(g.transform, false);
-		bargeObject.transform.localPosition = new Vector3(-12f, 0f, 5f);
+		GameObject bargeObject = Obj("Barge", g.transform, new Vector3(-12f, 0f, 5f));
 		bargeObject.AddComponent<AudioSource>();
 		bargeObject.AddComponent<Animator>();
 		Barge barge = bargeObject.AddComponent<Barge>();
-		barge.targetMarker = new GameObject("BargeTargetMarker");
-		barge.targetMarker.transform.SetParent(g.transform, false);
-		barge.targetMarker.transform.localPosition = new Vector3(0f, 0f, 5f);
+		barge.targetMarker = Obj("BargeTargetMarker", g.transform, new Vector3(0f, 0f, 5f));
 		barge.arriveSound = BlankClip("barge_arrive");
 		barge.gateOpenSound = BlankClip("barge_gate_open");
 
-		GameObject sound = new GameObject("RiverSound");
-		sound.transform.SetParent(g.transform, false);
-		sound.transform.localPosition = new Vector3(0f, 0f, 3f);
+		GameObject sound = Obj("RiverSound", g.transform, new Vector3(0f, 0f, 3f));
 		SphereCollider sphere = sound.AddComponent<SphereCollider>();
 		sphere.radius = 1f;
 		sphere.isTrigger = true;
@@ -309,11 +302,11 @@ public static partial class SceneBuilder
 				}
 			}
 		}
-		GameObject bridge = child(g, "Bridge", 4f, 2f);
+		GameObject bridge = Obj("Bridge", g.transform, new Vector3(4f, 0f, 2f));
 		TrackLocators locators = bridge.AddComponent<TrackLocators>();
-		locators.pathStart = child(g, "PathStart", 4f, 2f);
+		locators.pathStart = Obj("PathStart", g.transform, new Vector3(4f, 0f, 2f));
 		locators.pathPoints = new GameObject[0];
-		locators.pathEnd = child(g, "PathEnd", 4f, 8f);
+		locators.pathEnd = Obj("PathEnd", g.transform, new Vector3(4f, 0f, 8f));
 		return g;
 	}
 
@@ -337,19 +330,14 @@ public static partial class SceneBuilder
 	// ---------- piece helpers ----------
 
 	/// <summary>
-	/// A piece of the given length, walkable everywhere but its edge columns (a multiple of 2), built inactive so that its
-	/// components wake only in the copies GroundList places.
+	/// A piece of the given length (a multiple of 2), walkable everywhere but its edge columns,
+	/// built inactive so that its components wake only in the copies GroundList places.
 	/// </summary>
 	static Ground emptyPiece(string name, int length)
 	{
-		GameObject root = new GameObject(name);
-		root.SetActive(false);
+		GameObject root = prefabRoot(name, false);
 		Ground g = root.AddComponent<Ground>();
-
-		GameObject next = new GameObject("NextGroundLocator");
-		next.transform.SetParent(root.transform, false);
-		next.transform.localPosition = new Vector3(0f, 0f, length);
-		g.nextGroundLocator = next.transform;
+		g.nextGroundLocator = Obj("NextGroundLocator", root.transform, new Vector3(0f, 0f, length)).transform;
 
 		int rows = length / 2 + 2;
 		g.walkableCells = new Ground.WalkableCells[rows];
@@ -395,28 +383,18 @@ public static partial class SceneBuilder
 		return f;
 	}
 
-	static GameObject child(Ground g, string name, float x, float z)
+	// An object on the piece's centre line at local z with a trigger band across the whole width
+	// of the piece, so the train meets it wherever it runs.
+	static GameObject band(Ground g, string name, int z)
 	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(g.transform, false);
-		go.transform.localPosition = new Vector3(x, 0f, z);
+		GameObject go = Obj(name, g.transform, new Vector3(0f, 0f, z));
+		trigger(go, new Vector3(26f, 1f, 1f));
 		return go;
-	}
-
-	// A trigger band across the whole width of the piece at local z, so the train meets it
-	// wherever it runs.
-	static void band(GameObject go)
-	{
-		BoxCollider box = go.AddComponent<BoxCollider>();
-		box.center = new Vector3(0f, 0.5f, 0f);
-		box.size = new Vector3(26f, 1f, 1f);
-		box.isTrigger = true;
 	}
 
 	static void tutorialTrigger(Ground g, TutorialTrigger.TutorialNum num, int z)
 	{
-		GameObject go = child(g, "TutorialTrigger_" + num, 0f, z);
-		band(go);
+		GameObject go = band(g, "TutorialTrigger_" + num, z);
 		TutorialTrigger t = go.AddComponent<TutorialTrigger>();
 		t.tutorialNum = num;
 		t.highlightLocator = null;
@@ -427,7 +405,7 @@ public static partial class SceneBuilder
 		Transform[] spawns = new Transform[xs.Length];
 		for (int i = 0; i < xs.Length; i++)
 		{
-			spawns[i] = child(g, "PickupSpawn" + i, xs[i], zs[i]).transform;
+			spawns[i] = Obj("PickupSpawn" + i, g.transform, new Vector3(xs[i], 0f, zs[i])).transform;
 		}
 		g.pickupSpawnLocations = spawns;
 		g.minPickups = min;
@@ -436,41 +414,27 @@ public static partial class SceneBuilder
 
 	static void characterGroup(Ground g, int z, int count, bool alwaysSpawn)
 	{
-		GameObject go = child(g, "CharacterGroup", 0f, z);
-		band(go);
+		GameObject go = band(g, "CharacterGroup", z);
 		CharacterGroup group = go.AddComponent<CharacterGroup>();
 		group.shouldAlwaysSpawn = alwaysSpawn;
 		group.characterSpawnLocations = new Transform[count];
 		for (int i = 0; i < count; i++)
 		{
-			GameObject spawn = new GameObject("CharacterSpawn" + i);
-			spawn.transform.SetParent(go.transform, false);
-			spawn.transform.localPosition = new Vector3(3f + i, 0f, 0f);
-			group.characterSpawnLocations[i] = spawn.transform;
+			group.characterSpawnLocations[i] = Obj("CharacterSpawn" + i, go.transform, new Vector3(3f + i, 0f, 0f)).transform;
 		}
-		GameObject bubble = new GameObject("BubbleLocation");
-		bubble.transform.SetParent(go.transform, false);
-		bubble.transform.localPosition = new Vector3(3f, 2f, 0f);
-		group.bubbleLocation = bubble.transform;
+		group.bubbleLocation = Obj("BubbleLocation", go.transform, new Vector3(3f, 2f, 0f)).transform;
 		g.characterGroups = new CharacterGroup[] { group };
 	}
 
 	static void dropoff(Ground g, int z, int spaces)
 	{
-		GameObject go = child(g, "Station", 0f, z);
-		band(go);
+		GameObject go = band(g, "Station", z);
 		CharacterDropoff station = go.AddComponent<CharacterDropoff>();
 		station.characterSpawnLocations = new Transform[spaces];
 		for (int i = 0; i < spaces; i++)
 		{
-			GameObject space = new GameObject("StationSpace" + i);
-			space.transform.SetParent(go.transform, false);
-			space.transform.localPosition = new Vector3(-3f - i, 0f, 0f);
-			station.characterSpawnLocations[i] = space.transform;
+			station.characterSpawnLocations[i] = Obj("StationSpace" + i, go.transform, new Vector3(-3f - i, 0f, 0f)).transform;
 		}
-		GameObject bubble = new GameObject("BubbleLocation");
-		bubble.transform.SetParent(go.transform, false);
-		bubble.transform.localPosition = new Vector3(-3f, 2f, 0f);
-		station.bubbleLocation = bubble.transform;
+		station.bubbleLocation = Obj("BubbleLocation", go.transform, new Vector3(-3f, 2f, 0f)).transform;
 	}
 }

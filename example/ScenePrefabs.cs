@@ -55,14 +55,12 @@ public static partial class SceneBuilder
 		if (handCar)
 		{
 			HandCar seats = root.AddComponent<HandCar>();
-			seats.characterLocator1 = Obj("Seat1", root.transform).transform;
-			seats.characterLocator1.localPosition = new Vector3(-0.3f, 0.5f, 0f);
-			seats.characterLocator2 = Obj("Seat2", root.transform).transform;
-			seats.characterLocator2.localPosition = new Vector3(0.3f, 0.5f, 0f);
+			seats.characterLocator1 = Obj("Seat1", root.transform, new Vector3(-0.3f, 0.5f, 0f)).transform;
+			seats.characterLocator2 = Obj("Seat2", root.transform, new Vector3(0.3f, 0.5f, 0f)).transform;
 		}
 		else
 		{
-			Obj("Steam", root.transform).transform.localPosition = new Vector3(0f, 1.5f, 0.5f);
+			Obj("Steam", root.transform, new Vector3(0f, 1.5f, 0.5f));
 		}
 		return asset(root);
 	}
@@ -77,6 +75,7 @@ public static partial class SceneBuilder
 		return asset(root);
 	}
 
+	// A trigger box of the given size standing on the object's origin.
 	static BoxCollider trigger(GameObject go, Vector3 size)
 	{
 		BoxCollider box = go.AddComponent<BoxCollider>();
@@ -147,22 +146,19 @@ public static partial class SceneBuilder
 		// The buffer: layer Buffer, a trigger just ahead of its origin, an Animator while moving.
 		GameObject buffer = new GameObject("Buffer");
 		buffer.layer = LayerMask.NameToLayer("Buffer");
-		BoxCollider box = buffer.AddComponent<BoxCollider>();
-		box.center = new Vector3(0f, 0.5f, 0.5f);
-		box.size = new Vector3(1.5f, 1f, 1f);
-		box.isTrigger = true;
+		trigger(buffer, new Vector3(1.5f, 1f, 1f)).center = new Vector3(0f, 0.5f, 0.5f);
 		buffer.AddComponent<Animator>();
 		trackList.buffer = buffer;
 	}
 
-	static void setupTrain(Game game, Train train)
+	static void setupTrain(Train train)
 	{
 		train.pickupStopTimePerPassenger = 0.5f;
 		train.dropoffStopTimePerPassenger = 0.5f;
 	}
 
-	// The 3D score markers live under Game.ui_3d; the screenshot is written to the save folder.
-	static void setupGameUI3D(Game game, GameUI3D gameUI3D, ScreenShot screenShot)
+	// The 3D score markers live under Game.ui_3d.
+	static void setupGameUI3D(Game game, GameUI3D gameUI3D)
 	{
 		game.ui_3d = new GameObject("UI 3D");
 		GameObject marker = prefabRoot("ScoreMarker", false);

@@ -16,7 +16,6 @@ public static partial class SceneBuilder
 		canvas.AddComponent<Canvas>();
 		((RectTransform)canvas.transform).sizeDelta = new Vector2(720f, 1280f);
 		canvasTransform = canvas.transform;
-		scene.canvas = canvas;
 
 		game.gameUI_game = hud(game);
 		game.gameUI_risers = risers();
@@ -178,8 +177,7 @@ public static partial class SceneBuilder
 
 		GameObject sale = UI("saleButton", root);
 		c.saleButtonAnimator = sale.AddComponent<Animator>();
-		sale.AddComponent<Image>();
-		sale.AddComponent<Button>().image = sale.GetComponent<Image>();
+		addButton(sale);
 		c.saleButtonText = T("saleButtonText", sale.transform);
 		scene.offscreenWhenFalse.Add(c.saleButtonAnimator);
 
@@ -258,8 +256,7 @@ public static partial class SceneBuilder
 		GameUI_Language c = simpleScreen<GameUI_Language>("Language", "languageUI", "languageAnimator", "onDisappearAnimationCompleted");
 		GameObject button = prefabRoot("LanguageButton", true);
 		((RectTransform)button.transform).sizeDelta = new Vector2(400f, 80f);
-		button.AddComponent<Image>();
-		button.AddComponent<Button>().image = button.GetComponent<Image>();
+		addButton(button);
 		T("name", button.transform);
 		c.prefab_languageButton = asset(button);
 		return c;

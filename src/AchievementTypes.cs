@@ -5,7 +5,7 @@ public class AchievementTypes
 {
 	public enum e_achievement
 	{
-		TotalDifferentPassengersDroppedOff25,	// 25 different characters dropped off
-		TotalDifferentPassengersDroppedOff50	// 50 different characters dropped off
+		TotalDifferentPassengersDroppedOff25,
+		TotalDifferentPassengersDroppedOff50
 	}
 }

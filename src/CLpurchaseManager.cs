@@ -4,9 +4,7 @@ using SmartLocalization;
 
 /// <summary>
 /// The in-app purchases through Unity IAP: the coin doubler and tripler, disable ads and the coin
-/// packs. The store is initialised at Start with the products below. A purchase or a restore is in
-/// progress until the store answers; a product bought (or restored) is granted in the save data,
-/// which is saved, and recorded for analytics.
+/// packs. A product bought (or restored) is granted in the save data and recorded for analytics.
 /// </summary>
 public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 
@@ -209,14 +207,8 @@ public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 			CLsaveData.SaleDetails saleDetails;
 			bool sale = saveData.GetSaleTimeRemaining (out saleDetails) > 0;
 			saveData.AddMoney (iap.coins, false, sale);
-			if (sale)
-			{
-				coinsSale = iap.coins;
-			}
-			else
-			{
-				coinsFullPrice = iap.coins;
-			}
+			coinsSale = sale ? iap.coins : 0;
+			coinsFullPrice = sale ? 0 : iap.coins;
 			break;
 		}
 

@@ -113,7 +113,7 @@ public class CLsaveData
 	private List<int> unlockedIDs = new List<int>();
 	public int lastGroundUnlockID { get; private set; }
 	private int numGamesSinceLastGroundUnlocked;
-	public int totalPassengersDroppedOff { get; private set; }		// lifetime, what the long-term objectives count
+	private int totalPassengersDroppedOff;		// lifetime, what the long-term objectives count
 
 	// ---------- Trains ----------
 	private List<OwnedTrain> ownedTrains = new List<OwnedTrain>();
@@ -125,8 +125,8 @@ public class CLsaveData
 	public int totalDistanceTravelledForward { get; private set; }
 	public float totalGameTime { get; private set; }
 	public int totalTutorialCompletions { get; private set; }
-	private Dictionary<int, int> passengerTimesPickedUp = new Dictionary<int, int>();
-	private Dictionary<int, int> passengerTimesDroppedOff = new Dictionary<int, int>();
+	private Dictionary<int, int> passengerTimesPickedUp;
+	private Dictionary<int, int> passengerTimesDroppedOff;
 
 	// ---------- Tips, sales, free gift, rating ----------
 	private Dictionary<int, long> tipsSeenTime = new Dictionary<int, long>();
@@ -150,10 +150,6 @@ public class CLsaveData
 	public bool perfSettingsHalfRes { get; private set; }
 	public int perfSettingsQualityLevel { get; private set; }
 	public bool perfSettingsAntialiasing { get; private set; }
-
-	private CLsaveData()
-	{
-	}
 
 	// ---------- Money ----------
 
@@ -275,9 +271,8 @@ public class CLsaveData
 	}
 
 	/// <summary>
-	/// Called after RecordEndResult (which has added this game's drop-offs to the lifetime total):
-	/// unlocks the first objective, in array order, that is still locked and whose passengersRequired
-	/// the lifetime total reaches. At most one per game; true and its ID if one was unlocked.
+	/// After RecordEndResult: unlocks the first still-locked objective (in array order) whose
+	/// passengersRequired the lifetime drop-offs reach; at most one per game.
 	/// </summary>
 	public bool ProcessUnlocks(int passengersDroppedOffThisGame, out int unlockID)
 	{
@@ -343,10 +338,7 @@ public class CLsaveData
 
 	public void AddCarriage(OwnedTrain ownedTrain)
 	{
-		if (ownedTrain.CanAddCarriage())
-		{
-			ownedTrain.numCarriages++;
-		}
+		ownedTrain.numCarriages++;
 	}
 
 	public void Refuel(OwnedTrain ownedTrain)
@@ -395,19 +387,15 @@ public class CLsaveData
 
 	public void IncrementPassengerTimesDroppedOff(int characterID)
 	{
-		passengerTimesDroppedOff[characterID] = GetPassengerTimesDroppedOff(characterID) + 1;
+		int times;
+		passengerTimesDroppedOff.TryGetValue(characterID, out times);
+		passengerTimesDroppedOff[characterID] = times + 1;
 	}
 
 	public int GetPassengerTimesPickedUp(int characterID)
 	{
 		int times;
 		return passengerTimesPickedUp.TryGetValue(characterID, out times) ? times : 0;
-	}
-
-	public int GetPassengerTimesDroppedOff(int characterID)
-	{
-		int times;
-		return passengerTimesDroppedOff.TryGetValue(characterID, out times) ? times : 0;
 	}
 
 	/// <summary>
@@ -483,10 +471,6 @@ public class CLsaveData
 	public int GetSaleTimeRemaining(out SaleDetails saleDetails)
 	{
 		saleDetails = sale;
-		if (sale.startTime <= 0)
-		{
-			return 0;
-		}
 		return (int)Math.Max(0L, sale.startTime + sale.duration - now());
 	}
 
@@ -510,10 +494,6 @@ public class CLsaveData
 	/// </summary>
 	public int GetFreeGiftTimeLeft()
 	{
-		if (lastFreeGiftTime <= 0)
-		{
-			return 0;
-		}
 		return (int)Math.Max(0L, lastFreeGiftTime + freeGiftInterval - now());
 	}
 
@@ -599,7 +579,6 @@ public class CLsaveData
 		temporaryCoinMultiplierMultiple = PlayerPrefs.GetInt("temporaryCoinMultiplierMultiple", 1);
 		temporaryCoinMultiplierEndTime = getLong("temporaryCoinMultiplierEndTime");
 
-		unlockedIDs.Clear();
 		foreach (string s in PlayerPrefs.GetString("unlocks", "").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
 		{
 			unlockedIDs.Add(int.Parse(s, CultureInfo.InvariantCulture));
@@ -618,7 +597,6 @@ public class CLsaveData
 		passengerTimesPickedUp = parseIntMap(PlayerPrefs.GetString("passengerTimesPickedUp", ""));
 		passengerTimesDroppedOff = parseIntMap(PlayerPrefs.GetString("passengerTimesDroppedOff", ""));
 
-		tipsSeenTime.Clear();
 		foreach (KeyValuePair<int, string> entry in parseMap(PlayerPrefs.GetString("tipsSeenTime", "")))
 		{
 			tipsSeenTime[entry.Key] = long.Parse(entry.Value, CultureInfo.InvariantCulture);
@@ -653,8 +631,6 @@ public class CLsaveData
 	{
 		TrainTypes.TrainType[] trainTypes = GameManager.GetInstance().trainTypes.trainTypes;
 
-		ownedTrains.Clear();
-		currentTrain = null;
 		foreach (string entry in PlayerPrefs.GetString("trains", "").Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
 		{
 			string[] parts = entry.Split(',');

@@ -26,7 +26,6 @@ public class CLtextRiser : MonoBehaviour
 		fromY = _fromY;
 		toY = _toY;
 		duration = _duration;
-		age = 0f;
 
 		// As Game places the tutorial highlight: viewport position times the size of the canvas
 		// above (found even while the container is hidden).

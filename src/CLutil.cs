@@ -7,14 +7,10 @@ public static class CLutil
 {
 	/// <summary>
 	/// Maps value from [inMin, inMax] to [outMin, outMax], clamped to the output range. Either range
-	/// may run backwards (e.g. outMin 3, outMax 0). An empty input range gives outMin.
+	/// may run backwards (e.g. outMin 3, outMax 0).
 	/// </summary>
 	public static float MapRange_clamp(float value, float inMin, float inMax, float outMin, float outMax)
 	{
-		if (inMax == inMin)
-		{
-			return outMin;
-		}
 		float t = (value - inMin) / (inMax - inMin);
 		if (t < 0f)
 		{
@@ -48,10 +44,6 @@ public static class CLutil
 	/// </summary>
 	public static string Format_HHMMSS(int seconds)
 	{
-		if (seconds < 0)
-		{
-			seconds = 0;
-		}
 		int hours = seconds / 3600;
 		int minutes = (seconds / 60) % 60;
 		int secs = seconds % 60;

@@ -24,8 +24,6 @@ public class GameUI_Album : MonoBehaviour
 
 	// ------------------- member variables -------------------
 
-	GameObject[] albumEntries = null;
-
 	bool dragging = false;
 	Vector2 lastTouchPos;
 	float scrollVelocity = 0f;
@@ -50,29 +48,16 @@ public class GameUI_Album : MonoBehaviour
 	}
 
 	public void Hide() {
-		clear ();
+		for (int i = albumContent.childCount - 1; i >= 0; i--) {
+			Destroy (albumContent.GetChild (i).gameObject);
+		}
 
 		albumUI.SetActive (false);
 	}
 
-	void clear() {
-		if (albumEntries == null)
-			return;
-
-		for (int i = 0; i < albumEntries.Length; ++i) {
-			if (albumEntries [i] != null) {
-				Destroy (albumEntries [i]);
-			}
-		}
-		albumEntries = null;
-	}
-
 	void populate() {
-		clear ();
-
 		CharacterTypes.CharacterType[] characterTypes = GameManager.GetInstance ().characterTypes.characterTypes;
 
-		albumEntries = new GameObject[characterTypes.Length];
 		float top = 0;
 		for (int i = 0; i < characterTypes.Length; ++i) {
 			GameObject entry = Instantiate (prefab_albumEntry);
@@ -89,8 +74,6 @@ public class GameUI_Album : MonoBehaviour
 			} else {
 				entryText.text = LanguageManager.Instance.GetTextValue ("Album.NotMetText");
 			}
-
-			albumEntries [i] = entry;
 		}
 
 		top -= 10;

@@ -61,6 +61,23 @@ public class GameUI_CoinStore : MonoBehaviour
 		coinStoreAnimator.SetBool ("onscreen", true);
 	}
 
+	/// <summary>
+	/// Takes the coins, recording the spend first (as GroundTypePanel does), or opens the store for
+	/// the missing coins and returns false.
+	/// </summary>
+	public bool TrySpend(int cost, string purchaseType, string itemPurchased) {
+		CLsaveData saveData = CLsaveData.GetInstance ();
+
+		if (saveData.money < cost) {
+			Show (cost);
+			return false;
+		}
+
+		GameManager.GetInstance ().GetComponent<CLanalytics> ().RecordSpend (cost, purchaseType, itemPurchased, saveData.totalMoneyRemoved + cost);
+		saveData.RemoveMoney (cost);
+		return true;
+	}
+
 	private void onDisappearAnimationCompleted() {
 		coinStoreUI.SetActive (false);
 	}
@@ -85,7 +102,7 @@ public class GameUI_CoinStore : MonoBehaviour
 	}
 
 	public void OnCoinPackButtonPressed(int index) {
-		if (coinStoreAnimator.GetBool ("onscreen") && !purchasing && coinPackIAPs [index] != null) {
+		if (coinStoreAnimator.GetBool ("onscreen") && !purchasing) {
 			Game.GetInstance ().PlayDefaultButtonSound ();
 
 			Debug.Log ("Start Purchase: " + coinPackIAPs [index].product.GetLocalizedTitle ());

@@ -3,10 +3,8 @@ using UnityEngine;
 using SmartLocalization;
 
 /// <summary>
-/// Opens dialogs: each is an instance of the CLdialog prefab under the dialog parent. Callers pass
-/// CLdialog.ButtonAction callbacks (or null); they are wrapped into the CLdialog's
-/// ButtonActionWithSender, which also forgets the dialog. A CLdialog destroys itself after any
-/// button press.
+/// Opens dialogs, each an instance of the CLdialog prefab under dialogParent; a CLdialog destroys
+/// itself after any button press.
 /// </summary>
 public class GameUI_DialogManager : MonoBehaviour
 {

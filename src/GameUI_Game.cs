@@ -60,12 +60,14 @@ public class GameUI_Game : MonoBehaviour
 	}
 
 	public void ShowBestDistance() {
-		// The saved best is only updated when a game's result is recorded, so this game's score
-		// counts too.
-		int best = Mathf.Max (CLsaveData.GetInstance ().bestScore, Game.GetInstance ().distanceTravelledThisGame);
-		bestDistanceText.text = string.Format (LanguageManager.Instance.GetTextValue ("Game.BestDistanceTextFormat"), CLutil.FormatInteger (best));
+		bestDistanceText.text = string.Format (LanguageManager.Instance.GetTextValue ("Game.BestDistanceTextFormat"), CLutil.FormatInteger (GetBestDistance ()));
 
 		bestDistanceUI.SetActive (true);
+	}
+
+	// The saved best is only updated when a game's result is recorded, so this game's score counts too.
+	public int GetBestDistance() {
+		return Mathf.Max (CLsaveData.GetInstance ().bestScore, Game.GetInstance ().distanceTravelledThisGame);
 	}
 
 	public void HideBestDistance() {
@@ -135,10 +137,7 @@ public class GameUI_Game : MonoBehaviour
 
 	// Also the back button while Playing, Paused or AboutToContinue.
 	public void OnPauseButtonPressed() {
-		Game.e_gameState state = Game.GetInstance ().gameState;
-		if (state == Game.e_gameState.Playing || state == Game.e_gameState.Paused || state == Game.e_gameState.AboutToContinue) {
-			Game.GetInstance ().HandlePauseButton ();
-		}
+		Game.GetInstance ().HandlePauseButton ();
 	}
 
 	// ---------- Go ----------

@@ -15,9 +15,8 @@ public class GameUI_GameOverContinue : MonoBehaviour
 
 	public Animator gameOverContinueAnimator;		// on this component's object; bool "onscreen"; false must end in the event onDisappearAnimationCompleted
 
-	public Text continueCoinsButtonText;			// on the coins button (onClick OnContinueCoinsButtonPressed): the cost
-	public Text continueAdButtonText;				// on the ad button (onClick OnContinueAdButtonPressed): watch an ad, or free when ads are disabled
-	// (the decline button's onClick is OnNoThanksButtonPressed)
+	public Text continueCoinsButtonText;			// the cost
+	public Text continueAdButtonText;				// watch an ad, or free when ads are disabled
 
 	// ---------- Start ----------
 
@@ -63,20 +62,10 @@ public class GameUI_GameOverContinue : MonoBehaviour
 		if (gameOverContinueAnimator.GetBool ("onscreen")) {
 			Game.GetInstance ().PlayDefaultButtonSound ();
 
-			CLsaveData saveData = CLsaveData.GetInstance ();
-			int cost = Game.GetInstance ().GetContinueCost ();
-
-			if (saveData.money >= cost) {
-				CLanalytics analytics = GameManager.GetInstance ().GetComponent<CLanalytics> ();
-				// As GroundTypePanel: the spend is recorded before the money is removed.
-				analytics.RecordSpend (cost, "Continue", "Continue " + Game.GetInstance ().GetContinueNum (), saveData.totalMoneyRemoved + cost);
-				saveData.RemoveMoney (cost);
-				saveData.Save ();
+			if (Game.GetInstance ().gameUI_coinStore.TrySpend (Game.GetInstance ().GetContinueCost (), "Continue", "Continue " + Game.GetInstance ().GetContinueNum ())) {
+				CLsaveData.GetInstance ().Save ();
 
 				doContinue (CLanalytics.ContinueOutcome.Coins);
-			} else {
-				// The coin store names the coins still missing.
-				Game.GetInstance ().gameUI_coinStore.Show (cost);
 			}
 		}
 	}

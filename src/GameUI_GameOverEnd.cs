@@ -38,11 +38,9 @@ public class GameUI_GameOverEnd : MonoBehaviour
 
 	public void Show() {
 		Game game = Game.GetInstance ();
-		// This game's score counts for the best even before Game records the result.
-		int best = Mathf.Max (CLsaveData.GetInstance ().bestScore, game.distanceTravelledThisGame);
 
 		scoreText.text = string.Format (LanguageManager.Instance.GetTextValue ("GameOverEnd.ScoreTextFormat"), CLutil.FormatInteger (game.distanceTravelledThisGame));
-		bestText.text = string.Format (LanguageManager.Instance.GetTextValue ("GameOverEnd.BestTextFormat"), CLutil.FormatInteger (best));
+		bestText.text = string.Format (LanguageManager.Instance.GetTextValue ("GameOverEnd.BestTextFormat"), CLutil.FormatInteger (game.gameUI_game.GetBestDistance ()));
 		coinsText.text = string.Format (LanguageManager.Instance.GetTextValue ("GameOverEnd.CoinsTextFormat"), CLutil.FormatInteger (game.moneyCollectedThisGame));
 		passengersText.text = string.Format (LanguageManager.Instance.GetTextValue ("GameOverEnd.PassengersTextFormat"), CLutil.FormatInteger (game.passengersDroppedOffThisGame));
 

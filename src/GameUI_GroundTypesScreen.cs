@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// Lists the tutorial and every enabled ground type as GroundTypePanels. Choosing one queues it
@@ -18,8 +17,6 @@ public class GameUI_GroundTypesScreen : MonoBehaviour
 	[Header("Prefabs")]
 	public GameObject prefab_groundTypePanel;		// has a GroundTypePanel and a RectTransform whose sizeDelta.y is its height
 
-	GameObject[] groundTypePanels = null;
-
 	// ---------- Start ----------
 
 	public void _Start() {
@@ -36,43 +33,22 @@ public class GameUI_GroundTypesScreen : MonoBehaviour
 	}
 
 	public void Hide() {
-		clear ();
+		for (int i = groundTypesScreenContent.childCount - 1; i >= 0; i--) {
+			Destroy (groundTypesScreenContent.GetChild (i).gameObject);
+		}
 
 		groundTypesScreenUI.SetActive (false);
 	}
 
-	void clear() {
-		if (groundTypePanels == null)
-			return;
-
-		for (int i = 0; i < groundTypePanels.Length; ++i) {
-			if (groundTypePanels [i] != null) {
-				Destroy (groundTypePanels [i]);
-				groundTypePanels [i] = null;
-			}
-		}
-		groundTypePanels = null;
-	}
-
 	void populate() {
-		clear ();
-
 		GroundData.GroundType[] groundTypes = Game.GetInstance ().groundData.groundTypes;
 
-		int numEnabled = 0;
-		for (int i = 0; i < groundTypes.Length; ++i) {
-			if (groundTypes [i].enabled)
-				++numEnabled;
-		}
-
 		// The tutorial entry comes first; it plays on ground type 0, as the first game does.
-		groundTypePanels = new GameObject[numEnabled + 1];
 		float top = 0;
-		int n = 0;
-		groundTypePanels [n++] = addPanel (0, groundTypes [0], true, ref top);
+		addPanel (0, groundTypes [0], true, ref top);
 		for (int i = 0; i < groundTypes.Length; ++i) {
 			if (groundTypes [i].enabled) {
-				groundTypePanels [n++] = addPanel (i, groundTypes [i], false, ref top);
+				addPanel (i, groundTypes [i], false, ref top);
 			}
 		}
 
@@ -82,7 +58,7 @@ public class GameUI_GroundTypesScreen : MonoBehaviour
 		groundTypesScreenContent.anchoredPosition = new Vector2 (groundTypesScreenContent.anchoredPosition.x, 0);
 	}
 
-	GameObject addPanel(int groundTypeNum, GroundData.GroundType groundType, bool tutorial, ref float top) {
+	void addPanel(int groundTypeNum, GroundData.GroundType groundType, bool tutorial, ref float top) {
 		GameObject panel = Instantiate (prefab_groundTypePanel);
 		panel.transform.SetParent (groundTypesScreenContent, false);
 
@@ -91,8 +67,6 @@ public class GameUI_GroundTypesScreen : MonoBehaviour
 		top += panelTransform.sizeDelta.y + 10;
 
 		panel.GetComponent<GroundTypePanel> ().initialise (groundTypeNum, groundType, tutorial);
-
-		return panel;
 	}
 
 	/// <summary>

@@ -20,10 +20,6 @@ public class GameUI_Language : MonoBehaviour
 	[Header("Prefabs")]
 	public GameObject prefab_languageButton;		// root has a RectTransform (sizeDelta.y = height) and a Button; a child Text shows the language's name
 
-	// ------------------- member variables -------------------
-
-	GameObject[] languageButtons = null;
-
 	// ---------- Start ----------
 
 	public void _Start() {
@@ -41,29 +37,16 @@ public class GameUI_Language : MonoBehaviour
 	}
 
 	public void Hide() {
-		clear ();
+		for (int i = languageButtonsContent.childCount - 1; i >= 0; i--) {
+			Destroy (languageButtonsContent.GetChild (i).gameObject);
+		}
 
 		languageUI.SetActive (false);
 	}
 
-	void clear() {
-		if (languageButtons == null)
-			return;
-
-		for (int i = 0; i < languageButtons.Length; ++i) {
-			if (languageButtons [i] != null) {
-				Destroy (languageButtons [i]);
-			}
-		}
-		languageButtons = null;
-	}
-
 	void populate() {
-		clear ();
-
 		List<SmartCultureInfo> languages = LanguageManager.Instance.GetSupportedLanguages ();
 
-		languageButtons = new GameObject[languages.Count];
 		float top = 0;
 		for (int i = 0; i < languages.Count; ++i) {
 			GameObject button = Instantiate (prefab_languageButton);
@@ -78,8 +61,6 @@ public class GameUI_Language : MonoBehaviour
 
 			string languageCode = languages [i].languageCode;
 			button.GetComponent<Button> ().onClick.AddListener (() => OnLanguageButtonPressed (languageCode));
-
-			languageButtons [i] = button;
 		}
 
 		top -= 10;

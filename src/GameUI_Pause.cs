@@ -36,10 +36,8 @@ public class GameUI_Pause : MonoBehaviour
 		versionText.text = text;
 	}
 
+	// Game plays the button sound and moves Paused -> AboutToContinue.
 	public void OnResumeButtonPressed() {
-		// Game plays the button sound and moves Paused -> AboutToContinue.
-		if (Game.GetInstance ().gameState == Game.e_gameState.Paused) {
-			Game.GetInstance ().HandlePauseButton ();
-		}
+		Game.GetInstance ().HandlePauseButton ();
 	}
 }

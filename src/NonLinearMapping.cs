@@ -12,10 +12,6 @@ public class NonLinearMapping
 
 	public float ValueForInput(float input)
 	{
-		if(input <= points[0].x)
-		{
-			return points[0].y;
-		}
 		for(int i = 1; i < points.Length; i++)
 		{
 			if(input < points[i].x)

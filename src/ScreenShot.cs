@@ -7,8 +7,6 @@ using System.IO;
 /// </summary>
 public class ScreenShot : MonoBehaviour
 {
-	public const string fileName = "screenshot.png";
-
 	public void DoScreenShot()
 	{
 		int width = Screen.width;
@@ -25,7 +23,7 @@ public class ScreenShot : MonoBehaviour
 		RenderTexture.active = null;
 		Object.Destroy(rt);
 
-		string path = Path.Combine(Application.persistentDataPath, fileName);
+		string path = Path.Combine(Application.persistentDataPath, "screenshot.png");
 		File.WriteAllBytes(path, tex.EncodeToPNG());
 		Object.Destroy(tex);
 		Debug.Log("Screenshot saved to " + path);

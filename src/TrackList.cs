@@ -16,7 +16,7 @@ public class TrackList : MonoBehaviour
 	// (its forward is the track direction), and an Animator that plays while the buffer moves.
 	public GameObject buffer;
 
-	public const float segmentLength = 2f;
+	const float segmentLength = 2f;
 
 	class TrackSegment
 	{
@@ -47,9 +47,6 @@ public class TrackList : MonoBehaviour
 		}
 		segments.Clear();
 		firstSegmentNum = 0;
-		trackEndPos = startPos;
-		trackEndDir = 0;
-		bufferDistance = 0f;
 	}
 
 	/// <summary>
@@ -134,7 +131,14 @@ public class TrackList : MonoBehaviour
 
 	public void RemoveLastTrackInstance()
 	{
-		removeLastSegment();
+		TrackSegment segment = segments[segments.Count - 1];
+		if(segment.instance != null)
+		{
+			Object.Destroy(segment.instance);
+		}
+		segments.RemoveAt(segments.Count - 1);
+		trackEndPos = segment.startPos;
+		trackEndDir = segment.startDir;
 	}
 
 	/// <summary>
@@ -245,7 +249,7 @@ public class TrackList : MonoBehaviour
 					break;
 				}
 			}
-			removeLastSegment();
+			RemoveLastTrackInstance();
 		}
 	}
 
@@ -361,18 +365,6 @@ public class TrackList : MonoBehaviour
 
 		trackEndPos = segmentEndPos(trackEndPos, startDir, endDir);
 		trackEndDir = endDir;
-	}
-
-	void removeLastSegment()
-	{
-		TrackSegment segment = segments[segments.Count - 1];
-		if(segment.instance != null)
-		{
-			Object.Destroy(segment.instance);
-		}
-		segments.RemoveAt(segments.Count - 1);
-		trackEndPos = segment.startPos;
-		trackEndDir = segment.startDir;
 	}
 
 	int endDirForPrefab(GameObject prefab)

@@ -81,8 +81,20 @@ public class Train : MonoBehaviour
 	GameObject bubble;
 	float bubbleAge;
 
+	void Awake()
+	{
+		lookahead = new GameObject("TrainLookahead");
+		lookahead.layer = LayerMask.NameToLayer("TrainLookahead");
+		lookahead.transform.SetParent(transform, true);
+		BoxCollider box = lookahead.AddComponent<BoxCollider>();
+		box.isTrigger = true;
+		box.center = new Vector3(0f, 0.5f, 0f);
+		box.size = new Vector3(0.5f, 1f, 0.5f);
+		lookahead.AddComponent<TrainCarriage>();
+	}
+
 	/// <summary>
-	/// Builds the engine and carriages of this train (and the lookahead, once). No passengers.
+	/// Builds the engine and carriages of this train. No passengers.
 	/// </summary>
 	public void SetCurrentTrain(CLsaveData.OwnedTrain _ownedTrain)
 	{
@@ -114,18 +126,6 @@ public class Train : MonoBehaviour
 			}
 		}
 
-		if(lookahead == null)
-		{
-			lookahead = new GameObject("TrainLookahead");
-			lookahead.layer = LayerMask.NameToLayer("TrainLookahead");
-			lookahead.transform.SetParent(transform, true);
-			BoxCollider box = lookahead.AddComponent<BoxCollider>();
-			box.isTrigger = true;
-			box.center = new Vector3(0f, 0.5f, 0f);
-			box.size = new Vector3(0.5f, 1f, 0.5f);
-			lookahead.AddComponent<TrainCarriage>();
-		}
-
 		characterIDs.Clear();
 		foreach(GameObject character in handCarCharacters)
 		{
@@ -149,7 +149,7 @@ public class Train : MonoBehaviour
 		lookaheadPos = frontDistance;
 		numLookaheadCollisions = 0;
 		SetBubbleType(e_bubbleType.None);
-		trainEngine.loopingAudioSource.Stop();
+		StopTrainSound();
 		positionObjects();
 	}
 
@@ -203,7 +203,7 @@ public class Train : MonoBehaviour
 				break;
 
 			case e_trainState.StartingToReverse:
-				speed = -reverseSpeed * Mathf.Clamp(trainStateAge / reverseRampTime, 0f, 1f);
+				speed = CLutil.MapRange_clamp(trainStateAge, 0f, reverseRampTime, 0f, -reverseSpeed);
 				if(trainStateAge >= reverseRampTime)
 				{
 					SetTrainState(e_trainState.Reversing, 0f);
@@ -215,10 +215,9 @@ public class Train : MonoBehaviour
 				break;
 
 			case e_trainState.StoppingReversing:
-				speed = -reverseSpeed * (1f - Mathf.Clamp(trainStateAge / reverseRampTime, 0f, 1f));
+				speed = CLutil.MapRange_clamp(trainStateAge, 0f, reverseRampTime, -reverseSpeed, 0f);
 				if(trainStateAge >= reverseRampTime)
 				{
-					speed = 0f;
 					SetTrainState(e_trainState.Normal, 0f);
 				}
 				break;
@@ -439,7 +438,7 @@ public class Train : MonoBehaviour
 		}
 
 		Game game = Game.GetInstance();
-		GameObject prefab = null;
+		GameObject prefab;
 		switch(type)
 		{
 			case e_bubbleType.None: prefab = null; break;

@@ -35,7 +35,7 @@ public class TrainPanel : MonoBehaviour
 
 	// ------------------- member variables -------------------
 
-	public TrainTypes.TrainType trainType { get; private set; }
+	TrainTypes.TrainType trainType;
 	public CLsaveData.OwnedTrain ownedTrain { get; private set; }
 
 	public void Populate(TrainTypes.TrainType _trainType, CLsaveData.OwnedTrain _ownedTrain) {
@@ -56,10 +56,12 @@ public class TrainPanel : MonoBehaviour
 		buyButton.SetActive (!owned);
 		selectButton.SetActive (owned && ownedTrain != CLsaveData.GetInstance ().currentTrain);
 		addCarriageButton.SetActive (owned && ownedTrain.CanAddCarriage ());
-		refuelButton.SetActive (owned && ownedTrain.GetFuelPercentage () < 100);
-		refuelAdButton.SetActive (owned && ownedTrain.GetFuelPercentage () < 100);
-		repairButton.SetActive (owned && ownedTrain.GetRepairPercentage () < 100);
-		repairAdButton.SetActive (owned && ownedTrain.GetRepairPercentage () < 100);
+		bool canRefuel = owned && ownedTrain.GetFuelPercentage () < 100;
+		refuelButton.SetActive (canRefuel);
+		refuelAdButton.SetActive (canRefuel);
+		bool canRepair = owned && ownedTrain.GetRepairPercentage () < 100;
+		repairButton.SetActive (canRepair);
+		repairAdButton.SetActive (canRepair);
 
 		buyButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.BuyButtonTextFormat"), CLutil.FormatCost (trainType.trainCost));
 		addCarriageButtonText.text = string.Format (LanguageManager.Instance.GetTextValue ("TrainPanel.AddCarriageButtonTextFormat"), CLutil.FormatCost (trainType.extraCarriageCost));
@@ -87,27 +89,10 @@ public class TrainPanel : MonoBehaviour
 		rt.sizeDelta = new Vector2 (rt.sizeDelta.x, height);
 	}
 
-	/// <summary>
-	/// Takes the coins (recording the spend first, as GroundTypePanel does), or opens the coin
-	/// store and returns false when there are too few.
-	/// </summary>
-	bool trySpend(int cost, string purchaseType, string itemPurchased) {
-		CLsaveData saveData = CLsaveData.GetInstance ();
-
-		if (saveData.money < cost) {
-			Game.GetInstance ().gameUI_coinStore.Show (cost);
-			return false;
-		}
-
-		GameManager.GetInstance ().GetComponent<CLanalytics> ().RecordSpend (cost, purchaseType, itemPurchased, saveData.totalMoneyRemoved + cost);
-		saveData.RemoveMoney (cost);
-		return true;
-	}
-
 	public void OnBuyButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain == null && trySpend (trainType.trainCost, "Buy Train", "Buy " + trainType.editorLabel)) {
+		if (ownedTrain == null && Game.GetInstance ().gameUI_coinStore.TrySpend (trainType.trainCost, "Buy Train", "Buy " + trainType.editorLabel)) {
 			ownedTrain = CLsaveData.GetInstance ().BuyTrain (trainType);
 			CLsaveData.GetInstance ().Save ();
 
@@ -118,19 +103,17 @@ public class TrainPanel : MonoBehaviour
 	public void OnSelectButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null) {
-			CLsaveData.GetInstance ().SetCurrentTrain (ownedTrain);
-			CLsaveData.GetInstance ().Save ();
+		CLsaveData.GetInstance ().SetCurrentTrain (ownedTrain);
+		CLsaveData.GetInstance ().Save ();
 
-			// The train screen rebuilds the train (Game.RecreateTrain) as it closes.
-			Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidSelect (this);
-		}
+		// The train screen rebuilds the train (Game.RecreateTrain) as it closes.
+		Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidSelect (this);
 	}
 
 	public void OnAddCarriageButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null && ownedTrain.CanAddCarriage () && trySpend (trainType.extraCarriageCost, "Buy Carriage", "Carriage for " + trainType.editorLabel)) {
+		if (ownedTrain.CanAddCarriage () && Game.GetInstance ().gameUI_coinStore.TrySpend (trainType.extraCarriageCost, "Buy Carriage", "Carriage for " + trainType.editorLabel)) {
 			CLsaveData.GetInstance ().AddCarriage (ownedTrain);
 			CLsaveData.GetInstance ().Save ();
 
@@ -141,7 +124,7 @@ public class TrainPanel : MonoBehaviour
 	public void OnRefuelButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null && trySpend (trainType.refuelCost, "Refuel", "Refuel " + trainType.editorLabel)) {
+		if (Game.GetInstance ().gameUI_coinStore.TrySpend (trainType.refuelCost, "Refuel", "Refuel " + trainType.editorLabel)) {
 			refuel ();
 		}
 	}
@@ -149,15 +132,13 @@ public class TrainPanel : MonoBehaviour
 	public void OnRefuelAdButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null) {
-			showAd (CLadManager.e_adLocation.Refuel, CLanalytics.AdViewReason.Refuel, refuel);
-		}
+		showAd (CLadManager.e_adLocation.Refuel, CLanalytics.AdViewReason.Refuel, refuel);
 	}
 
 	public void OnRepairButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null && trySpend (trainType.repairCost, "Repair", "Repair " + trainType.editorLabel)) {
+		if (Game.GetInstance ().gameUI_coinStore.TrySpend (trainType.repairCost, "Repair", "Repair " + trainType.editorLabel)) {
 			repair ();
 		}
 	}
@@ -165,9 +146,7 @@ public class TrainPanel : MonoBehaviour
 	public void OnRepairAdButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		if (ownedTrain != null) {
-			showAd (CLadManager.e_adLocation.Repair, CLanalytics.AdViewReason.Repair, repair);
-		}
+		showAd (CLadManager.e_adLocation.Repair, CLanalytics.AdViewReason.Repair, repair);
 	}
 
 	void showAd(CLadManager.e_adLocation location, CLanalytics.AdViewReason reason, CLadManager.AdResultAction onWatched) {
@@ -181,13 +160,13 @@ public class TrainPanel : MonoBehaviour
 		}
 	}
 
+	// Saved after OnTrainPanelDidRefuel, which marks the fuel tip as seen.
 	void refuel() {
 		CLsaveData.GetInstance ().Refuel (ownedTrain);
+		Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidRefuel (this);
 		CLsaveData.GetInstance ().Save ();
 
 		Populate (trainType, ownedTrain);
-
-		Game.GetInstance ().gameUI_trainScreen.OnTrainPanelDidRefuel (this);
 	}
 
 	void repair() {

@@ -9,21 +9,10 @@ namespace SmartLocalization
 	{
 		public string localizedKey;
 
-		private LanguageManager languageManager;
-
 		void Start()
 		{
-			languageManager = LanguageManager.Instance;
-			languageManager.OnChangeLanguage += OnChangeLanguage;
-			OnChangeLanguage(languageManager);
-		}
-
-		void OnDestroy()
-		{
-			if (languageManager != null)
-			{
-				languageManager.OnChangeLanguage -= OnChangeLanguage;
-			}
+			LanguageManager.Instance.OnChangeLanguage += OnChangeLanguage;
+			OnChangeLanguage(LanguageManager.Instance);
 		}
 
 		void OnChangeLanguage(LanguageManager thisLanguageManager)

@@ -10,7 +10,6 @@ namespace UnityEngine.iOS
 	[Flags]
 	public enum NotificationType
 	{
-		None = 0,
 		Badge = 1,
 		Sound = 2,
 		Alert = 4

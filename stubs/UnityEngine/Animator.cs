@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Animator: parameters only, plus host-given animation events (no clips play).
+// Stand-in for Unity's UnityEngine.Animator: bool and int parameters only, plus host-given animation events (no clips play).
 using System;
 using System.Collections.Generic;
 
@@ -25,10 +25,7 @@ namespace UnityEngine
         [SerializeField] internal List<Parameter> m_Parameters = new List<Parameter>();
         [SerializeField] internal List<AnimationEventRule> m_Events = new List<AnimationEventRule>();
 
-        public float speed = 1f;
-        public bool applyRootMotion;
-
-        /// <summary>Host only: when the parameter is set to value (bool, int or float; true for a trigger),
+        /// <summary>Host only: when the parameter is set to value (bool or int),
         /// after delaySeconds of unscaled time the animator's GameObject gets SendMessage(message).</summary>
         public void AddEvent(string parameter, object value, float delaySeconds, string message)
             => m_Events.Add(new AnimationEventRule { parameter = parameter, value = ToFloat(value), delay = delaySeconds, message = message });
@@ -41,23 +38,18 @@ namespace UnityEngine
             return p == null ? 0f : p.value;
         }
 
-        void Set(string name, float value, bool fireEvents = true)
+        void Set(string name, float value)
         {
             Parameter p = m_Parameters.Find(x => x.name == name);
             if (p == null) m_Parameters.Add(p = new Parameter { name = name });
             p.value = value;
-            if (fireEvents)
-                foreach (AnimationEventRule e in m_Events)
-                    if (e.parameter == name && e.value == value) EngineHost.ScheduleAnimationEvent(this, e.delay, e.message);
+            foreach (AnimationEventRule e in m_Events)
+                if (e.parameter == name && e.value == value) EngineHost.ScheduleAnimationEvent(this, e.delay, e.message);
         }
 
         public bool GetBool(string name) => Get(name) != 0f;
         public void SetBool(string name, bool value) => Set(name, value ? 1f : 0f);
         public int GetInteger(string name) => (int)Get(name);
         public void SetInteger(string name, int value) => Set(name, value);
-        public float GetFloat(string name) => Get(name);
-        public void SetFloat(string name, float value) => Set(name, value);
-        public void SetTrigger(string name) => Set(name, 1f);
-        public void ResetTrigger(string name) => Set(name, 0f, false);
     }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         readonly int m_StartFrame = Time.frameCount;
 
         public bool isDone => Time.frameCount > m_StartFrame;
-        public float progress => isDone ? 1f : 0f;
     }
 
     public sealed class AssetBundleRequest : AsyncOperation
@@ -22,7 +21,6 @@ namespace UnityEngine
         internal Object[] m_Assets;
 
         public Object[] allAssets => m_Assets;
-        public Object asset => m_Assets.Length > 0 ? m_Assets[0] : null;
     }
 
     public sealed class ResourceRequest : AsyncOperation
@@ -52,14 +50,12 @@ namespace UnityEngine
             return new AssetBundle { m_Name = file, m_Make = make };
         }
 
-        public Object[] LoadAllAssets()
+        public AssetBundleRequest LoadAllAssetsAsync()
         {
             Object[] assets = EngineHost.Deferred(m_Make);
             m_Loaded.AddRange(assets);
-            return assets;
+            return new AssetBundleRequest { m_Assets = assets };
         }
-
-        public AssetBundleRequest LoadAllAssetsAsync() => new AssetBundleRequest { m_Assets = LoadAllAssets() };
 
         /// <summary>With true, destroys the assets loaded from it.</summary>
         public void Unload(bool unloadAllLoadedObjects)
@@ -72,33 +68,22 @@ namespace UnityEngine
     }
 
     /// <summary>Loads only local files: a path or a file:// url naming a registered asset bundle.</summary>
-    public sealed class WWW : CustomYieldInstruction, IDisposable
+    public sealed class WWW : CustomYieldInstruction
     {
         readonly int m_StartFrame = Time.frameCount;
-        AssetBundle m_Bundle;
+        readonly AssetBundle m_Bundle;
 
         public WWW(string url)
         {
-            this.url = url;
             m_Bundle = AssetBundle.Open(url.StartsWith("file://") ? url.Substring(7) : url);
-            if (m_Bundle == null) error = "Cannot load " + url;
         }
 
-        public string url { get; }
-        public string error { get; }
-        public bool isDone => Time.frameCount > m_StartFrame;
-        public float progress => isDone ? 1f : 0f;
         public AssetBundle assetBundle => m_Bundle;
-        public override bool keepWaiting => !isDone;
-        public void Dispose() { }
+        public override bool keepWaiting => Time.frameCount <= m_StartFrame;
     }
 
     public static class Resources
     {
-        /// <summary>No assets are stored as resources here: always null.</summary>
-        public static Object Load(string path) => null;
-        public static T Load<T>(string path) where T : Object => null;
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest();
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest();
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
     }
@@ -117,7 +102,7 @@ namespace UnityEngine
         public int height = 1;
     }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureFormat { RGB24 = 3 }
 
     public class Texture2D : Texture
     {
@@ -170,7 +155,6 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
 
         public static RenderTexture active { get; set; }
-        public void Release() { }
     }
 
     public class Sprite : Object

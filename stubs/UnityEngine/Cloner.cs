@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<Type, FieldInfo[]> s_Fields = new Dictionary<Type, FieldInfo[]>();
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original, Vector3? position, Quaternion? rotation)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.m_GameObject;
@@ -32,25 +32,10 @@ namespace UnityEngine
             for (int i = 0; i < created.Count; i++) CopyFields(sources[i], created[i], map);
             root.m_Name = source.m_Name + "(Clone)";
 
+            // The copy is a root: at the given place, else where the original is in the world.
             Transform t = root.m_Transform;
-            if (position.HasValue)
-            {
-                t.SetParent(parent, false);
-                t.position = position.Value;
-                t.rotation = rotation.Value;
-            }
-            else if (parent != null)
-            {
-                Vector3 pos = source.m_Transform.position;
-                Quaternion rot = source.m_Transform.rotation;
-                t.SetParent(parent, false);
-                if (worldSpace) { t.position = pos; t.rotation = rot; }
-            }
-            else
-            {
-                t.m_LocalPosition = source.m_Transform.position;
-                t.m_LocalRotation = source.m_Transform.rotation;
-            }
+            t.m_LocalPosition = position ?? source.m_Transform.position;
+            t.m_LocalRotation = rotation ?? source.m_Transform.rotation;
 
             EngineHost.WakeNew(created);
             return map[original];
@@ -61,7 +46,6 @@ namespace UnityEngine
         {
             GameObject copy = new GameObject(source.m_Transform.GetType(), source.m_Name);
             copy.layer = source.layer;
-            copy.tag = source.tag;
             copy.m_ActiveSelf = source.m_ActiveSelf;
             map[source] = copy;
             map[source.m_Transform] = copy.m_Transform;

@@ -35,7 +35,7 @@ namespace UnityEngine
         /// <summary>Objects created until EndScene are the scene; their Awake waits for EndScene.</summary>
         public static void BeginScene() { s_DeferDepth++; }
 
-        /// <summary>Runs Awake (and OnEnable) on every active component of the scene, in creation order.</summary>
+        /// <summary>Runs Awake on every active component of the scene, in creation order.</summary>
         public static void EndScene()
         {
             s_DeferDepth--;
@@ -74,7 +74,6 @@ namespace UnityEngine
             Screen.Reset();
             QualitySettings.Reset();
             AudioListener.volume = 1f;
-            AudioListener.pause = false;
             ServiceStandIns.Reset();
         }
 
@@ -98,10 +97,6 @@ namespace UnityEngine
                 if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, "Update", null);
 
             RunCoroutines();
-
-            foreach (MonoBehaviour mb in behaviours)
-                if (mb.m_Started && !mb.m_Destroyed && mb.isActiveAndEnabled) Call(mb, "LateUpdate", null);
-
             RunTriggers();
             RunAnimationEvents();
             RunDestroys();
@@ -115,15 +110,8 @@ namespace UnityEngine
         {
             MethodInfo mi = FindMethod(target.GetType(), method, arg != null);
             if (mi == null) return false;
-            Invoke(target, mi, arg);
+            mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, mi.GetParameters().Length == 0 ? null : new[] { arg }, null);
             return true;
-        }
-
-        static void Invoke(Component target, MethodInfo mi, object arg)
-        {
-            object result = mi.Invoke(target, BindingFlags.DoNotWrapExceptions, null, mi.GetParameters().Length == 0 ? null : new[] { arg }, null);
-            // Start and other messages may be coroutines.
-            if (result is IEnumerator routine && target is MonoBehaviour mb) StartCoroutine(mb, routine, null);
         }
 
         // Without an argument only a method without parameters fits (as Unity); with one, a one-parameter method first.
@@ -148,9 +136,7 @@ namespace UnityEngine
         static void Wake(Component c)
         {
             c.m_Awoken = true;
-            if (!(c is MonoBehaviour mb)) return;
-            Call(mb, "Awake", null);
-            if (!mb.m_Destroyed && mb.m_Enabled && mb.m_GameObject.activeInHierarchy) Call(mb, "OnEnable", null);
+            if (c is MonoBehaviour mb) Call(mb, "Awake", null);
         }
 
         static bool CanWake(Component c) => !c.m_Awoken && !c.m_Destroyed && !c.m_GameObject.m_IsPrefab && c.m_GameObject.activeInHierarchy;
@@ -191,16 +177,8 @@ namespace UnityEngine
                 foreach (Component c in g.m_Components.ToArray())
                 {
                     if (c.m_Destroyed) continue;
-                    if (active)
-                    {
-                        if (!c.m_Awoken) Wake(c);
-                        else if (c is MonoBehaviour mb && mb.m_Enabled) Call(mb, "OnEnable", null);
-                    }
-                    else if (c is MonoBehaviour mb)
-                    {
-                        if (mb.m_Awoken && mb.m_Enabled) Call(mb, "OnDisable", null);
-                        StopCoroutines(mb);
-                    }
+                    if (active && !c.m_Awoken) Wake(c);
+                    else if (!active && c is MonoBehaviour mb) StopCoroutines(mb);
                 }
         }
 
@@ -211,22 +189,16 @@ namespace UnityEngine
                 if (child.m_GameObject.m_ActiveSelf) CollectActiveSelf(child.m_GameObject, list);
         }
 
-        internal static void EnabledChanged(Behaviour b)
-        {
-            if (b is MonoBehaviour mb && mb.m_Awoken && !mb.m_GameObject.m_IsPrefab && mb.m_GameObject.activeInHierarchy)
-                Call(mb, mb.m_Enabled ? "OnEnable" : "OnDisable", null);
-        }
-
         // ---- Coroutines ----
 
-        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string invokeName)
+        internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            if (invokeName == null && !owner.m_GameObject.activeInHierarchy)
+            if (!owner.m_GameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { m_Owner = owner, m_Routine = routine, m_InvokeName = invokeName };
+            Coroutine co = new Coroutine { m_Owner = owner, m_Routine = routine };
             s_Coroutines.Add(co);
             Advance(co);
             return co;
@@ -235,7 +207,7 @@ namespace UnityEngine
         static void StopCoroutines(MonoBehaviour mb)
         {
             foreach (Coroutine co in s_Coroutines)
-                if (co.m_Owner == mb && co.m_InvokeName == null) co.m_Done = true;
+                if (co.m_Owner == mb) co.m_Done = true;
         }
 
         static void Advance(Coroutine co)
@@ -248,7 +220,6 @@ namespace UnityEngine
             object wait = co.m_Routine.Current;
             co.m_WaitFrame = Time.frameCount;
             if (wait is WaitForSeconds ws) co.m_ResumeTime = Time.time + ws.m_Seconds;
-            else if (wait is IEnumerator nested && !(wait is CustomYieldInstruction)) wait = StartCoroutine(co.m_Owner, nested, null);
             co.m_Wait = wait;
         }
 
@@ -270,7 +241,7 @@ namespace UnityEngine
             foreach (Coroutine co in s_Coroutines.ToArray())
             {
                 if (co.m_Done) continue;
-                if (co.m_Owner.m_Destroyed || (co.m_InvokeName == null && !co.m_Owner.m_GameObject.activeInHierarchy)) co.m_Done = true;
+                if (co.m_Owner.m_Destroyed || !co.m_Owner.m_GameObject.activeInHierarchy) co.m_Done = true;
                 else if (Ready(co)) Advance(co);
             }
             s_Coroutines.RemoveAll(co => co.m_Done);
@@ -278,7 +249,7 @@ namespace UnityEngine
 
         // ---- Triggers ----
 
-        static bool Live(Collider c) => !c.m_Destroyed && c.m_Enabled && !c.m_GameObject.m_IsPrefab && c.m_GameObject.activeInHierarchy;
+        static bool Live(Collider c) => !c.m_Destroyed && !c.m_GameObject.m_IsPrefab && c.m_GameObject.activeInHierarchy;
 
         static void RunTriggers()
         {
@@ -308,7 +279,7 @@ namespace UnityEngine
             s_Contacts.Clear();
             foreach (KeyValuePair<long, KeyValuePair<Collider, Collider>> kv in now) s_Contacts.Add(kv.Key, kv.Value);
 
-            // A contact whose collider was destroyed, disabled or deactivated ends silently.
+            // A contact whose collider was destroyed or deactivated ends silently.
             foreach (KeyValuePair<Collider, Collider> pair in exits)
                 if (Live(pair.Key) && Live(pair.Value)) SendContact(pair, "OnTriggerExit");
             foreach (KeyValuePair<Collider, Collider> pair in enters)
@@ -335,7 +306,7 @@ namespace UnityEngine
             s_AnimationEvents.RemoveAll(e => e.time <= Time.unscaledTime);
             foreach (AnimationEventCall e in due)
                 if (!e.animator.m_Destroyed && e.animator.isActiveAndEnabled)
-                    e.animator.m_GameObject.SendMessage(e.message, null, SendMessageOptions.RequireReceiver);
+                    e.animator.m_GameObject.SendMessage(e.message);
         }
 
         // ---- Destroy ----
@@ -351,8 +322,7 @@ namespace UnityEngine
             foreach (KeyValuePair<Object, float> d in s_DelayedDestroys)
                 if (d.Value <= Time.time) s_PendingDestroys.Add(d.Key);
             s_DelayedDestroys.RemoveAll(d => d.Value <= Time.time);
-            // Destroying may queue more (OnDestroy); those go in the same pass.
-            for (int i = 0; i < s_PendingDestroys.Count; i++) DestroyNow(s_PendingDestroys[i]);
+            foreach (Object obj in s_PendingDestroys) DestroyNow(obj);
             s_PendingDestroys.Clear();
             s_Objects.RemoveAll(go => go.m_Destroyed);
             s_Components.RemoveAll(c => c.m_Destroyed);
@@ -365,10 +335,6 @@ namespace UnityEngine
             {
                 List<GameObject> all = new List<GameObject>();
                 CollectAll(go, all);
-                bool active = go.activeInHierarchy;
-                foreach (GameObject g in all)
-                    foreach (Component c in g.m_Components.ToArray())
-                        SendDestroyMessages(c, active && g.activeInHierarchy);
                 Transform t = go.m_Transform;
                 if (t.m_Parent != null) t.m_Parent.m_Children.Remove(t);
                 foreach (GameObject g in all)
@@ -381,7 +347,6 @@ namespace UnityEngine
                 Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead.");
             else if (obj is Component c)
             {
-                SendDestroyMessages(c, c.m_GameObject.activeInHierarchy);
                 c.m_GameObject.m_Components.Remove(c);
                 c.m_Destroyed = true;
             }
@@ -393,13 +358,6 @@ namespace UnityEngine
             list.Add(go);
             foreach (Transform child in go.m_Transform.m_Children) CollectAll(child.m_GameObject, list);
         }
-
-        static void SendDestroyMessages(Component c, bool active)
-        {
-            if (!(c is MonoBehaviour mb) || !mb.m_Awoken || mb.m_Destroyed || mb.m_GameObject.m_IsPrefab) return;
-            if (active && mb.m_Enabled) Call(mb, "OnDisable", null);
-            Call(mb, "OnDestroy", null);
-        }
     }
 
     public static class Time
@@ -410,11 +368,8 @@ namespace UnityEngine
         public static float unscaledTime { get; private set; }
         /// <summary>The sum of the host's steps, so runs repeat.</summary>
         public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad => time;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
 
         internal static void Advance(float dt)
         {

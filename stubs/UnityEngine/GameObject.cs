@@ -12,9 +12,6 @@ namespace UnityEngine
         internal bool m_IsPrefab;
 
         public int layer;
-        public string tag = "Untagged";
-
-        public GameObject() : this("New Game Object") { }
 
         public GameObject(string name) : this(typeof(Transform), name) { }
 
@@ -32,10 +29,8 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.m_GameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -60,33 +55,10 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type t in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (t != null && GetComponent(t) == null) AddComponent(t);
-            if (componentType == typeof(RectTransform))
-                return m_Transform as RectTransform ?? ReplaceTransform();
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             Component c = Attach(componentType);
             EngineHost.ComponentAdded(c);
             return c;
-        }
-
-        // Unity turns the Transform into a RectTransform when one is added.
-        RectTransform ReplaceTransform()
-        {
-            Transform old = m_Transform;
-            RectTransform rt = (RectTransform)Attach(typeof(RectTransform));
-            m_Components.Remove(rt);
-            m_Components[0] = rt;
-            rt.m_LocalPosition = old.m_LocalPosition;
-            rt.m_LocalRotation = old.m_LocalRotation;
-            rt.m_LocalScale = old.m_LocalScale;
-            rt.m_Parent = old.m_Parent;
-            if (old.m_Parent != null) old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = rt;
-            rt.m_Children.AddRange(old.m_Children);
-            foreach (Transform child in rt.m_Children) child.m_Parent = rt;
-            old.m_Destroyed = true;
-            EngineHost.s_Components.Remove(old);
-            m_Transform = rt;
-            return rt;
         }
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
@@ -98,33 +70,27 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>() => m_Components.FindAll(c => c is T).ConvertAll(c => (T)(object)c).ToArray();
-
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-
-        public T GetComponentInChildren<T>(bool includeInactive)
+        public T GetComponentInChildren<T>()
         {
-            T[] all = GetComponentsInChildren<T>(includeInactive);
+            T[] all = GetComponentsInChildren<T>();
             return all.Length > 0 ? all[0] : default(T);
         }
 
-        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-
-        public T[] GetComponentsInChildren<T>(bool includeInactive)
+        public T[] GetComponentsInChildren<T>()
         {
             List<Component> found = new List<Component>();
-            Collect(typeof(T), includeInactive, found);
+            Collect(typeof(T), found);
             return found.ConvertAll(c => (T)(object)c).ToArray();
         }
 
-        // Depth first, this object first; inactive objects only when asked.
-        void Collect(Type type, bool includeInactive, List<Component> found)
+        // Depth first, this object first; active objects only.
+        void Collect(Type type, List<Component> found)
         {
-            if (!includeInactive && !activeInHierarchy) return;
+            if (!activeInHierarchy) return;
             foreach (Component c in m_Components)
                 if (type.IsInstanceOfType(c)) found.Add(c);
             foreach (Transform child in m_Transform.m_Children)
-                child.m_GameObject.Collect(type, includeInactive, found);
+                child.m_GameObject.Collect(type, found);
         }
 
         public T GetComponentInParent<T>()
@@ -157,22 +123,16 @@ namespace UnityEngine
             return null;
         }
 
-        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-
         /// <summary>Calls the method (any visibility) on every MonoBehaviour of this active object.</summary>
-        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        public void SendMessage(string methodName)
         {
             bool received = false;
             if (activeInHierarchy)
                 foreach (Component c in m_Components.ToArray())
                     if (c is MonoBehaviour mb && !mb.m_Destroyed)
-                        received |= EngineHost.Call(mb, methodName, value);
-            if (!received && options == SendMessageOptions.RequireReceiver)
+                        received |= EngineHost.Call(mb, methodName, null);
+            if (!received)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
     }
-
-    public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine
 
         public virtual string name { get => m_Name; set => m_Name = value; }
 
-        public int GetInstanceID() => m_InstanceId;
-
         static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_Destroyed;
 
         /// <summary>Unity null: a destroyed object equals null.</summary>
@@ -26,7 +24,6 @@ namespace UnityEngine
         }
 
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !IsNull(o);
 
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => m_InstanceId;
@@ -40,29 +37,17 @@ namespace UnityEngine
             if (!IsNull(obj)) EngineHost.ScheduleDestroy(obj, t);
         }
 
-        public static void DestroyObject(Object obj) => Destroy(obj, 0f);
         public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
         public static void DestroyImmediate(Object obj) => EngineHost.DestroyNow(obj);
-        public static void DontDestroyOnLoad(Object target) { }
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Cloner.Instantiate(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Cloner.Instantiate(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Instantiate(original, parent, true, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Instantiate(original, position, rotation);
 
         /// <summary>Live scene objects only (not prefabs), active ones only, as Unity.</summary>
-        public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-
-        public static Object FindObjectOfType(Type type)
+        public static T FindObjectOfType<T>() where T : Object
         {
-            Object[] all = FindObjectsOfType(type);
-            return all.Length > 0 ? all[0] : null;
+            Object[] all = FindObjectsOfType(typeof(T));
+            return all.Length > 0 ? (T)all[0] : null;
         }
 
         public static T[] FindObjectsOfType<T>() where T : Object => Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o);

@@ -5,10 +5,8 @@ namespace UnityEngine
 {
     public class Collider : Component
     {
-        [SerializeField] internal bool m_Enabled = true;
         [SerializeField] internal bool m_IsTrigger;
 
-        public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
 
         /// <summary>World axis-aligned bounds.</summary>
@@ -67,13 +65,6 @@ namespace UnityEngine
 
     public struct LayerMask
     {
-        int m_Mask;
-
-        public int value { get => m_Mask; set => m_Mask = value; }
-
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-
         /// <summary>-1 when the host's layer table has no such name.</summary>
         public static int NameToLayer(string layerName)
         {
@@ -82,16 +73,5 @@ namespace UnityEngine
         }
 
         public static string LayerToName(int layer) => layer >= 0 && layer < EngineHost.s_Layers.Length ? EngineHost.s_Layers[layer] : "";
-
-        public static int GetMask(params string[] layerNames)
-        {
-            int mask = 0;
-            foreach (string n in layerNames)
-            {
-                int layer = NameToLayer(n);
-                if (layer >= 0) mask |= 1 << layer;
-            }
-            return mask;
-        }
     }
 }

@@ -58,20 +58,13 @@ namespace UnityEngine
             return true;
         }
 
-        public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => TryGet(key, 'i', out string v) ? int.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
         public static float GetFloat(string key, float defaultValue) => TryGet(key, 'f', out string v) ? float.Parse(v, CultureInfo.InvariantCulture) : defaultValue;
-        public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => TryGet(key, 's', out string v) ? v : defaultValue;
 
         public static void SetInt(string key, int value) { Data[key] = new KeyValuePair<char, string>('i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Data[key] = new KeyValuePair<char, string>('f', value.ToString("R", CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Data[key] = new KeyValuePair<char, string>('s', value ?? ""); }
-
-        public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) { Data.Remove(key); }
-        public static void DeleteAll() { Data.Clear(); }
 
         /// <summary>Writes every key to the file.</summary>
         public static void Save()
