@@ -247,6 +247,17 @@ public class Host
 			.Append("  spins: ").Append(save.spinsRemaining)
 			.Append("  ground: ").Append(groundAhead(game))
 			.Append('\n');
+		if (game.gameState == Game.e_gameState.Playing)
+		{
+			// Where the track has been laid to and where the train is, so steering can be followed.
+			Vector3 end;
+			float rotation;
+			game.trackList.GetTrackEndPositionAndRotation(out end, out rotation);
+			Vector3 front = game.train.GetFrontPos();
+			sb.Append("track end: ").Append(end.x).Append(", ").Append(end.z)
+				.Append(" heading ").Append(new string[] { "up", "right", "down", "left" }[game.trackList.GetTrackEndDirection()])
+				.Append("  train front: ").Append(Mathf.Round(front.x)).Append(", ").Append(Mathf.Round(front.z)).Append('\n');
+		}
 		foreach (ScreenEntry entry in scene.screens)
 		{
 			if (!entry.IsShown())

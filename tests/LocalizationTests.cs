@@ -19,7 +19,7 @@ public class LocalizationTests
 			Assert.Equal("Sign in to Google Play Games", languages.GetTextValue("Settings.GPGSSignIn"));
 			languages.ChangeLanguage("fr");
 			Assert.Equal("Se connecter à Google Play Jeux", languages.GetTextValue("Settings.GPGSSignIn"));
-			Assert.Empty(keys.Where(key => languages.GetTextValue(key) == key));
+			Assert.DoesNotContain(keys, key => languages.GetTextValue(key) == key);
 		}
 	}
 
