@@ -249,7 +249,16 @@ namespace UnityEngine
 
         // ---- Triggers ----
 
-        static bool Live(Collider c) => !c.m_Destroyed && !c.m_GameObject.m_IsPrefab && c.m_GameObject.activeInHierarchy;
+        static bool Live(Collider c) => !c.m_Destroyed && !c.m_GameObject.m_IsPrefab && c.m_GameObject.activeInHierarchy && !DestroyPending(c);
+
+        // Destroyed this frame: gone before the next physics step in Unity, so it makes no contact.
+        static bool DestroyPending(Collider c)
+        {
+            if (s_PendingDestroys.Contains(c)) return true;
+            for (Transform t = c.transform; t != null; t = t.parent)
+                if (s_PendingDestroys.Contains(t.gameObject)) return true;
+            return false;
+        }
 
         static void RunTriggers()
         {
