@@ -77,6 +77,7 @@ public static partial class SceneBuilder
 	{
 		scene = new Scene();
 		registerGroundBundles(streamingAssetsFolder);
+		registerStoreListing();
 
 		EngineHost.BeginScene();
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
-using SmartLocalization;
 
 /// <summary>
 /// The in-app purchases through Unity IAP: the coin doubler and tripler, disable ads and the coin
@@ -19,8 +18,9 @@ public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 	}
 
 	/// <summary>
-	/// One product: how the store knows it, its listing and what it grants. product is the store's
-	/// product, null until the store is initialised (or when the store does not have it).
+	/// One product: how the store knows it and what it grants. product is the store's product (its
+	/// listing gives the title and price), null until the store is initialised (or when the store
+	/// does not have it).
 	/// </summary>
 	[System.Serializable]
 	public class IAPinfo
@@ -28,8 +28,6 @@ public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 		public e_itemType itemType;
 		public string productID;
 		public ProductType productType;
-		public string titleKey;			// localization key of the listing's title; "{0}" is replaced by coins
-		public string price;			// the listing's price
 		public int coins;				// coin packs: the coins granted
 
 		[System.NonSerialized]
@@ -37,12 +35,12 @@ public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 	}
 
 	public IAPinfo[] IAPs = new IAPinfo[] {
-		new IAPinfo { itemType = e_itemType.CoinDoubler,	productID = "coin_doubler",	productType = ProductType.NonConsumable,	titleKey = "IAP.CoinDoubler",	price = "£0.99" },
-		new IAPinfo { itemType = e_itemType.CoinTripler,	productID = "coin_tripler",	productType = ProductType.NonConsumable,	titleKey = "IAP.CoinTripler",	price = "£0.99" },
-		new IAPinfo { itemType = e_itemType.DisableAds,		productID = "disable_ads",	productType = ProductType.NonConsumable,	titleKey = "IAP.DisableAds",	price = "£1.99" },
-		new IAPinfo { itemType = e_itemType.Coins1,			productID = "coins_1",		productType = ProductType.Consumable,		titleKey = "IAP.CoinsFormat",	price = "£0.99",	coins = 500 },
-		new IAPinfo { itemType = e_itemType.Coins2,			productID = "coins_2",		productType = ProductType.Consumable,		titleKey = "IAP.CoinsFormat",	price = "£1.99",	coins = 1500 },
-		new IAPinfo { itemType = e_itemType.Coins3,			productID = "coins_3",		productType = ProductType.Consumable,		titleKey = "IAP.CoinsFormat",	price = "£4.99",	coins = 4000 }
+		new IAPinfo { itemType = e_itemType.CoinDoubler,	productID = "coin_doubler",	productType = ProductType.NonConsumable },
+		new IAPinfo { itemType = e_itemType.CoinTripler,	productID = "coin_tripler",	productType = ProductType.NonConsumable },
+		new IAPinfo { itemType = e_itemType.DisableAds,		productID = "disable_ads",	productType = ProductType.NonConsumable },
+		new IAPinfo { itemType = e_itemType.Coins1,			productID = "coins_1",		productType = ProductType.Consumable,		coins = 500 },
+		new IAPinfo { itemType = e_itemType.Coins2,			productID = "coins_2",		productType = ProductType.Consumable,		coins = 1500 },
+		new IAPinfo { itemType = e_itemType.Coins3,			productID = "coins_3",		productType = ProductType.Consumable,		coins = 4000 }
 	};
 
 	private StoreController storeController;
@@ -52,15 +50,12 @@ public class CLpurchaseManager : MonoBehaviour, IStoreListener {
 	private bool lastPurchaseSucceeded;
 	private PurchaseFailureReason lastPurchaseFailureReason;
 
-	// Start, not Awake: GameManager.Awake has loaded the saved language by then, and the listing's
-	// titles are given in it.
 	void Start ()
 	{
 		ProductDefinition[] definitions = new ProductDefinition[IAPs.Length];
 		for (int i = 0; i < IAPs.Length; ++i)
 		{
-			string title = string.Format (LanguageManager.Instance.GetTextValue (IAPs[i].titleKey), CLutil.FormatInteger (IAPs[i].coins));
-			definitions[i] = new ProductDefinition (IAPs[i].productID, IAPs[i].productType, title, IAPs[i].price);
+			definitions[i] = new ProductDefinition (IAPs[i].productID, IAPs[i].productType);
 		}
 
 		UnityPurchasing.Initialize (this, definitions);

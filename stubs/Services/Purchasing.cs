@@ -1,9 +1,11 @@
-// Stand-in for Unity IAP (UnityEngine.Purchasing), a billing service that answers unpaid. It
-// initialises at once with the products the game defines (id, type and the store listing's title
-// and price); a purchase fails with PaymentDeclined and a restore finds nothing. Only a test's own
-// call to StoreStandIn.ApproveNextPurchaseForTest() makes the next purchase succeed. The shape
-// follows Unity IAP loosely: an IStoreListener is told of initialisation and of each purchase's
-// result, and the store is reached through the controller it is given.
+// Stand-in for Unity IAP (UnityEngine.Purchasing), a billing service that answers unpaid. The store's
+// listing (each product id's title and price, as a store's console holds them) is registered by the
+// host (StoreStandIn.ListProduct); the game defines its products by id and type only. It initialises
+// at once with the defined products that are listed; a purchase fails with PaymentDeclined and a
+// restore finds nothing. Only a test's own call to StoreStandIn.ApproveNextPurchaseForTest() makes the
+// next purchase succeed. The shape follows Unity IAP loosely: an IStoreListener is told of
+// initialisation and of each purchase's result, and the store is reached through the controller it
+// is given.
 using System;
 using System.Collections.Generic;
 
@@ -27,22 +29,17 @@ namespace UnityEngine.Purchasing
 	}
 
 	/// <summary>
-	/// A product as the game defines it. The title and price stand for the store's listing (what a
-	/// real store returns as the product's metadata).
+	/// A product as the game defines it.
 	/// </summary>
 	public class ProductDefinition
 	{
 		public readonly string id;
 		public readonly ProductType type;
-		public readonly string listingTitle;
-		public readonly string listingPrice;
 
-		public ProductDefinition(string id, ProductType type, string listingTitle, string listingPrice)
+		public ProductDefinition(string id, ProductType type)
 		{
 			this.id = id;
 			this.type = type;
-			this.listingTitle = listingTitle;
-			this.listingPrice = listingPrice;
 		}
 	}
 
@@ -63,10 +60,10 @@ namespace UnityEngine.Purchasing
 		public readonly ProductDefinition definition;
 		public readonly ProductMetadata metadata;
 
-		internal Product(ProductDefinition definition)
+		internal Product(ProductDefinition definition, ProductMetadata metadata)
 		{
 			this.definition = definition;
-			metadata = new ProductMetadata(definition.listingPrice, definition.listingTitle);
+			this.metadata = metadata;
 		}
 	}
 
@@ -90,7 +87,11 @@ namespace UnityEngine.Purchasing
 			this.listener = listener;
 			foreach (ProductDefinition definition in definitions)
 			{
-				products[definition.id] = new Product(definition);
+				ProductMetadata listing;
+				if (StoreStandIn.listing.TryGetValue(definition.id, out listing))
+				{
+					products[definition.id] = new Product(definition, listing);
+				}
 			}
 		}
 
@@ -135,11 +136,19 @@ namespace UnityEngine.Purchasing
 	}
 
 	/// <summary>
-	/// Test-only: not part of Unity IAP and never called by the game.
+	/// The stand-in's own side, not part of Unity IAP and never called by the game: the host lists
+	/// the store's products; only a test approves a purchase.
 	/// </summary>
 	public static class StoreStandIn
 	{
 		internal static bool approveNextPurchase;
+		internal static readonly Dictionary<string, ProductMetadata> listing = new Dictionary<string, ProductMetadata>();
+
+		/// <summary>The store's listing of a product id: its title and price.</summary>
+		public static void ListProduct(string id, string title, string price)
+		{
+			listing[id] = new ProductMetadata(price, title);
+		}
 
 		/// <summary>The next purchase (one only) succeeds instead of being declined.</summary>
 		public static void ApproveNextPurchaseForTest()
