@@ -143,8 +143,9 @@ public class Host
 		return float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
 	}
 
-	// press Type.Method [arg]: what a UI button's onClick does, on the first active component of
-	// that type (Type[i].Method: the i-th, from 0, in creation order).
+	// press Type.Method [arg]: what a UI button's onClick does: a button handler (On...Pressed) of the
+	// first active component of that type (Type[i].Method: the i-th, from 0, in creation order), on a
+	// screen that is shown.
 	string press(string[] words)
 	{
 		if (words.Length < 2 || words[1].IndexOf('.') <= 0)
@@ -154,6 +155,10 @@ public class Host
 		string typeName = words[1].Substring(0, words[1].LastIndexOf('.'));
 		string methodName = words[1].Substring(words[1].LastIndexOf('.') + 1);
 		string arg = words.Length > 2 ? string.Join(" ", words, 2, words.Length - 2) : null;
+		if (!Regex.IsMatch(methodName, "^On\\w+Pressed$"))
+		{
+			return "error: " + methodName + " is not a button handler (On...Pressed)\n";
+		}
 
 		// Type[i]: the i-th (from 0) active component of that type, when there are several (panels).
 		int index = 0;
@@ -174,6 +179,13 @@ public class Host
 			return "error: no active " + typeName + (index > 0 ? "[" + index + "]" : "") + " in the scene\n";
 		}
 		Component target = (Component)found[index];
+		// Where the component has the handler's own button (OnMuteButtonPressed: muteButton), that is
+		// what must be on a shown screen.
+		Transform button = SceneBuilder.FindEnding(target.transform, methodName.Substring(2, methodName.Length - 9));
+		if (!scene.IsReachable(button != null ? button.gameObject : target.gameObject))
+		{
+			return "error: " + (button != null ? button.name + " of " : "") + typeName + (index > 0 ? "[" + index + "]" : "") + " is not on a shown screen\n";
+		}
 
 		MethodInfo method = null;
 		foreach (MethodInfo m in type.GetMethods(BindingFlags.Public | BindingFlags.Instance))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -43,6 +44,27 @@ public class Scene
 	public void StartSplash()
 	{
 		splashAnimator.SetBool("splash", true);
+	}
+
+	/// <summary>
+	/// What a player can reach: the object is active and on screen, and so is each object above it
+	/// up to the nearest screen that holds it, which is shown.
+	/// </summary>
+	public bool IsReachable(GameObject go)
+	{
+		if (!go.activeInHierarchy)
+		{
+			return false;
+		}
+		for (Transform t = go.transform; t != null && IsOnScreen(t.gameObject); t = t.parent)
+		{
+			ScreenEntry entry = screens.Find(e => e.screenObject == t.gameObject);
+			if (entry != null)
+			{
+				return entry.IsShown();
+			}
+		}
+		return false;
 	}
 
 	/// <summary>
@@ -411,6 +433,47 @@ public static partial class SceneBuilder
 		}
 		f.SetValue(c, t == typeof(GameObject) ? (object)made.gameObject : made);
 		return made.transform;
+	}
+
+	/// <summary>
+	/// Gives each button handler of a component (a public On...ButtonPressed that needs no argument)
+	/// a button under `under` named after it (OnMuteButtonPressed: muteButton), unless an object
+	/// under it is named so already (settingsMuteButton too); a text named after the new button
+	/// (settingsMuteButtonText) moves onto it.
+	/// </summary>
+	static void handlerButtons(Component c, Transform under)
+	{
+		foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance))
+		{
+			Match handler = Regex.Match(m.Name, "^On(\\w+Button)Pressed$");
+			if (!handler.Success || Array.Exists(m.GetParameters(), p => !p.IsOptional) || FindEnding(under, handler.Groups[1].Value) != null)
+			{
+				continue;
+			}
+			Button b = B(char.ToLowerInvariant(handler.Groups[1].Value[0]) + handler.Groups[1].Value.Substring(1), under);
+			Transform text = FindEnding(under, handler.Groups[1].Value + "Text");
+			if (text != null)
+			{
+				text.SetParent(b.transform, false);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The first object under t (depth first) whose name ends with `suffix`, in any case.
+	/// </summary>
+	public static Transform FindEnding(Transform t, string suffix)
+	{
+		for (int i = 0; i < t.childCount; i++)
+		{
+			Transform child = t.GetChild(i);
+			Transform found = child.name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase) ? child : FindEnding(child, suffix);
+			if (found != null)
+			{
+				return found;
+			}
+		}
+		return null;
 	}
 
 	// moneyText -> moneyTextUI, moneyUI, money...; saleButtonText -> saleButtonAnimator

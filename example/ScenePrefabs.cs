@@ -51,6 +51,8 @@ public static partial class SceneBuilder
 		trigger(root, new Vector3(0.6f, 1f, 0.8f));
 		TrainEngine engine = root.AddComponent<TrainEngine>();
 		engine.loopingAudioSource = Obj("LoopingAudio", root.transform).AddComponent<AudioSource>();
+		engine.loopingAudioSource.clip = BlankClip(name + "_loop");
+		engine.loopingAudioSource.loop = true;
 		engine.oneShotAudioSource = Obj("OneShotAudio", root.transform).AddComponent<AudioSource>();
 		if (handCar)
 		{

@@ -75,6 +75,7 @@ public static partial class SceneBuilder
 			set(c, animatorField, slider(go, disappearMessage, null));
 		}
 		Fill(c, root.transform);
+		handlerButtons(c, root.transform);
 		addScreen(name, go, () => root.activeInHierarchy);
 		return c;
 	}
@@ -182,6 +183,7 @@ public static partial class SceneBuilder
 		scene.offscreenWhenFalse.Add(c.saleButtonAnimator);
 
 		Fill(c, root);
+		B("trainScreenButton", c.trainButtonUI.transform);
 		addScreen("StartScreen", go, () => c.startScreenUI.activeInHierarchy);
 		return c;
 	}
@@ -198,6 +200,7 @@ public static partial class SceneBuilder
 		p.tutorialNameKey = "GroundType.Tutorial";
 		p.tutorialSprite = BlankSprite("tutorial");
 		Fill(p, panel.transform);
+		handlerButtons(p, panel.transform);
 		c.prefab_groundTypePanel = asset(panel);
 		return c;
 	}
@@ -210,6 +213,7 @@ public static partial class SceneBuilder
 		c.trainScreenAnimator = slider(go, "OnDisappearAnimationCompleted", "OnAppearAnimationCompleted");
 		c.trainScreenUI = UI("trainScreenUI", go.transform);
 		Fill(c, c.trainScreenUI.transform);
+		handlerButtons(c, c.trainScreenUI.transform);
 		c.trainScreenScrollView.content = (RectTransform)c.trainScreenScrollViewContent.transform;
 		scene.offscreenWhenFalse.Add(c.trainScreenAnimator);
 
@@ -247,6 +251,7 @@ public static partial class SceneBuilder
 		c.coinMultiplierButton = B("coinMultiplierButton", c.activeUI.transform);
 		c.disableAdsButton = B("disableAdsButton", c.activeUI.transform);
 		Fill(c, c.storeUI.transform);
+		handlerButtons(c, c.storeUI.transform);
 		addScreen("Store", go, () => c.storeUI.activeInHierarchy);
 		return c;
 	}
@@ -294,6 +299,7 @@ public static partial class SceneBuilder
 			c.coinPackPriceTexts[i] = T("coinPack" + (i + 1) + "Price", c.coinPackButtons[i].transform);
 		}
 		Fill(c, c.coinStoreUI.transform);
+		handlerButtons(c, c.coinStoreUI.transform);
 		addScreen("CoinStore", go, () => c.coinStoreUI.activeInHierarchy);
 		return c;
 	}

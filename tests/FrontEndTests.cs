@@ -23,10 +23,10 @@ public class FrontEndTests
 	[Fact]
 	public void GroundTypesSelectAnUnlockedTypeAndBuyALockedOneOnlyWithEnoughCoins()
 	{
-		using (TestGame g = ServiceTests.PastTutorial())
+		using (TestGame g = ServiceTests.PastTutorial(3))
 		{
 			string screen = enter(g, "StartScreen.OnGroundTypesButtonPressed", S.GroundTypesScreen);
-			Assert.Contains("[GroundTypesScreen]\n  groundTypeText: Tutorial\n  groundTypeText: Alpine\n  groundTypeText: Desert\n  groundTypeText: Ice\n  [groundTypeBuyButton]\n  groundTypeBuyButtonText: Buy $250\n", screen);
+			Assert.Contains("[GroundTypesScreen]\n  groundTypeText: Tutorial\n  [selectOrBuyButton]\n  groundTypeText: Alpine\n  [selectOrBuyButton]\n  groundTypeText: Desert\n  [selectOrBuyButton]\n  groundTypeText: Ice\n  [groundTypeBuyButton]\n  groundTypeBuyButtonText: Buy $250\n  [selectOrBuyButton]\n", screen);
 
 			save.AddMoney(100, false, false);
 			screen = g.Run("press GroundTypePanel[3].OnSelectOrBuyButtonPressed", "frames 15", "screen");
@@ -57,7 +57,7 @@ public class FrontEndTests
 	[Fact]
 	public void TrainScreenBuysATrainOnlyWithEnoughCoinsSelectsAddsACarriageRefuelsAndRepairs()
 	{
-		using (TestGame g = ServiceTests.PastTutorial())
+		using (TestGame g = ServiceTests.PastTutorial(3))
 		{
 			save.AddMoney(150, false, false);
 			string screen = enter(g, "StartScreen.OnTrainScreenButtonPressed", S.TrainScreen);
@@ -109,7 +109,7 @@ public class FrontEndTests
 
 			enter(g, "StartScreen.OnDebugMenuButtonPressed", S.DebugMenu);
 			screen = g.Run("press GameUI_DebugMenu.OnForceStartButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed", "press GameUI_DebugMenu.OnFastStartButtonPressed", "screen");
-			Assert.Contains("forceStartButtonText: Force start: On\n  forceStartGroundTypeButtonText: Start ground: Desert\n  fastStartButtonText: Fast start: On\n", screen);
+			Assert.Contains("forceStartButtonText: Force start: On\n  [forceStartGroundTypeButton]\n  forceStartGroundTypeButtonText: Start ground: Desert\n  [fastStartButton]\n  fastStartButtonText: Fast start: On\n", screen);
 			GameManager gm = GameManager.GetInstance();
 			Assert.True(gm.forceStart && gm.fastStart && gm.forceStartGroundType == 1);
 			Assert.StartsWith("state: StartScreen\n", g.Run("back", "frames 30", "screen"));
@@ -129,8 +129,8 @@ public class FrontEndTests
 			enter(g, "FreeGift.OnFreeGiftCloseButtonPressed", S.GameOver_End);
 
 			// No spins: nothing happens; one spin wins coins or the multiplier.
-			Assert.EndsWith("[Fruity]\n  spinsRemainingText: Spins left: 0\n", enter(g, "GameOverEnd.OnFruityButtonPressed", S.Fruity));
-			Assert.EndsWith("[Fruity]\n  spinsRemainingText: Spins left: 0\n", g.Run("press GameUI_Fruity.OnSpinButtonPressed", "screen"));
+			Assert.Contains("[Fruity]\n  spinsRemainingText: Spins left: 0\n  [spinButton]\n  [fruityCloseButton]\n", enter(g, "GameOverEnd.OnFruityButtonPressed", S.Fruity));
+			Assert.Contains("[Fruity]\n  spinsRemainingText: Spins left: 0\n  [spinButton]\n  [fruityCloseButton]\n", g.Run("press GameUI_Fruity.OnSpinButtonPressed", "screen"));
 			Assert.Equal(money + 50, save.money);
 			save.AddSpin();
 			Assert.Contains("Spins left: 0\n  prizeText: You won ", g.Run("press GameUI_Fruity.OnSpinButtonPressed", "screen"));

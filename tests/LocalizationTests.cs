@@ -26,7 +26,7 @@ public class LocalizationTests
 	[Fact]
 	public void ChoosingFrenchInTheLanguageScreenChangesTheScreensAndIsKept()
 	{
-		using (TestGame g = ServiceTests.PastTutorial())
+		using (TestGame g = ServiceTests.PastTutorial(3))
 		{
 			ServiceTests.PlayToEnd(g);
 			ServiceTests.Enter(g, "GameUI_GameOverEnd.OnSettingsButtonPressed", Game.e_gameState.Settings);

@@ -17,6 +17,7 @@ public class RunTests
 	static TestGame startRun(int seed)
 	{
 		TestGame g = new TestGame(TestGame.ToStartScreen, seed);
+		g.RestartAfterGames(3);
 		g.Run("press GameUI_StartScreen.OnGroundTypesButtonPressed", "frames 20", "press GroundTypePanel[1].OnSelectOrBuyButtonPressed");
 		Assert.True(g.FramesUntil(() => g.State == S.StartScreen && game.gameStateAge > 1f));
 		Assert.False(game.isTutorial);
@@ -194,6 +195,29 @@ public class RunTests
 			steer(g, "left", D.Left);
 			Assert.True(g.FramesUntil(() => train.GetFrontDistanceFromStart() > front + 4f));
 			Assert.Equal(S.Playing, g.State);
+		}
+	}
+
+	[Fact]
+	public void TheRiverWaitsForTheBargeWhichCarriesTheTrackAcrossWithItsSounds()
+	{
+		using (ServiceTests.Log log = new ServiceTests.Log())
+		using (TestGame g = startRun(14))
+		{
+			Assert.True(g.FramesUntil(() => Object.FindObjectOfType<Barge>() != null));
+			Barge barge = Object.FindObjectOfType<Barge>();
+			float riverZ = barge.transform.position.z;
+			Assert.True(g.FramesUntil(() => track.GetTrackEndZ() >= riverZ - 2f));
+			Assert.NotEqual(0f, barge.transform.position.x);
+
+			// The first barge comes to the track's column, opens and the train goes over on it.
+			Assert.True(g.FramesUntil(() => train.GetFrontZ() > riverZ + 1f));
+			Assert.Equal(0f, barge.transform.position.x, 1);
+			Assert.True(barge.GetComponent<Animator>().GetBool("open"));
+			Assert.Equal(S.Playing, g.State);
+			Assert.Equal(1, log.Count("Sound: barge_arrive"));
+			Assert.Equal(1, log.Count("Sound: barge_gate_open"));
+			Assert.True(log.Count("Sound: river_splash") > 0);
 		}
 	}
 }

@@ -148,7 +148,7 @@ public class ScreenTests
 			save.AddMoney(500, false, false);
 			foreach (int cost in new int[] { 25, 50, 100 })
 			{
-				Assert.Contains("continueCoinsButtonText: Continue for $" + cost + "\n  continueAdButtonText: Watch an ad to continue\n", g.Run("screen"));
+				Assert.Contains("[continueCoinsButton]\n  continueCoinsButtonText: Continue for $" + cost + "\n  [continueAdButton]\n  continueAdButtonText: Watch an ad to continue\n", g.Run("screen"));
 				int money = save.money;
 				g.Run("press GameUI_GameOverContinue.OnContinueAdButtonPressed");
 				Assert.Equal(money, save.money);

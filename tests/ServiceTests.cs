@@ -23,12 +23,12 @@ public class ServiceTests
 		public void Dispose() { Console.SetError(old); }
 	}
 
-	internal static TestGame PastTutorial()
+	internal static TestGame PastTutorial(int games = 0)
 	{
 		TestGame g = new TestGame();
 		CLsaveData.GetInstance().RecordTutorialCompletion();
 		CLsaveData.GetInstance().Save();
-		g.Restart();
+		g.RestartAfterGames(games);
 		return g;
 	}
 

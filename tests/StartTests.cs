@@ -81,4 +81,25 @@ public class StartTests
 			Assert.True(EngineHost.quitRequested);
 		}
 	}
+
+	[Fact]
+	public void PressReachesOnlyTheButtonsThatAShownScreenOffers()
+	{
+		using (TestGame g = new TestGame())
+		{
+			// Not a button handler, a hidden screen's button, a button not shown yet: errors that
+			// change nothing.
+			Assert.StartsWith("error:", g.host.Run("press Game.HandleGameOver"));
+			Assert.StartsWith("error:", g.host.Run("press GameUI_Settings.OnMuteButtonPressed"));
+			Assert.StartsWith("error:", g.host.Run("press GameUI_StartScreen.OnTrainScreenButtonPressed"));
+			Assert.Equal(0, CLsaveData.GetInstance().totalGamesPlayed);
+			Assert.True(CLsaveData.GetInstance().soundEnabled);
+			Assert.Equal(Game.e_gameState.StartScreen, g.State);
+
+			// The train button shows from the third game on.
+			Assert.DoesNotContain("[trainScreenButton]", g.Run("screen"));
+			g.RestartAfterGames(3);
+			Assert.Contains("[trainScreenButton]", g.Run("screen"));
+		}
+	}
 }

@@ -30,6 +30,17 @@ public sealed class TestGame : IDisposable
 	}
 
 	/// <summary>
+	/// Starts again as after `games` games played: from 3 the start screen shows the ground types and
+	/// train buttons.
+	/// </summary>
+	public void RestartAfterGames(int games)
+	{
+		UnityEngine.PlayerPrefs.SetInt("totalGamesPlayed", games);
+		UnityEngine.PlayerPrefs.Save();
+		Restart();
+	}
+
+	/// <summary>
 	/// Runs typed commands and returns what they printed; a command that reports an error fails the test.
 	/// </summary>
 	public string Run(params string[] commands)

@@ -1,4 +1,5 @@
-// Stand-in for Unity's rendering and sound components (Camera, Light, Canvas, AudioSource, AudioListener, Gizmos): values only.
+// Stand-in for Unity's rendering and sound components (Camera, Light, Canvas, AudioSource, AudioListener, Gizmos): values only;
+// a sound that plays is written to the log ("Sound: clip name").
 namespace UnityEngine
 {
     public class Camera : Behaviour
@@ -38,9 +39,9 @@ namespace UnityEngine
         [SerializeField] internal bool m_Playing;
 
         public bool isPlaying => m_Playing;
-        public void Play() { m_Playing = true; }
+        public void Play() { m_Playing = true; Debug.Log("Sound: " + (clip != null ? clip.name : "(no clip)") + (loop ? " (looping)" : "")); }
         public void Stop() { m_Playing = false; }
-        public void PlayOneShot(AudioClip oneShot) { }
+        public void PlayOneShot(AudioClip oneShot) { Debug.Log("Sound: " + (oneShot != null ? oneShot.name : "(no clip)")); }
     }
 
     public class AudioListener : Behaviour
