@@ -4,8 +4,8 @@ using SmartLocalization;
 
 /// <summary>
 /// The passengers met: one entry per character type with how often it was picked up, unmet ones
-/// hidden. Game hands the raw touches over in the Album state; dragging moves the list and a flick
-/// glides on in _Update. Closing returns to the end-of-game screen once the hide animation ends.
+/// hidden. Game hands the raw touches over in the Album state; dragging moves the list. Closing
+/// returns to the end-of-game screen once the hide animation ends.
 /// </summary>
 public class GameUI_Album : MonoBehaviour
 {
@@ -17,8 +17,6 @@ public class GameUI_Album : MonoBehaviour
 	public RectTransform albumViewport;				// the visible area; its sizeDelta.y is the visible height
 	public RectTransform albumContent;				// child of the viewport, top-anchored; entries are stacked top-down under it
 
-	public float scrollDeceleration = 5f;			// how fast a flick slows down (per second)
-
 	[Header("Prefabs")]
 	public GameObject prefab_albumEntry;			// root has a RectTransform (sizeDelta.y = height) and a Text
 
@@ -26,7 +24,6 @@ public class GameUI_Album : MonoBehaviour
 
 	bool dragging = false;
 	Vector2 lastTouchPos;
-	float scrollVelocity = 0f;
 
 	// ---------- Start ----------
 
@@ -40,7 +37,6 @@ public class GameUI_Album : MonoBehaviour
 		populate ();
 
 		dragging = false;
-		scrollVelocity = 0f;
 		setScroll (0f);
 
 		albumUI.SetActive (true);
@@ -88,24 +84,13 @@ public class GameUI_Album : MonoBehaviour
 		albumContent.anchoredPosition = new Vector2 (albumContent.anchoredPosition.x, Mathf.Clamp (y, 0f, maxScroll));
 	}
 
+	// Game calls this every frame in the Album state; the list moves only with the touches below.
 	public void _Update() {
-		if (dragging || scrollVelocity == 0f) {
-			return;
-		}
-
-		float d = GameManager.GetInstance ().GetUIDeltaTime ();
-		setScroll (albumContent.anchoredPosition.y + scrollVelocity * d);
-
-		scrollVelocity *= Mathf.Max (0f, 1f - scrollDeceleration * d);
-		if (Mathf.Abs (scrollVelocity) < 1f) {
-			scrollVelocity = 0f;
-		}
 	}
 
 	public void HandleTouchBegan(Vector2 touchPos) {
 		dragging = true;
 		lastTouchPos = touchPos;
-		scrollVelocity = 0f;
 	}
 
 	public void HandleTouchMoved(Vector2 touchPos) {
@@ -117,14 +102,10 @@ public class GameUI_Album : MonoBehaviour
 		float dy = touchPos.y - lastTouchPos.y;
 		setScroll (albumContent.anchoredPosition.y + dy);
 
-		float d = GameManager.GetInstance ().GetUIDeltaTime ();
-		scrollVelocity = d > 0f ? dy / d : 0f;
-
 		lastTouchPos = touchPos;
 	}
 
 	public void HandleTouchEnded(Vector2 touchPos) {
-		// An end at the last moved position keeps the flick speed for _Update.
 		if (touchPos.y != lastTouchPos.y) {
 			HandleTouchMoved (touchPos);
 		}
@@ -133,7 +114,6 @@ public class GameUI_Album : MonoBehaviour
 
 	public void HandleTouchCanceled(Vector2 touchPos) {
 		dragging = false;
-		scrollVelocity = 0f;
 	}
 
 	private void onDisappearAnimationCompleted() {

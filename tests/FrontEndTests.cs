@@ -137,13 +137,13 @@ public class FrontEndTests
 			Assert.True(save.money > money + 50 || save.temporaryCoinMultiplierActive);
 			Assert.StartsWith("state: GameOver_End\n", g.Run("back", "frames 30", "screen"));
 
-			// Six entries (650 high) in a 400 high view: a flick glides to the end, 250.
+			// Six entries (650 high) in a 400 high view: dragging moves the list between the top, 0, and the end, 250.
 			string screen = enter(g, "GameOverEnd.OnAlbumButtonPressed", S.Album);
 			CharacterTypes.CharacterType met = System.Array.Find(GameManager.GetInstance().characterTypes.characterTypes, c => save.GetPassengerTimesPickedUp(c.characterID) > 0);
 			Assert.Contains("[Album (scrolled 0)]\n", screen);
 			Assert.Contains(": " + SmartLocalization.LanguageManager.Instance.GetTextValue(met.nameKey) + " / Picked up " + save.GetPassengerTimesPickedUp(met.characterID) + " times\n", screen);
 			Assert.Contains("[Album (scrolled 100)]", g.Run("drag 300 300 300 400", "screen"));
-			Assert.Contains("[Album (scrolled 250)]", g.Run("frames 30", "screen"));
+			Assert.Contains("[Album (scrolled 250)]", g.Run("drag 300 100 300 600", "screen"));
 			Assert.Contains("[Album (scrolled 0)]", g.Run("drag 300 600 300 100", "screen"));
 			Assert.StartsWith("state: GameOver_End\n", g.Run("back", "frames 30", "screen"));
 
