@@ -5,12 +5,10 @@ using SmartLocalization;
 
 /// <summary>
 /// Local notifications: the player is asked for permission once (Game asks after a few games), and
-/// the reminders are set again from the save data whenever Game calls SetNotifications: the free
-/// gift being ready, and a temporary coin multiplier about to run out.
+/// the reminder of the free gift being ready is set again from the save data whenever Game calls
+/// SetNotifications.
 /// </summary>
 public class CLnotificationsManager : MonoBehaviour {
-
-	public int coinMultiplierReminderSecondsBeforeEnd = 15 * 60;
 
 	public void RegisterForNotifications ()
 	{
@@ -37,16 +35,6 @@ public class CLnotificationsManager : MonoBehaviour {
 		if (freeGiftTimeLeft > 0)
 		{
 			schedule (freeGiftTimeLeft, LanguageManager.Instance.GetTextValue ("Notification.FreeGiftTitle"), LanguageManager.Instance.GetTextValue ("Notification.FreeGiftBody"));
-		}
-
-		if (saveData.temporaryCoinMultiplierActive)
-		{
-			int reminderTime = saveData.GetTemporaryCoinMultiplierTimeLeft () - coinMultiplierReminderSecondsBeforeEnd;
-			if (reminderTime > 0)
-			{
-				string body = string.Format (LanguageManager.Instance.GetTextValue ("Notification.CoinMultiplierEndingBodyFormat"), saveData.temporaryCoinMultiplierMultiple, coinMultiplierReminderSecondsBeforeEnd / 60);
-				schedule (reminderTime, LanguageManager.Instance.GetTextValue ("Notification.CoinMultiplierEndingTitle"), body);
-			}
 		}
 	}
 
