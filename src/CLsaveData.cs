@@ -635,13 +635,10 @@ public class CLsaveData
 		{
 			string[] parts = entry.Split(',');
 			int typeIndex = int.Parse(parts[0], CultureInfo.InvariantCulture);
-			if (typeIndex < trainTypes.Length)
-			{
-				ownedTrains.Add(new OwnedTrain(trainTypes[typeIndex],
-					int.Parse(parts[1], CultureInfo.InvariantCulture),
-					float.Parse(parts[2], CultureInfo.InvariantCulture),
-					float.Parse(parts[3], CultureInfo.InvariantCulture)));
-			}
+			ownedTrains.Add(new OwnedTrain(trainTypes[typeIndex],
+				int.Parse(parts[1], CultureInfo.InvariantCulture),
+				float.Parse(parts[2], CultureInfo.InvariantCulture),
+				float.Parse(parts[3], CultureInfo.InvariantCulture)));
 		}
 
 		if (ownedTrains.Count == 0)
@@ -651,11 +648,7 @@ public class CLsaveData
 		}
 
 		int currentTypeIndex = PlayerPrefs.GetInt("currentTrain", 0);
-		currentTrain = (currentTypeIndex < trainTypes.Length) ? GetOwnedTrain(trainTypes[currentTypeIndex]) : null;
-		if (currentTrain == null)
-		{
-			currentTrain = ownedTrains[0];
-		}
+		currentTrain = GetOwnedTrain(trainTypes[currentTypeIndex]);
 	}
 
 	public void Save()
