@@ -4,9 +4,10 @@ using SmartLocalization;
 
 /// <summary>
 /// The end-of-game screen: the results, play again, and the way into Settings, FreeGift, Fruity and
-/// Album (which all come back here). Once per game, a second after it first shows, it offers the
-/// rating dialog or a tip, or else shows the end-game ad when ads are enabled. Game does not hide
-/// this screen, so it hides itself when its hide animation ends.
+/// Album (which all come back here). Once per game, a second after it first shows and once no other
+/// dialog (such as an unlock) is open, it offers the rating dialog or a tip, or else shows the
+/// end-game ad when ads are enabled. Game does not hide this screen, so it hides itself when its
+/// hide animation ends.
 /// </summary>
 public class GameUI_GameOverEnd : MonoBehaviour
 {
@@ -65,7 +66,7 @@ public class GameUI_GameOverEnd : MonoBehaviour
 	public void _Update(float deltaTime) {
 		Game game = Game.GetInstance ();
 
-		if (!afterGameDone && !game.currentStateIsExiting && game.gameStateAgeCrossedThreshold (afterGameDelay)) {
+		if (!afterGameDone && !game.currentStateIsExiting && game.gameStateAge >= afterGameDelay && !game.gameUI_dialogManager.IsDialogVisible ()) {
 			afterGameDone = true;
 
 			if (!game.TryToShowRatingDialog () && !game.TryToShowTip () && CLsaveData.GetInstance ().adsEnabled) {

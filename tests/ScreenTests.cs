@@ -211,4 +211,23 @@ public class ScreenTests
 			Assert.Equal(Game.e_gameState.Paused, g.State);
 		}
 	}
+
+	[Fact]
+	public void AGameThatUnlocksAGroundEndsWithTheUnlockDialogAloneAndTheRatingDialogAfterIt()
+	{
+		using (TestGame g = crashedPast50())
+		{
+			// Four earlier games: the drop-offs that unlock Ice, and enough play to be asked for a rating.
+			for (int i = 0; i < 4; i++)
+			{
+				save.RecordEndResult(125, 0, SceneBuilder.IcePassengersRequired / 4 + 1, 0);
+			}
+			g.Run("press GameUI_GameOverContinue.OnNoThanksButtonPressed");
+			Assert.True(g.FramesUntil(() => g.State == Game.e_gameState.GameOver_End));
+			string screen = g.Run("frames 60", "screen");
+			Assert.Contains("[Dialog]\n  bodyText: New ground unlocked: Ice!\n", screen);
+			Assert.DoesNotContain("Enjoying the game?", screen);
+			Assert.Contains("bodyText: Enjoying the game? Please take a moment to rate it!\n", g.Run("press CLdialog.OnButton1Pressed", "frames 1", "screen"));
+		}
+	}
 }
