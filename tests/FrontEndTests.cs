@@ -4,7 +4,8 @@ using Xunit;
 using S = Game.e_gameState;
 
 // Issue 8: the front-end screens (ground types, trains, coin store, free gift, prize machine,
-// album, credits, debug menu) in the example's scene. The language screen: LocalizationTests.
+// album, settings, credits, debug menu, the start screen's status) in the example's scene. The
+// language screen: LocalizationTests.
 public class FrontEndTests
 {
 	static CLsaveData save { get { return CLsaveData.GetInstance(); } }
@@ -93,7 +94,7 @@ public class FrontEndTests
 	}
 
 	[Fact]
-	public void CoinStoreSellsAPackAndBackClosesItAndTheDebugMenuTogglesSwitches()
+	public void CoinStoreSellsAPackAndBackClosesIt()
 	{
 		using (TestGame g = ServiceTests.PastTutorial())
 		{
@@ -106,13 +107,30 @@ public class FrontEndTests
 			g.Run("back", "back", "frames 15");
 			Assert.DoesNotContain("[CoinStore]", g.Run("screen"));
 			Assert.False(EngineHost.quitRequested);
+		}
+	}
 
+	[Fact]
+	public void TheDebugMenuStartsTheTrainAtOnceOffersContinuesUnderTheMinimumAndForcesTheNextGround()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
 			enter(g, "StartScreen.OnDebugMenuButtonPressed", S.DebugMenu);
-			screen = g.Run("press GameUI_DebugMenu.OnForceStartButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed", "press GameUI_DebugMenu.OnFastStartButtonPressed", "screen");
-			Assert.Contains("forceStartButtonText: Force start: On\n  forceStartGroundTypeButtonText: Start ground: Desert\n  fastStartButtonText: Fast start: On\n", screen);
-			GameManager gm = GameManager.GetInstance();
-			Assert.True(gm.forceStart && gm.fastStart && gm.forceStartGroundType == 1);
-			Assert.StartsWith("state: StartScreen\n", g.Run("back", "frames 30", "screen"));
+			g.Run("press GameUI_DebugMenu.OnForceStartButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed", "press GameUI_DebugMenu.OnForceStartGroundTypeButtonPressed",
+				"press GameUI_DebugMenu.OnFastStartButtonPressed", "press GameUI_DebugMenu.OnInfiniteContinuesButtonPressed");
+			toStart(g, "GameUI_DebugMenu.OnDebugMenuCloseButtonPressed");
+
+			// Without fast start the train waits some 90 frames.
+			g.Run("up", "frames 15");
+			Assert.True(game.train.GetFrontZ() > 0.1f);
+			Assert.True(g.FramesUntil(() => g.State != S.Playing));
+			Assert.Equal(S.GameOver_Continue, g.State);
+			Assert.True(game.distanceTravelledThisGame < game.continueMinScore);
+
+			// The forced ground is Ice, still locked.
+			enter(g, "GameOverContinue.OnNoThanksButtonPressed", S.GameOver_End);
+			Assert.Contains("ground: Ice\n", toStart(g, "GameUI_GameOverEnd.OnPlayAgainButtonPressed"));
+			Assert.False(save.IsUnlocked(SceneBuilder.IceUnlockID));
 		}
 	}
 
@@ -150,6 +168,58 @@ public class FrontEndTests
 			enter(g, "GameOverEnd.OnSettingsButtonPressed", S.Settings);
 			Assert.Contains("[Credits]\n  creditsText: Train Game / ", enter(g, "Settings.OnCreditsButtonPressed", S.Credits));
 			Assert.StartsWith("state: Settings\n", g.Run("back", "frames 30", "screen"));
+		}
+	}
+
+	[Fact]
+	public void BatterySaverInSettingsLowersTheQualityUntilItIsTurnedOff()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			ServiceTests.PlayToEnd(g);
+			enter(g, "GameOverEnd.OnSettingsButtonPressed", S.Settings);
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+			Assert.Contains("settingsBatterySaverButtonText: Battery saver: On\n", g.Run("press GameUI_Settings.OnBatterySaverButtonPressed", "screen"));
+			Assert.Equal(0, QualitySettings.GetQualityLevel());
+			g.Run("press GameUI_Settings.OnBatterySaverButtonPressed");
+			Assert.Equal(2, QualitySettings.GetQualityLevel());
+		}
+	}
+
+	[Fact]
+	public void MuteInSettingsSilencesTheGameAndIsKept()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			ServiceTests.PlayToEnd(g);
+			enter(g, "GameOverEnd.OnSettingsButtonPressed", S.Settings);
+			Assert.Equal(1f, AudioListener.volume);
+			Assert.Contains("settingsMuteButtonText: Mute: Yes\n", g.Run("press GameUI_Settings.OnMuteButtonPressed", "screen"));
+			Assert.Equal(0f, AudioListener.volume);
+			g.Restart();
+			Assert.Equal(0f, AudioListener.volume);
+		}
+	}
+
+	[Fact]
+	public void TheStartScreenShowsARunningSaleAndCoinMultiplier()
+	{
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			// A sale starts once three games are played; a prize machine win gave coins x2 for an hour.
+			for (int i = 0; i < 3; i++)
+			{
+				save.RecordEndResult(0, 0, 0, 0);
+			}
+			save.SetTemporaryCoinMultiplier(2, 3600);
+			save.Save();
+			g.Restart();
+			string screen = g.Run("screen");
+			Assert.Matches(@"saleButtonText: (24:00:00|23:59:5\d)\n", screen);
+			Assert.Matches(@"coinMultiplierStatusText: Coins x2 for (01:00:00|00:59:5\d)\n", screen);
+
+			save.SetCoinTriplerOwned(true);
+			Assert.Contains("coinMultiplierStatusText: Coins x3\n", g.Run("frames 1", "screen"));
 		}
 	}
 }
