@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -146,6 +147,19 @@ public class RunTests
 			Assert.True(track.GetBufferDistancePastEnd() < 0f);
 			Assert.True(train.GetFrontDistanceFromStart() < track.GetBufferDistance());
 			Assert.Equal(Train.e_bubbleType.Crashed, train.GetBubbleType());
+		}
+	}
+
+	[Fact]
+	public void ACrashInANormalGameWritesTheScreenshotWithTheScore()
+	{
+		using (TestGame g = startRun(1))
+		{
+			string shot = Path.Combine(g.folder, "screenshot.png");
+			Assert.False(File.Exists(shot));
+			Assert.True(g.FramesUntil(() => g.State != S.Playing));
+			Assert.True(File.Exists(shot));
+			Assert.Equal("I took my train " + game.distanceTravelledThisGame + " along the line!", game.screenShotScoreText.text);
 		}
 	}
 

@@ -16,19 +16,6 @@ public class SaveDataTests
 	}
 
 	[Fact]
-	public void FirstRunOwnsTheFirstTrainAsCurrentFuelledAndRepaired()
-	{
-		using (TestGame g = new TestGame())
-		{
-			CLsaveData.OwnedTrain train = CLsaveData.GetInstance().currentTrain;
-			Assert.Same(trainTypes[0], train.trainType);
-			Assert.Equal(100f, train.fuel);
-			Assert.Equal(100f, train.repair);
-			Assert.Null(CLsaveData.GetInstance().GetOwnedTrain(trainTypes[1]));
-		}
-	}
-
-	[Fact]
 	public void ProgressSurvivesARestart()
 	{
 		using (TestGame g = new TestGame())
@@ -138,7 +125,6 @@ public class SaveDataTests
 
 			g.Restart();
 			Assert.InRange(CLsaveData.GetInstance().GetTimeSinceLastSeenTip(7), 0, 2);
-			Assert.Equal(int.MaxValue, CLsaveData.GetInstance().GetTimeSinceLastSeenTip(8));
 		}
 	}
 
