@@ -331,6 +331,7 @@ public class Train : MonoBehaviour
 
 	public void OnLookaheadCollisionEnd()
 	{
+		// Reset zeroes the count during a contact (the buffer's, as a level loads), whose end comes after.
 		numLookaheadCollisions = Mathf.Max(numLookaheadCollisions - 1, 0);
 	}
 

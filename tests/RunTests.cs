@@ -165,6 +165,22 @@ public class RunTests
 	}
 
 	[Fact]
+	public void InTheFirstGameSinceTheStartTheLookaheadWarnsOfTheTrainsOwnTrack()
+	{
+		// No level load before it: the lookahead's contact with the buffer at the start ends after
+		// the train's reset has zeroed the count.
+		using (TestGame g = ServiceTests.PastTutorial())
+		{
+			g.Run("up", "frames 270");
+			steer(g, "right", D.Right);
+			steer(g, "down", D.Down);
+			steer(g, "left", D.Left);
+			Assert.True(g.FramesUntil(() => train.GetBubbleType() == Train.e_bubbleType.AboutToCrash || g.State != S.Playing));
+			Assert.Equal(Train.e_bubbleType.AboutToCrash, train.GetBubbleType());
+		}
+	}
+
+	[Fact]
 	public void AfterAContinueTheTrainReversesUntilGoAndTheRunGoesOn()
 	{
 		using (TestGame g = startRun(2))
