@@ -61,7 +61,10 @@ public class Barge : MonoBehaviour
         }
 
         // The marker stays hidden until the barge starts moving.
-        targetMarker.SetActive(false);
+        if(targetMarker != null)
+        {
+            targetMarker.SetActive(false);
+        }
     }
     
     // Update is called once per frame

@@ -96,7 +96,8 @@ public class GameUI_Store : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only titles and subtitles are refreshed here; prices are set again in the Active state.
+	/// Titles and subtitles are refreshed here; prices are set again by entering the Active state
+	/// once more.
 	/// </summary>
 	void onChangeLanguage(LanguageManager languageManager) {
 		if (!CLsaveData.GetInstance ().coinDoublerOwned) {
@@ -108,6 +109,10 @@ public class GameUI_Store : MonoBehaviour
 		}
 		disableAdsButtonTitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.DisableAdsButtonTitle");
 		disableAdsButtonSubtitleText.text = LanguageManager.Instance.GetTextValue ("TrainStore.DisableAdsButtonSubtitle");
+		if (state == State.Active) {
+			setState (State.NotInitialised);
+			setState (State.Active);
+		}
 	}
 
 	public void _Update() {

@@ -364,6 +364,7 @@ public class GroundList : MonoBehaviour {
 		Debug.Log("LOAD[2] " + (t5-t3));
 		
 		AssetBundle bundle = www.assetBundle;
+		www.Dispose();
 		
 		if (bundle != null)
 		{
@@ -372,6 +373,9 @@ public class GroundList : MonoBehaviour {
 		else
 		{
 			Debug.LogError("bundle is NULL");
+			// Nothing to load: processLoadedGroundType finds no main object and drops the type.
+			setLoadingState(e_loadingState.FinishedLoading);
+			yield break;
 		}
 		
 		AssetBundleRequest abr = bundle.LoadAllAssetsAsync();
@@ -388,7 +392,8 @@ public class GroundList : MonoBehaviour {
 		foreach (UnityEngine.Object o in abr.allAssets)
 		{
 			// The bundle's main object is the asset whose name matches the bundle name. If none
-			// matches, the previous mainLoadedObject stays in place.
+			// matches, mainLoadedObject stays null (processLoadedGroundType clears it) and the
+			// type is dropped.
 			if (o.name == assetName)
 			{
 				mainLoadedObject = o as GameObject;
@@ -494,14 +499,19 @@ public class GroundList : MonoBehaviour {
 		
 		int groundType = loadGroundType;
 		
-		Debug.Log("Successfully loaded resource: " + mainLoadedObject.name);
-		
-		GroundTypeData ntd = mainLoadedObject.GetComponent<GroundTypeData>();
+		GroundTypeData ntd = null;
+		if (mainLoadedObject != null)
+		{
+			Debug.Log("Successfully loaded resource: " + mainLoadedObject.name);
+			
+			ntd = mainLoadedObject.GetComponent<GroundTypeData>();
+		}
 		
 		mainLoadedObject = null;
 		
 			// The data is only registered if the component is there. Otherwise the type never
-			// counts as loaded, and tryToStartLoading will choose it again.
+			// counts as loaded: its bundle is unloaded and it is no longer wanted, so
+			// tryToStartLoading moves on to the next type.
 			if (ntd != null)
 			{
 				Debug.Log("Got GroundTypeData with " + ntd.groundPrefabs.Length + " ground pieces");
@@ -541,6 +551,13 @@ public class GroundList : MonoBehaviour {
 			else
 			{
 				Debug.Log("Resource didn't contain a GrondTypeData component");
+				if (loadedAssetBundles.ContainsKey(groundType))
+				{
+					loadedAssetBundles[groundType].Unload(true);
+					loadedAssetBundles.Remove(groundType);
+					loadedAssetBundleObjects.Remove(groundType);
+				}
+				wantGroundTypes.Remove(groundType);
 			}
 		
 		Debug.Log("processLoadedGroundType END");

@@ -15,10 +15,14 @@ public class RunTests
 
 	// A normal run on Alpine (a fresh save would start the tutorial), chosen on the ground types
 	// screen, then `up` on the start screen.
-	static TestGame startRun(int seed)
+	static TestGame startRun(int seed, System.Action beforeRun = null)
 	{
 		TestGame g = new TestGame(TestGame.ToStartScreen, seed);
 		g.RestartAfterGames(3);
+		if (beforeRun != null)
+		{
+			beforeRun();
+		}
 		g.Run("press GameUI_StartScreen.OnGroundTypesButtonPressed", "frames 20", "press GroundTypePanel[1].OnSelectOrBuyButtonPressed");
 		Assert.True(g.FramesUntil(() => g.State == S.StartScreen && game.gameStateAge > 1f));
 		Assert.False(game.isTutorial);
@@ -93,6 +97,34 @@ public class RunTests
 
 			g.Restart();
 			Assert.Equal(distance, CLsaveData.GetInstance().bestScore);
+		}
+	}
+
+	// Desert, the next type on seed 1, can't be had: its bundle is missing, has no asset named after
+	// it, or its main asset has no GroundTypeData. The loader releases and drops it, and the run goes
+	// on on Alpine.
+	[Theory]
+	[InlineData("groundtype_missing", null)]
+	[InlineData("groundtype_broken", "other")]
+	[InlineData("groundtype_broken", "groundtype_broken")]
+	public void AGroundTypeThatCannotBeLoadedIsDroppedAndTheRunGoesOn(string bundle, string mainAsset)
+	{
+		GameObject loaded = null;
+		using (TestGame g = startRun(1, () =>
+		{
+			AssetBundle.Register("groundtype_broken", () => new Object[] { loaded = new GameObject(mainAsset) });
+			game.groundData.groundTypes[SceneBuilder.GroundDesert].assetBundleName = bundle;
+		}))
+		{
+			Assert.True(g.FramesUntil(() => game.nextGroundTypeNum == SceneBuilder.GroundDesert));
+			g.Run("frames 30");
+			Assert.True(game.groundList.IsLoadingComplete());
+			Assert.False(game.groundList.IsGroundTypeLoaded(SceneBuilder.GroundDesert));
+			// A bundle that was loaded is unloaded with its assets.
+			Assert.True(loaded == null);
+			string screen = g.Run("frames 300", "screen");
+			Assert.Equal(S.Playing, g.State);
+			Assert.Contains("ground: Alpine\n", screen);
 		}
 	}
 

@@ -84,7 +84,9 @@ public class ServiceTests
 			Assert.Contains("disableAdsButtonTitleText: Disable Ads\n  disableAdsButtonPriceText: £1.99\n", store);
 			int money = CLsaveData.GetInstance().money;
 
-			g.Run("press GameUI_Store.OnDisableAdsButtonPressed");
+			g.Run("press GameUI_Store.OnDisableAdsButtonPressed", "frames 10");
+			// The purchase is shown in progress for half a second before its result.
+			Assert.True(Game.GetInstance().gameUI_store.purchasingUI.activeInHierarchy);
 			waitForDialog(g, "bodyText: Purchase Failed. Please try again later.");
 			g.Run("press CLdialog.OnButton1Pressed", "press GameUI_Store.OnRestorePurchasesButtonPressed");
 			Assert.True(g.FramesUntil(() => Game.GetInstance().gameUI_store.activeUI.activeInHierarchy));

@@ -68,7 +68,7 @@ namespace UnityEngine
     }
 
     /// <summary>Loads only local files: a path or a file:// url naming a registered asset bundle.</summary>
-    public sealed class WWW : CustomYieldInstruction
+    public sealed class WWW : CustomYieldInstruction, IDisposable
     {
         readonly int m_StartFrame = Time.frameCount;
         readonly AssetBundle m_Bundle;
@@ -80,6 +80,9 @@ namespace UnityEngine
 
         public AssetBundle assetBundle => m_Bundle;
         public override bool keepWaiting => Time.frameCount <= m_StartFrame;
+
+        /// <summary>No download buffer is held here: nothing to release.</summary>
+        public void Dispose() { }
     }
 
     public static class Resources
