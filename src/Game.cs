@@ -1922,7 +1922,7 @@ public class Game : MonoBehaviour
 		}
 
 		uiAudioSource.PlayOneShot(trainCrashSound);
-		GameObject go = Object.Instantiate(prefab_explosion, train.GetFrontPos(), Quaternion.identity) as GameObject;
+		GameObject go = Object.Instantiate(prefab_explosion, train.GetFrontPos(), Quaternion.identity);
 		go.transform.parent = dynamicObjectParent;
 		Object.Destroy(go, 5f);
 		addCameraShake(1f);
@@ -2020,7 +2020,7 @@ public class Game : MonoBehaviour
 			// and only one plane can exist at a time.
 			if(_z >= ((threshold - thresholdLeeway)) && _z < (threshold - thresholdLeeway + 2) && plane == null)
 			{
-				plane = Object.Instantiate(prefab_plane, new Vector3(0f, 0f, threshold), Quaternion.identity) as GameObject;
+				plane = Object.Instantiate(prefab_plane, new Vector3(0f, 0f, threshold), Quaternion.identity);
 				plane.transform.parent = dynamicObjectParent;
 				plane.GetComponent<Banner>().SetNumber(bestScore);
 			}
@@ -2497,7 +2497,7 @@ public class Game : MonoBehaviour
 
 				if(currentDropoff.bubbleLocation != null)
 				{
-					GameObject bubble = (GameObject)Object.Instantiate(prefab_bubble_happy);
+					GameObject bubble = Object.Instantiate(prefab_bubble_happy);
 					bubble.transform.SetParent(currentDropoff.bubbleLocation, false);
 				}
 				else
