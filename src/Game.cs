@@ -430,13 +430,13 @@ public class Game : MonoBehaviour
 
 	private void chooseStartGroundType()
 	{
-		int s = -1;
+		int groundType = -1;
 		
 		if (nextStartGroundType >= 0)
 		{
 			// A queued start type is clamped into range and used once. The queue is then cleared
 			// back to -1.
-			s = Mathf.Clamp(nextStartGroundType, 0, groundData.groundTypes.Length-1);
+			groundType = Mathf.Clamp(nextStartGroundType, 0, groundData.groundTypes.Length-1);
 			isTutorial = nextTutorial;
 
 			tutorialFailed = false;
@@ -447,14 +447,14 @@ public class Game : MonoBehaviour
 		}
 		else if (GameManager.GetInstance().forceStart)
 		{
-			s = Mathf.Clamp(GameManager.GetInstance().forceStartGroundType, 0, groundData.groundTypes.Length-1);
+			groundType = Mathf.Clamp(GameManager.GetInstance().forceStartGroundType, 0, groundData.groundTypes.Length-1);
 			isTutorial = false;
-			Debug.LogWarning ("Forced start on ground type " + s);
+			Debug.LogWarning ("Forced start on ground type " + groundType);
 		}
 		else if(CLsaveData.GetInstance().totalTutorialCompletions <= 0)
 		{
 			Debug.Log("First time - forcing tutorial");
-			s = 0;
+			groundType = 0;
 			isTutorial = true;
 		}
 		else
@@ -468,23 +468,23 @@ public class Game : MonoBehaviour
 				{
 					if (groundData.groundTypes[iGroundType].unlockID == CLsaveData.GetInstance().lastGroundUnlockID)
 					{
-						s = iGroundType;
+						groundType = iGroundType;
 					}
 				}
 			}
 
-			if (s < 0)
+			if (groundType < 0)
 			{
 				// Choose a random enabled and unlocked type
 				do
 				{
-					s = Random.Range (0, groundData.groundTypes.Length);
-				} while (!groundData.groundTypes [s].enabled
-					|| !CLsaveData.GetInstance ().IsUnlocked (groundData.groundTypes [s].unlockID));
+					groundType = Random.Range (0, groundData.groundTypes.Length);
+				} while (!groundData.groundTypes [groundType].enabled
+					|| !CLsaveData.GetInstance ().IsUnlocked (groundData.groundTypes [groundType].unlockID));
 			}
 			isTutorial = false;
 		}
-		startGroundType = s;
+		startGroundType = groundType;
 		nextGroundTypeNum = startGroundType;
 		currentGroundType = startGroundType;
 
@@ -1972,8 +1972,8 @@ public class Game : MonoBehaviour
 		if (unlocked)
 		{
 			// Record an unlock event in case it affects analytics
-			CLlongTermObjectives.LongTermObjective obj = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID (unlockID);
-			GetComponent<CLanalytics>().RecordUnlock(unlockID, obj.editorLabel, saveData.totalGamesPlayed, (int)saveData.totalGameTime, saveData.totalDistanceTravelledForward, saveData.bestScore);
+			CLlongTermObjectives.LongTermObjective objective = GameManager.GetInstance().longTermObjectives.GetObjectiveFromUnlockID (unlockID);
+			GetComponent<CLanalytics>().RecordUnlock(unlockID, objective.editorLabel, saveData.totalGamesPlayed, (int)saveData.totalGameTime, saveData.totalDistanceTravelledForward, saveData.bestScore);
 		}
 	}
 
@@ -2096,10 +2096,10 @@ public class Game : MonoBehaviour
 
 	void tryToAddFixedTrack()
 	{
-		Vector3 p;
-		float y;
-		trackList.GetTrackEndPositionAndRotation(out p, out y);
-		TrackLocators tl = groundList.GetFixedTrackAtPos(p, y);
+		Vector3 trackEndPos;
+		float trackEndRot;
+		trackList.GetTrackEndPositionAndRotation(out trackEndPos, out trackEndRot);
+		TrackLocators tl = groundList.GetFixedTrackAtPos(trackEndPos, trackEndRot);
 		if(tl != null)
 		{
 			trackList.AddFixedTrack(tl);
@@ -2314,10 +2314,10 @@ public class Game : MonoBehaviour
 
 	public void OnCharacterGroupCollision(CharacterGroup characterGroup)
 	{
-		int numers = characterGroup.GetNumCharacters();
+		int numCharacters = characterGroup.GetNumCharacters();
 		// A group can reach zero characters after earlier pickups, and then the collision is
 		// ignored.
-		if (numers > 0) // May not have any people left
+		if (numCharacters > 0) // May not have any people left
 		{
 			if(train.GetNumSpaces() > 0)
 			{
@@ -2328,7 +2328,7 @@ public class Game : MonoBehaviour
 			{
 				// When the train is full, every character in the group is counted as disappointed
 				// at once.
-				passengersDisappointedThisGame += numers;
+				passengersDisappointedThisGame += numCharacters;
 				train.trainOneShotAudioSource.PlayOneShot(trainFullSound);
 
 				characterGroup.AddBubble(prefab_bubble_sad);
@@ -2363,15 +2363,15 @@ public class Game : MonoBehaviour
 		else
 		{
 			int characterID;
-			GameObject prefab = currentCharacterGroup.GetFirstCharacter( out characterID );
-			if(prefab != null)
+			GameObject character = currentCharacterGroup.GetFirstCharacter( out characterID );
+			if(character != null)
 			{
-				prefab.transform.SetParent(dynamicObjectParent, true);
+				character.transform.SetParent(dynamicObjectParent, true);
 				
 				PickupCharacterListEntry pce = new PickupCharacterListEntry();
 				pce.characterID = characterID;
-				pce.gameObject = prefab;
-				pce.fromPos = prefab.transform.position;
+				pce.gameObject = character;
+				pce.fromPos = character.transform.position;
 				pce.toTransform = train.GetFirstCarriageTransform();
 				pce.frac = 0f;
 				pickupCharacterList.Add(pce);
@@ -2474,21 +2474,21 @@ public class Game : MonoBehaviour
 		else
 		{
 			int characterID = train.RemovePassenger();
-			GameObject prefab = currentDropoff.DropoffCharacter(characterID);
-			if(prefab == null)
+			GameObject character = currentDropoff.DropoffCharacter(characterID);
+			if(character == null)
 			{
 				currentDropoff = null;
 				return true;
 			}
 			else
 			{
-				Vector3 fromPos = prefab.transform.position;
+				Vector3 fromPos = character.transform.position;
 				// The character is moved to the carriage and flies back to the spot the dropoff
 				// placed it at, the reverse of the pickup flight.
-				prefab.transform.position = train.GetFirstCarriageTransform().position;
+				character.transform.position = train.GetFirstCarriageTransform().position;
 
 				DropoffCharacterListEntry dce = new DropoffCharacterListEntry();
-				dce.gameObject = prefab;
+				dce.gameObject = character;
 				dce.characterID = characterID;
 				dce.fromTransform = train.GetFirstCarriageTransform();
 				dce.toPos = fromPos;
