@@ -618,15 +618,15 @@ public class Game : MonoBehaviour
 		// empty pieces until ground reaches z 20.
 		for(int i = 1; i < (startZ / -4f); i++)
 		{
-			Vector3 nextForGroundPos = groundList.GetNextGroundPos();
-			go = groundList.AddGroundPrefabNum(groundType, gtd.emptyPrefabNum, nextForGroundPos.x, nextForGroundPos.z);
+			Vector3 nextEmptyGroundPos = groundList.GetNextGroundPos();
+			go = groundList.AddGroundPrefabNum(groundType, gtd.emptyPrefabNum, nextEmptyGroundPos.x, nextEmptyGroundPos.z);
 		}
 		Vector3 nextGroundPos = groundList.GetNextGroundPos();
 		go = groundList.AddGroundPrefabNum(groundType, gtd.tutorialPrefabNum, nextGroundPos.x, nextGroundPos.z);
 		while(go.transform.position.z < 20f)
 		{
-			Vector3 nextGroundPos_ = groundList.GetNextGroundPos();
-			go = groundList.AddGroundPrefabNum(groundType, gtd.emptyPrefabNum, nextGroundPos_.x, nextGroundPos_.z);
+			Vector3 nextEmptyGroundPos = groundList.GetNextGroundPos();
+			go = groundList.AddGroundPrefabNum(groundType, gtd.emptyPrefabNum, nextEmptyGroundPos.x, nextEmptyGroundPos.z);
 		}
 		currentDirection = e_direction.Stop;
 		wantDirection = e_direction.Stop;
@@ -822,12 +822,12 @@ public class Game : MonoBehaviour
 					case e_bufferState.StartingToReverse:
 					case e_bufferState.Reversing:
 					case e_bufferState.StoppingReversing:
-						float f = 0f;
+						float reverseSpeed = 0f;
 						if(bufferState == e_bufferState.StartingToReverse)
 						{
 							// The buffer's reverse speed ramps from 0 to 3 units per second over
 							// 0.5 s, holds at 3, then ramps back to 0 over 0.5 s when stopping.
-							f = CLutil.MapRange_clamp(bufferStateAge, 0.0f, 0.5f, 0.0f, 3.0f);
+							reverseSpeed = CLutil.MapRange_clamp(bufferStateAge, 0.0f, 0.5f, 0.0f, 3.0f);
 							if(bufferStateAge >= 0.5f)
 							{
 								setBufferState(e_bufferState.Reversing);
@@ -835,11 +835,11 @@ public class Game : MonoBehaviour
 						}
 						else if(bufferState == e_bufferState.Reversing)
 						{
-							f = 3.0f;
+							reverseSpeed = 3.0f;
 						}
 						else if(bufferState == e_bufferState.StoppingReversing)
 						{
-							f = CLutil.MapRange_clamp(bufferStateAge, 0.0f, 0.5f, 3.0f, 0.0f);
+							reverseSpeed = CLutil.MapRange_clamp(bufferStateAge, 0.0f, 0.5f, 3.0f, 0.0f);
 							if(bufferStateAge >= 0.5f)
 							{
 								// After stopping a reverse the buffer goes back to Starting, so
@@ -848,7 +848,7 @@ public class Game : MonoBehaviour
 							}
 						}
 				
-						float moveAmount = f * GameManager.GetInstance().GetGameDeltaTime();
+						float moveAmount = reverseSpeed * GameManager.GetInstance().GetGameDeltaTime();
 						trackList.MoveBufferBackward(moveAmount);
 						// World units are halved so reversed distance is in score units, like
 						// distanceTravelledThisGame.
@@ -856,7 +856,7 @@ public class Game : MonoBehaviour
 						break;
 					case e_bufferState.Starting:
 					case e_bufferState.Normal:
-						bool canMoveInWantedDirection = false;
+						bool canMoveInCurrentDirection = false;
 
 						float trackX;
 						float trackZ;
@@ -865,24 +865,24 @@ public class Game : MonoBehaviour
 						switch(currentDirection)
 						{
 							case e_direction.Up:
-								canMoveInWantedDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX, trackZ+2)
+								canMoveInCurrentDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX, trackZ+2)
 									&& !trackList.DoesAnyTrackStartAtPosition(new Vector3(trackX, 0f, trackZ+1));
 								break;
 							case e_direction.Down:
-								canMoveInWantedDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX, trackZ-2)
+								canMoveInCurrentDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX, trackZ-2)
 									&& !trackList.DoesAnyTrackStartAtPosition(new Vector3(trackX, 0f, trackZ-1));
 								break;
 							case e_direction.Left:
-								canMoveInWantedDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX-2, trackZ)
+								canMoveInCurrentDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX-2, trackZ)
 									&& !trackList.DoesAnyTrackStartAtPosition(new Vector3(trackX-1, 0f, trackZ));
 								break;
 							case e_direction.Right:
-								canMoveInWantedDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX+2, trackZ)
+								canMoveInCurrentDirection = groundList.CanMoveFromGroundPosToGroundPos(trackX, trackZ, trackX+2, trackZ)
 									&& !trackList.DoesAnyTrackStartAtPosition(new Vector3(trackX+1, 0f, trackZ));
 								break;
 						}
 						// Move track towards the buffer.
-						float minMoveTarget = (canMoveInWantedDirection ? 1.0f : 0.5f);
+						float minMoveTarget = (canMoveInCurrentDirection ? 1.0f : 0.5f);
 
 						// Calculate the desired train speed.
 						float trainSpeed = GetBufferAndBaseTrainSpeed ();
@@ -1030,8 +1030,8 @@ public class Game : MonoBehaviour
 							{
 								if(gameAge >= (trainTargetDistanceBehind_base_lastDecreaseGameAge + trainTargetDistanceBehind_timeBeforeIncrease.ValueForInput(distanceTravelledThisGame)))
 								{
-									float offset = trainTargetDistanceBehind_increasePerSec * d;
-									trainTargetDistanceBehind_base = Mathf.Min(trainTargetDistanceBehind_base + offset, trainTargetDistanceBehind_initial);
+									float increase = trainTargetDistanceBehind_increasePerSec * d;
+									trainTargetDistanceBehind_base = Mathf.Min(trainTargetDistanceBehind_base + increase, trainTargetDistanceBehind_initial);
 								}
 							}
 							else if(trainTargetDistanceBehind_base > trainTargetDistanceBehind_initial)
@@ -1040,13 +1040,13 @@ public class Game : MonoBehaviour
 								{
 									if(trainTargetDistanceBehind_base <= trainTargetDistanceBehind_maxPickup.ValueForInput(distanceTravelledThisGame))
 									{
-										float offset = trainTargetDistanceBehind_decreasePerSec_normal * d;
-										trainTargetDistanceBehind_base = Mathf.Max(trainTargetDistanceBehind_base - offset, trainTargetDistanceBehind_initial);
+										float decrease = trainTargetDistanceBehind_decreasePerSec_normal * d;
+										trainTargetDistanceBehind_base = Mathf.Max(trainTargetDistanceBehind_base - decrease, trainTargetDistanceBehind_initial);
 									}
 									else
 									{
-										float offset = trainTargetDistanceBehind_decreasePerSec_far * d;
-										trainTargetDistanceBehind_base = Mathf.Max(trainTargetDistanceBehind_base - offset, trainTargetDistanceBehind_initial);
+										float decrease = trainTargetDistanceBehind_decreasePerSec_far * d;
+										trainTargetDistanceBehind_base = Mathf.Max(trainTargetDistanceBehind_base - decrease, trainTargetDistanceBehind_initial);
 									}
 								}
 							}
@@ -1101,12 +1101,12 @@ public class Game : MonoBehaviour
 				}
 
 				Vector3 bufferPos = trackList.GetBufferPos();
-				float startZ = bufferPos.z;
+				float bufferZ = bufferPos.z;
 				int startScore = distanceTravelledThisGame;
 
 				// The score only ratchets upward and is half the buffer's world z, one point per
 				// two units. A buffer at z 101 gives 50, and reversing leaves the score unchanged.
-				distanceTravelledThisGame = (int)(Mathf.Max(distanceTravelledThisGame, (startZ)/2f));
+				distanceTravelledThisGame = (int)(Mathf.Max(distanceTravelledThisGame, (bufferZ)/2f));
 				if(distanceTravelledThisGame > startScore)
 				{
 					int bestScore = CLsaveData.GetInstance().bestScore;
@@ -1263,12 +1263,12 @@ public class Game : MonoBehaviour
 
 					float target = trainTargetDistanceBehind.ValueForInput(distanceTravelledThisGame);
 					float min = trainTargetDistanceBehind_initial;
-					float max2 = trainTargetDistanceBehind_maxPickup.ValueForInput(distanceTravelledThisGame);
+					float max = trainTargetDistanceBehind_maxPickup.ValueForInput(distanceTravelledThisGame);
 
-					float trainTargetZ = GetTrainTargetDistanceBehind();
-					float trainMinZ = train.GetFrontDistanceFromBuffer();
+					float trainTargetDistance = GetTrainTargetDistanceBehind();
+					float trainActualDistance = train.GetFrontDistanceFromBuffer();
 
-					float fullMax = Mathf.Max(max2 + 4, trainTargetZ);
+					float fullMax = Mathf.Max(max + 4, trainTargetDistance);
 
 					float frac;
 
@@ -1292,7 +1292,7 @@ public class Game : MonoBehaviour
 					v.x = frac;
 					rt.anchorMax = v;
 
-					frac = CLutil.MapRange_clamp(max2, 0f, fullMax, 0f, 1f);
+					frac = CLutil.MapRange_clamp(max, 0f, fullMax, 0f, 1f);
 					rt = trainDistanceDebug_max.GetComponent<RectTransform>();
 					v = rt.anchorMin;
 					v.x = frac;
@@ -1301,7 +1301,7 @@ public class Game : MonoBehaviour
 					v.x = frac;
 					rt.anchorMax = v;
 
-					frac = CLutil.MapRange_clamp(trainTargetZ, 0f, fullMax, 0f, 1f);
+					frac = CLutil.MapRange_clamp(trainTargetDistance, 0f, fullMax, 0f, 1f);
 					rt = trainDistanceDebug_trainTarget.GetComponent<RectTransform>();
 					v = rt.anchorMin;
 					v.x = frac;
@@ -1310,7 +1310,7 @@ public class Game : MonoBehaviour
 					v.x = frac;
 					rt.anchorMax = v;
 
-					frac = CLutil.MapRange_clamp(trainMinZ, 0f, fullMax, 0f, 1f);
+					frac = CLutil.MapRange_clamp(trainActualDistance, 0f, fullMax, 0f, 1f);
 					rt = trainDistanceDebug_trainActual.GetComponent<RectTransform>();
 					v = rt.anchorMin;
 					v.x = frac;
@@ -2663,9 +2663,9 @@ public class Game : MonoBehaviour
 			case e_cameraDistance.Medium: dist = 16f; break;
 			case e_cameraDistance.Far: dist = 32f; break;
 			case e_cameraDistance.Dynamic: default:
-				float aspect3 = cam_main_persp.GetComponent<Camera>().aspect;
+				float aspect = cam_main_persp.GetComponent<Camera>().aspect;
 
-				if(aspect3 < 0.68f)
+				if(aspect < 0.68f)
 				{
 					dist = Mathf.Max( trackOffsetXToCamDist_narrow.ValueForInput(Mathf.Abs(trackEndPos.x - trainPos.x)), trackOffsetZToCamDist_narrow.ValueForInput((trackEndPos - trainPos).magnitude) );
 				}
@@ -2748,8 +2748,8 @@ public class Game : MonoBehaviour
 		{
 			float px;
 			float pz;
-			int groundNum;
-			trackList.GetTrackCoordsAndDirection(out px, out pz, out groundNum);
+			int segmentNum;
+			trackList.GetTrackCoordsAndDirection(out px, out pz, out segmentNum);
 
 			GameObject go = null;
 			switch(trackList.GetTrackEndDirection())
@@ -2784,8 +2784,8 @@ public class Game : MonoBehaviour
 		{
 			float px;
 			float pz;
-			int groundNum;
-			trackList.GetTrackCoordsAndDirection(out px, out pz, out groundNum);
+			int segmentNum;
+			trackList.GetTrackCoordsAndDirection(out px, out pz, out segmentNum);
 			GameObject go = null;
 			switch(trackList.GetTrackEndDirection())
 			{
@@ -2814,8 +2814,8 @@ public class Game : MonoBehaviour
 		{
 			float px;
 			float pz;
-			int groundNum;
-			trackList.GetTrackCoordsAndDirection(out px, out pz, out groundNum);
+			int segmentNum;
+			trackList.GetTrackCoordsAndDirection(out px, out pz, out segmentNum);
 			GameObject go = null;
 			switch(trackList.GetTrackEndDirection())
 			{
@@ -2844,8 +2844,8 @@ public class Game : MonoBehaviour
 		{
 			float px;
 			float pz;
-			int groundNum;
-			trackList.GetTrackCoordsAndDirection(out px, out pz, out groundNum);
+			int segmentNum;
+			trackList.GetTrackCoordsAndDirection(out px, out pz, out segmentNum);
 			GameObject go = null;
 			switch(trackList.GetTrackEndDirection())
 			{
@@ -3220,7 +3220,7 @@ public class Game : MonoBehaviour
 	void perfCheckUpdate()
 	{
 		float t = Time.time;
-		float f = t - perfCheckLastTime;
+		float frameTime = t - perfCheckLastTime;
 
 		// The first call only starts the clock. Each later call stores one frame time. When the
 		// count reaches 10 the tenth time goes into index 9 and the next stage starts, so each
@@ -3228,7 +3228,7 @@ public class Game : MonoBehaviour
 		if (perfCheckCount > 0)
 		{
 			PerfResults pr = perfResults [perfCheckStage];
-			pr.perfCheckTimes [perfCheckCount - 1] = f;
+			pr.perfCheckTimes [perfCheckCount - 1] = frameTime;
 
 			if (perfCheckCount == 10)
 			{
