@@ -2123,9 +2123,7 @@ public class Game : MonoBehaviour
 
 	private void checkForNewAmbience()
 	{
-		int gt = groundList.GetGroundTypeAtZ(trackList.GetTrackEndZ());
-	
-		startAmbienceForGroundType(gt);
+		startAmbienceForGroundType(groundList.GetGroundTypeAtZ(trackList.GetTrackEndZ()));
 	}
 
 	void removeTrack()
@@ -3130,9 +3128,7 @@ public class Game : MonoBehaviour
 		int fastestStageNum = -1;
 		float fastestAverage = 0f;
 
-		int numToCheck = numPerfSettings;
-
-		for (int i=0;i<numToCheck;i++)
+		for (int i=0;i<numPerfSettings;i++)
 		{
 			PerfResults pr = perfResults [i];
 			// The ten frame times are sorted and only indices 1 to 8 are used, dropping the
