@@ -56,18 +56,18 @@ public class TrainCarriage : MonoBehaviour {
 				Vector2 trainPosV2 = new Vector2(trainPosV3.x, trainPosV3.z);
 				Vector2 trainForwardsV2= new Vector2(trainForwardsV3.x, trainForwardsV3.z);
 
-				// Despite its name, this points from the carriage to the train. So the carriage
+				// This points from the carriage to the train. So the carriage
 				// angle is small when the train lies ahead of the carriage, and the train angle is
 				// small when the carriage lies ahead of the train.
-				Vector2 trainToCarriageV2 = trainPosV2 - carriagePosV2;
+				Vector2 carriageToTrainV2 = trainPosV2 - carriagePosV2;
 
 				Debug.Log("Train at " + trainPosV2 + " dir " + trainForwardsV2);
 				Debug.Log("Carriage at " + carriagePosV2 + " dir " + carriageForwardsV2);
 
 				// Vector2.Angle is unsigned and gives 0 to 180 degrees, so the Abs call never
 				// changes the value.
-				float carriageTrainTransformAngle = Mathf.Abs(Vector2.Angle(carriageForwardsV2, trainToCarriageV2));
-				float trainCarriageTransformAngle = Mathf.Abs(Vector2.Angle(trainForwardsV2, -trainToCarriageV2));
+				float carriageTrainTransformAngle = Mathf.Abs(Vector2.Angle(carriageForwardsV2, carriageToTrainV2));
+				float trainCarriageTransformAngle = Mathf.Abs(Vector2.Angle(trainForwardsV2, -carriageToTrainV2));
 
 				Debug.Log("Carriage->Train " + carriageTrainTransformAngle + " degrees, Train->Carriage = " + trainCarriageTransformAngle + " degrees");
 
