@@ -34,15 +34,15 @@ public class Barge : MonoBehaviour
         currentSpeed = 0;
 
         // The count before the increment is returned, so the first barge gets 0.
-        int num = Game.GetInstance().GetAndIncrementNumBarges();
+        int bargeIndex = Game.GetInstance().GetAndIncrementNumBarges();
 
-        if (num == 0)
+        if (bargeIndex == 0)
         {
             targetX     = 0;
             targetSpeed = maxSpeed;
             showTargetMarker = true;
         }
-        else if (num == 1)
+        else if (bargeIndex == 1)
         {
             // Integer Random.Range excludes its max, so this gives -2..1, and doubled, x is one of
             // -4, -2, 0 or 2.
@@ -57,7 +57,7 @@ public class Barge : MonoBehaviour
             targetX     = Mathf.RoundToInt(Random.Range (-3, 2) * 2);
             targetSpeed = Random.Range (minSpeed, maxSpeed);
             // Only barges 0, 1 and 2 show a target marker.
-            showTargetMarker = (num < 3);
+            showTargetMarker = (bargeIndex < 3);
         }
 
         // The marker stays hidden until the barge starts moving.
@@ -96,7 +96,7 @@ public class Barge : MonoBehaviour
                 // This eases toward targetX over about 0.5s, capped at targetSpeed.
                 position.x = Mathf.SmoothDamp(
                     position.x, 
-                    (float)targetX, 
+                    targetX, 
                     ref currentSpeed, 
                     0.5f, 
                     targetSpeed
