@@ -499,12 +499,12 @@ public class GroundList : MonoBehaviour {
 		
 		int groundType = loadGroundType;
 		
-		GroundTypeData ntd = null;
+		GroundTypeData typeData = null;
 		if (mainLoadedObject != null)
 		{
 			Debug.Log("Successfully loaded resource: " + mainLoadedObject.name);
 			
-			ntd = mainLoadedObject.GetComponent<GroundTypeData>();
+			typeData = mainLoadedObject.GetComponent<GroundTypeData>();
 		}
 		
 		mainLoadedObject = null;
@@ -512,14 +512,14 @@ public class GroundList : MonoBehaviour {
 			// The data is only registered if the component is there. Otherwise the type never
 			// counts as loaded: its bundle is unloaded and it is no longer wanted, so
 			// tryToStartLoading moves on to the next type.
-			if (ntd != null)
+			if (typeData != null)
 			{
-				Debug.Log("Got GroundTypeData with " + ntd.groundPrefabs.Length + " ground pieces");
+				Debug.Log("Got GroundTypeData with " + typeData.groundPrefabs.Length + " ground pieces");
 				
 				// check some stuff
-				for (int r=0; r<ntd.groundPrefabs.Length; r++)
+				for (int r=0; r<typeData.groundPrefabs.Length; r++)
 				{
-					GroundData.GroundPrefab gp = ntd.groundPrefabs[r];
+					GroundData.GroundPrefab gp = typeData.groundPrefabs[r];
 					if (gp.enabled == false)
 					{
 						Debug.LogWarning("Ground type " + groundType + " prefab " + r + " is disabled");
@@ -546,7 +546,7 @@ public class GroundList : MonoBehaviour {
 					}
 				}
 				
-				groundTypeData[groundType] = ntd;
+				groundTypeData[groundType] = typeData;
 			}
 			else
 			{
@@ -842,37 +842,37 @@ public class GroundList : MonoBehaviour {
 		
 		// count up the ground we can use
 		int		numCandidates				= 0;
-		foreach (KeyValuePair<int, GroundTypeData> odr in groundTypeData)
+		foreach (KeyValuePair<int, GroundTypeData> entry in groundTypeData)
 		{
-			int gtd = odr.Key;
-			GroundTypeData ntd = odr.Value;
+			int groundTypeNum = entry.Key;
+			GroundTypeData typeData = entry.Value;
 			
-			if (ntd.enabled)
+			if (typeData.enabled)
 			{
-				for (int i=0; i<ntd.groundPrefabs.Length; i++)
+				for (int i=0; i<typeData.groundPrefabs.Length; i++)
 				{
-					GroundData.GroundPrefab np = ntd.groundPrefabs[i];
+					GroundData.GroundPrefab groundPrefab = typeData.groundPrefabs[i];
 					
-					if (np.enabled)
+					if (groundPrefab.enabled)
 					{
 						// is this ground suitable at this z?
-						if (z >= np.minZfirst &&
-							np.startEdgeType == startEdgeType)
+						if (z >= groundPrefab.minZfirst &&
+							groundPrefab.startEdgeType == startEdgeType)
 						{
 							// This packing assumes fewer than 1000 prefabs per type.
 							// AddGroundPrefabNum builds the same key.
-							int doubleNum = (gtd * 1000) + i;
+							int doubleNum = (groundTypeNum * 1000) + i;
 							
 							if (groundPrefabLastZ.ContainsKey(doubleNum) == false || 
-								z >= groundPrefabLastZ[doubleNum] + np.minZbetween)
+								z >= groundPrefabLastZ[doubleNum] + groundPrefab.minZbetween)
 							{
 								{
 									// The rules multiply together. For example, a base of 10 with
 									// scales of 0.5 and 3 gives 15, and any scale of 0 rules the
 									// prefab out.
-									float p = np.probability;
+									float p = groundPrefab.probability;
 									
-									foreach (GroundData.GroundRule rule in np.groundRules)
+									foreach (GroundData.GroundRule rule in groundPrefab.groundRules)
 									{
 										switch (rule.ruleType)
 										{
@@ -905,9 +905,9 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.GroundTypeIsNotLoaded:
 											{
-												int otherPrefabNum = rule.otherPrefabNum;
+												int otherGroundType = rule.otherPrefabNum;
 
-												if (IsLoadingComplete() == false || !IsGroundTypeLoaded(otherPrefabNum))
+												if (IsLoadingComplete() == false || !IsGroundTypeLoaded(otherGroundType))
 												{
 													p *= rule.probabilityScale;
 												}
@@ -919,10 +919,10 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.LessThanZDistanceFromTag:
 											{
-												int otherPrefabNum = rule.otherPrefabNum;
+												int tagNum = rule.otherPrefabNum;
 												
-												if (groundTagLastZ.ContainsKey(otherPrefabNum) == true && 
-													z < groundTagLastZ[otherPrefabNum] + rule.ruleParam)
+												if (groundTagLastZ.ContainsKey(tagNum) == true && 
+													z < groundTagLastZ[tagNum] + rule.ruleParam)
 												{
 													p *= rule.probabilityScale;
 												}
@@ -931,10 +931,10 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.MoreThanZDistanceFromTag:
 											{
-												int otherPrefabNum = rule.otherPrefabNum;
+												int tagNum = rule.otherPrefabNum;
 												
-												if (groundTagLastZ.ContainsKey(otherPrefabNum) == true && 
-													z >= groundTagLastZ[otherPrefabNum] + rule.ruleParam)
+												if (groundTagLastZ.ContainsKey(tagNum) == true && 
+													z >= groundTagLastZ[tagNum] + rule.ruleParam)
 												{
 													p *= rule.probabilityScale;
 												}
@@ -952,8 +952,8 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.GroundTypeIsNotUnlocked:
 											{
-												int ground = rule.otherPrefabNum;
-												int unlockID = groundTypes[ground].unlockID;
+												int otherGroundType = rule.otherPrefabNum;
+												int unlockID = groundTypes[otherGroundType].unlockID;
 
 												// if we don't need to unlock anything to get it, ignore it
 												if (unlockID > 0)
@@ -969,9 +969,9 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.TagHasNotYetAppeared:
 											{
-												int otherPrefabNum = rule.otherPrefabNum;
+												int tagNum = rule.otherPrefabNum;
 												
-												if (groundTagLastZ.ContainsKey(otherPrefabNum) == false)
+												if (groundTagLastZ.ContainsKey(tagNum) == false)
 												{
 													p *= rule.probabilityScale;
 												}
@@ -980,9 +980,9 @@ public class GroundList : MonoBehaviour {
 											
 											case GroundData.e_groundRuleType.TagHasAppeared:
 											{
-												int otherPrefabNum = rule.otherPrefabNum;
+												int tagNum = rule.otherPrefabNum;
 												
-												if (groundTagLastZ.ContainsKey(otherPrefabNum) == true)
+												if (groundTagLastZ.ContainsKey(tagNum) == true)
 												{
 													p *= rule.probabilityScale;
 												}
@@ -1078,15 +1078,15 @@ public class GroundList : MonoBehaviour {
 	public GameObject AddGroundPrefabNum( int groundTypeNum, int prefabNum, float x, float z )
 	{
 		int doubleNum = (groundTypeNum * 1000) + prefabNum;
-		GroundData.GroundPrefab npc = groundTypeData[groundTypeNum].groundPrefabs[prefabNum];
+		GroundData.GroundPrefab groundPrefab = groundTypeData[groundTypeNum].groundPrefabs[prefabNum];
 		
 		GroundListEntry gle = new GroundListEntry();
 		gle.groundTypeNum = groundTypeNum;
-		gle.endEdgeType = npc.endEdgeType;
-		gle.isFunnel = npc.isFunnel;
+		gle.endEdgeType = groundPrefab.endEdgeType;
+		gle.isFunnel = groundPrefab.isFunnel;
 		gle.startPos = new Vector3(x, 0, z);
 		
-		GameObject go = GameObject.Instantiate(npc.prefab, gle.startPos, Quaternion.identity) as GameObject;
+		GameObject go = GameObject.Instantiate(groundPrefab.prefab, gle.startPos, Quaternion.identity) as GameObject;
 		go.transform.parent = Game.GetInstance().groundParent;
 		
 		Ground g = go.GetComponent<Ground>();
@@ -1101,7 +1101,7 @@ public class GroundList : MonoBehaviour {
 
 		// The piece's end edge type doubles as the ground type number. Values of 20 or more mark
 		// transitions and do not change the type.
-		int endEdgeType = (int)npc.endEdgeType;
+		int endEdgeType = (int)groundPrefab.endEdgeType;
 		
 		if (groundList.Count == 1)
 		{
@@ -1130,10 +1130,10 @@ public class GroundList : MonoBehaviour {
 		
 		groundPrefabLastZ[doubleNum] = gle.endPos.z;
 		
-		int numTags = npc.tags.Length;
+		int numTags = groundPrefab.tags.Length;
 		for (int t=0; t<numTags; t++)
 		{
-			int tagNum = (int)npc.tags[t];
+			int tagNum = (int)groundPrefab.tags[t];
 			groundTagLastZ[tagNum] = gle.endPos.z;
 		}
 				
