@@ -345,8 +345,7 @@ public class GroundList : MonoBehaviour {
 		string assetName = groundTypes[loadGroundType].assetBundleName;
 		Debug.Log("LOAD[1] " + path + " / " + assetName);
 		
-		bool f = System.IO.File.Exists(path);
-		if (f)
+		if (System.IO.File.Exists(path))
 		{
 			Debug.Log("Asset Bundle file exists");
 		}
@@ -388,7 +387,6 @@ public class GroundList : MonoBehaviour {
 		// bundle itself is unloaded.
 		loadedAssetBundleObjects[loadGroundType] = abr.allAssets.Clone() as UnityEngine.Object[];
 
-		int i = 0;
 		foreach (UnityEngine.Object o in abr.allAssets)
 		{
 			// The bundle's main object is the asset whose name matches the bundle name. If none
@@ -398,7 +396,6 @@ public class GroundList : MonoBehaviour {
 			{
 				mainLoadedObject = o as GameObject;
 			}
-			++i;
 		}
 		
 		setLoadingState(e_loadingState.FinishedLoading);
@@ -444,9 +441,7 @@ public class GroundList : MonoBehaviour {
 			loadedAssetBundleObjects.Remove(groundType);
 		}
 		
-		UnityEngine.AsyncOperation uaa = Resources.UnloadUnusedAssets();
-		
-		yield return uaa;
+		yield return Resources.UnloadUnusedAssets();
 		
 		setLoadingState(e_loadingState.Idle);
 	}
@@ -482,9 +477,7 @@ public class GroundList : MonoBehaviour {
 	{
 		groundTypeData.Remove(groundType);
 		
-		UnityEngine.AsyncOperation uaa = Resources.UnloadUnusedAssets();
-		
-		yield return uaa;
+		yield return Resources.UnloadUnusedAssets();
 		
 		setLoadingState(e_loadingState.Idle);
 	}
