@@ -543,7 +543,7 @@ public class GroundList : MonoBehaviour {
 			}
 			else
 			{
-				Debug.Log("Resource didn't contain a GrondTypeData component");
+				Debug.Log("Resource didn't contain a GroundTypeData component");
 				if (loadedAssetBundles.ContainsKey(groundType))
 				{
 					loadedAssetBundles[groundType].Unload(true);

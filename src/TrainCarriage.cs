@@ -19,7 +19,7 @@ public class TrainCarriage : MonoBehaviour {
 		if (collider == null) {
 			Debug.LogWarning(gameObject.name + " has a TrainCarriage script but has no Collider");
 		} else if (!collider.isTrigger) {
-			Debug.LogWarning(gameObject.name + " has a TrainCarriage script but it's Collider isn't a trigger");
+			Debug.LogWarning(gameObject.name + " has a TrainCarriage script but its Collider isn't a trigger");
 		}
 
 		// Holds only the buffers that were counted as blocking, so OnTriggerExit calls

@@ -16,7 +16,7 @@ public class TrainEngine : MonoBehaviour {
 		if (collider == null) {
 			Debug.LogWarning(gameObject.name + " has a TrainEngine script but has no Collider");
 		} else if (!collider.isTrigger) {
-			Debug.LogWarning(gameObject.name + " has a TrainEngine script but it's Collider isn't a trigger");
+			Debug.LogWarning(gameObject.name + " has a TrainEngine script but its Collider isn't a trigger");
 		}
 
 
