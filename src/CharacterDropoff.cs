@@ -40,7 +40,7 @@ public class CharacterDropoff : MonoBehaviour
 
 		Transform space = characterSpawnLocations[numCharactersDroppedOff];
 		GameObject prefab = GameManager.GetInstance().characterTypes.GetCharacter(characterID).prefab;
-		GameObject character = (GameObject)Instantiate(prefab, space.position, space.rotation);
+		GameObject character = Instantiate(prefab, space.position, space.rotation);
 		character.transform.SetParent(space, true);
 		numCharactersDroppedOff++;
 		return character;

@@ -35,7 +35,7 @@ public class CharacterGroup : MonoBehaviour
 			foreach (Transform spawnLocation in characterSpawnLocations)
 			{
 				CharacterTypes.CharacterType characterType = GameManager.GetInstance().characterTypes.GetRandomCharacter();
-				GameObject character = (GameObject)Instantiate(characterType.prefab, spawnLocation.position, spawnLocation.rotation);
+				GameObject character = Instantiate(characterType.prefab, spawnLocation.position, spawnLocation.rotation);
 				character.transform.SetParent(spawnLocation, true);
 
 				characters.Add(character);
@@ -72,7 +72,7 @@ public class CharacterGroup : MonoBehaviour
 	{
 		RemoveBubble();
 
-		bubble = (GameObject)Instantiate(bubblePrefab);
+		bubble = Instantiate(bubblePrefab);
 		if (bubbleLocation != null)
 		{
 			bubble.transform.SetParent(bubbleLocation, false);

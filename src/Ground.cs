@@ -93,7 +93,7 @@ public class Ground : MonoBehaviour
 
             if (characterGroup.shouldAlwaysSpawn || Game.GetInstance().ShouldSpawnCharacterGroupAtZ(zPos))
             {
-                int maxSpawns = (int)characterGroup.characterSpawnLocations.Length;
+                int maxSpawns = characterGroup.characterSpawnLocations.Length;
 
                 characterGroup.Initialise(true);
                 Game.GetInstance().DidSpawnCharacterGroupAtZ(zPos, maxSpawns);
@@ -129,7 +129,7 @@ public class Ground : MonoBehaviour
 
                     if (spawnLocation != null && prefab != null)
                     {
-                        GameObject pickup = (GameObject)Instantiate(prefab, spawnLocation.position, Quaternion.identity);
+                        GameObject pickup = Instantiate(prefab, spawnLocation.position, Quaternion.identity);
                         pickup.transform.parent = transform;
 
                         ++numPickupsSpawned;

@@ -1079,7 +1079,7 @@ public class GroundList : MonoBehaviour {
 		gle.isFunnel = groundPrefab.isFunnel;
 		gle.startPos = new Vector3(x, 0, z);
 		
-		GameObject go = GameObject.Instantiate(groundPrefab.prefab, gle.startPos, Quaternion.identity) as GameObject;
+		GameObject go = GameObject.Instantiate(groundPrefab.prefab, gle.startPos, Quaternion.identity);
 		go.transform.parent = Game.GetInstance().groundParent;
 		
 		Ground g = go.GetComponent<Ground>();

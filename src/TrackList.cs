@@ -358,7 +358,7 @@ public class TrackList : MonoBehaviour
 		if(prefab != null)
 		{
 			// Track prefabs have their origin on the start edge and point along +z.
-			segment.instance = Object.Instantiate(prefab, trackEndPos, Quaternion.Euler(0f, startDir * 90f, 0f)) as GameObject;
+			segment.instance = Object.Instantiate(prefab, trackEndPos, Quaternion.Euler(0f, startDir * 90f, 0f));
 			segment.instance.transform.SetParent(Game.GetInstance().trackParent, true);
 		}
 		segments.Add(segment);

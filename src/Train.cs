@@ -111,7 +111,7 @@ public class Train : MonoBehaviour
 		carriages.Clear();
 
 		TrainTypes.TrainType trainType = ownedTrain.trainType;
-		engine = Object.Instantiate(trainType.prefab_engine) as GameObject;
+		engine = Object.Instantiate(trainType.prefab_engine);
 		engine.transform.SetParent(transform, true);
 		trainEngine = engine.GetComponentInChildren<TrainEngine>();
 		handCar = engine.GetComponentInChildren<HandCar>();
@@ -120,7 +120,7 @@ public class Train : MonoBehaviour
 		{
 			for(int i = 0; i < ownedTrain.numCarriages; i++)
 			{
-				GameObject carriage = Object.Instantiate(trainType.prefab_carriage) as GameObject;
+				GameObject carriage = Object.Instantiate(trainType.prefab_carriage);
 				carriage.transform.SetParent(transform, true);
 				carriages.Add(carriage);
 			}
@@ -392,7 +392,7 @@ public class Train : MonoBehaviour
 		{
 			Transform locator = (characterIDs.Count == 1) ? handCar.characterLocator1 : handCar.characterLocator2;
 			GameObject prefab = GameManager.GetInstance().characterTypes.GetCharacter(characterID).prefab;
-			GameObject character = Object.Instantiate(prefab, locator.position, locator.rotation) as GameObject;
+			GameObject character = Object.Instantiate(prefab, locator.position, locator.rotation);
 			character.transform.SetParent(locator, true);
 			handCarCharacters.Add(character);
 		}
@@ -449,7 +449,7 @@ public class Train : MonoBehaviour
 		}
 		if(prefab != null)
 		{
-			bubble = Object.Instantiate(prefab) as GameObject;
+			bubble = Object.Instantiate(prefab);
 			bubble.transform.SetParent(engine.transform, false);
 			bubble.transform.localPosition = new Vector3(0f, 2f, 0f);
 		}
