@@ -43,7 +43,7 @@ public class CLadManager : MonoBehaviour {
         {
         case e_adProvider.Chartboost:
             Debug.Log ("Instantiating ChartBoost Prefab");
-            chartBoost = (GameObject)Instantiate (prefab_chartBoost);
+            chartBoost = Instantiate (prefab_chartBoost);
 
             Chartboost.didCloseRewardedVideo       += didCloseRewardedVideo_ChartBoost;
             Chartboost.didCompleteRewardedVideo    += didCompleteRewardedVideo_ChartBoost;

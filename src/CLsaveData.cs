@@ -439,7 +439,7 @@ public class CLsaveData
 		{
 			return int.MaxValue;
 		}
-		return (int)Math.Min((long)int.MaxValue, Math.Max(0L, now() - seenTime));
+		return (int)Math.Min(int.MaxValue, Math.Max(0L, now() - seenTime));
 	}
 
 	// ---------- Sales ----------

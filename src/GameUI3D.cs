@@ -101,7 +101,7 @@ public class GameUI3D : MonoBehaviour
 		}
 		float z = score * 2f;
 		Vector3 pos = new Vector3(0f, Game.GetInstance().groundList.GetMinSafeHeightAtZ(z), z);
-		GameObject marker = Object.Instantiate(prefab_scoreMarker, pos, Quaternion.identity) as GameObject;
+		GameObject marker = Object.Instantiate(prefab_scoreMarker, pos, Quaternion.identity);
 		marker.transform.SetParent(Game.GetInstance().ui_3d.transform, true);
 		marker.GetComponentInChildren<Text>().text = label;
 		markers.Add(score, marker);

@@ -102,7 +102,7 @@ public class GameUI_DialogManager : MonoBehaviour
 
 	// One prefab serves both kinds: its button 2 shows only in two-button dialogs.
 	CLdialog createDialog(bool twoButtons) {
-		GameObject newDialog = Instantiate (prefab_dialog) as GameObject;
+		GameObject newDialog = Instantiate (prefab_dialog);
 		newDialog.transform.SetParent (dialogParent, false);
 
 		CLdialog dialog = newDialog.GetComponent<CLdialog> ();

@@ -32,7 +32,7 @@ public class GameUI_Risers : MonoBehaviour
 
 	// Instantiate a text riser prefab at specified position
 	public void AddRiser(Vector3 pos, string text, Color color, float fromY, float toY, float duration) {
-		GameObject newRiser = Instantiate(prefab_text_riser) as GameObject;
+		GameObject newRiser = Instantiate(prefab_text_riser);
 		// Passing false keeps the prefab's local layout instead of preserving its world position
 		// under the new parent.
 		newRiser.transform.SetParent(risersContainer.transform, false);

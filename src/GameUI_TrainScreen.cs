@@ -229,7 +229,7 @@ public class GameUI_TrainScreen : MonoBehaviour
             game.gameUI_dialogManager.ShowTutorialDialog(
                 SmartLocalization.LanguageManager.Instance.GetTextValue("Dialog.Tutorial.FuelEmpty"),
                 SmartLocalization.LanguageManager.Instance.GetTextValue("Dialog.GotIt"),
-                new CLdialog.ButtonAction(onTutorialDialogDismissed),
+                onTutorialDialogDismissed,
                 false);
         }
     }
