@@ -53,9 +53,9 @@ public class GameUI_StartScreen : MonoBehaviour
 		groundTypesButtonUI.SetActive (CLsaveData.GetInstance ().totalGamesPlayed >= 3);
 
 		// how many purchases are availableto visit (extra carriage & new train)?
-		int numPurchasesAvailble = getNumPurchasesAvailable ();
-		if (numPurchasesAvailble > 0) {
-			trainButtonNumberOverlayText.text = "" + numPurchasesAvailble;
+		int numPurchasesAvailable = getNumPurchasesAvailable ();
+		if (numPurchasesAvailable > 0) {
+			trainButtonNumberOverlayText.text = "" + numPurchasesAvailable;
 			trainButtonNumberOverlay.SetActive (true);
 		} else {
 			trainButtonNumberOverlay.SetActive (false);
@@ -99,8 +99,8 @@ public class GameUI_StartScreen : MonoBehaviour
 			coinMultiplierStatusUI.SetActive (true);
 		} else if (CLsaveData.GetInstance ().temporaryCoinMultiplierActive) {
 			int temporaryMultiple = CLsaveData.GetInstance ().temporaryCoinMultiplierMultiple;
-			string tempCWFormat = LanguageManager.Instance.GetTextValue ("FrontEnd.CoinMultiplier_variableFormat");
-			coinMultiplierStatusText.text = string.Format(tempCWFormat, temporaryMultiple, CLutil.Format_HHMMSS (CLsaveData.GetInstance ().GetTemporaryCoinMultiplierTimeLeft ()));
+			string temporaryMultiplierFormat = LanguageManager.Instance.GetTextValue ("FrontEnd.CoinMultiplier_variableFormat");
+			coinMultiplierStatusText.text = string.Format(temporaryMultiplierFormat, temporaryMultiple, CLutil.Format_HHMMSS (CLsaveData.GetInstance ().GetTemporaryCoinMultiplierTimeLeft ()));
 			coinMultiplierStatusUI.SetActive (true);
 		} else {
 			coinMultiplierStatusUI.SetActive (false);
