@@ -152,8 +152,7 @@ public class GameUI_TrainScreen : MonoBehaviour
         // gives a height of -10.
         top -= 10;
 
-        RectTransform rectTransform = trainScreenScrollViewContent.GetComponent<RectTransform>();
-        rectTransform.sizeDelta = new Vector2(0, top);
+        trainScreenScrollViewContent.GetComponent<RectTransform>().sizeDelta = new Vector2(0, top);
     }
 
     public void HandleBackButton()
@@ -182,7 +181,7 @@ public class GameUI_TrainScreen : MonoBehaviour
         }
     }
 
-	public void OnTrainPanelDidBuy(TrainPanel _tp)
+	public void OnTrainPanelDidBuy(TrainPanel trainPanel)
 	{
 		closeScreen();
 	}
@@ -198,12 +197,12 @@ public class GameUI_TrainScreen : MonoBehaviour
         closing = true;
 	}
 
-	public void OnTrainPanelDidSelect(TrainPanel _tp)
+	public void OnTrainPanelDidSelect(TrainPanel trainPanel)
 	{
 		closeScreen();
 	}
 
-    public void OnTrainPanelDidRefuel(TrainPanel _tp)
+    public void OnTrainPanelDidRefuel(TrainPanel trainPanel)
     {
         // Refuelling marks the fuel tip as seen, so it is not offered again.
         CLsaveData.GetInstance().SetSeenTip(tipID_FuelEmpty);
@@ -211,13 +210,13 @@ public class GameUI_TrainScreen : MonoBehaviour
 
     void OnAppearAnimationCompleted()
     {
-        CLsaveData cl_save_data = CLsaveData.GetInstance();
+        CLsaveData saveData = CLsaveData.GetInstance();
 
         // Shows the tip only when fuel is at or below zero, the tip has not been seen for over
         // 315,360,000 seconds (ten 365 day years), and the ads-removal purchase is not owned.
-        if(cl_save_data.currentTrain.GetFuelPercentage() <= 0 &&
-            cl_save_data.GetTimeSinceLastSeenTip(tipID_FuelEmpty) > (60 * 60 * 24 * 365 * 10) &&
-            !cl_save_data.disableAdsOwned)
+        if(saveData.currentTrain.GetFuelPercentage() <= 0 &&
+            saveData.GetTimeSinceLastSeenTip(tipID_FuelEmpty) > (60 * 60 * 24 * 365 * 10) &&
+            !saveData.disableAdsOwned)
         {
             Game game = Game.GetInstance();
 
