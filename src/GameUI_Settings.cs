@@ -197,8 +197,8 @@ public class GameUI_Settings : MonoBehaviour
 	}
 
 	void setGPGSSignInOutButtonText() {
-		CLgameCenterManager gc_manager = GameManager.GetInstance ().GetComponent<CLgameCenterManager> ();
-		if (gc_manager.IsAuthenticated_Google()) {
+		CLgameCenterManager gameCenterManager = GameManager.GetInstance ().GetComponent<CLgameCenterManager> ();
+		if (gameCenterManager.IsAuthenticated_Google()) {
 			GPGSSignInOutButtonText.text = LanguageManager.Instance.GetTextValue ("Settings.GPGSSignOut");
 		} else {
 			GPGSSignInOutButtonText.text = LanguageManager.Instance.GetTextValue ("Settings.GPGSSignIn");
@@ -208,16 +208,16 @@ public class GameUI_Settings : MonoBehaviour
 	public void OnGPGSSignInOutButtonPressed() {
 		Game.GetInstance ().PlayDefaultButtonSound ();
 
-		CLgameCenterManager gc_manager = GameManager.GetInstance ().GetComponent<CLgameCenterManager> ();
-		if (gc_manager.IsAuthenticated_Google ()) {
-			gc_manager.SignOut_Google ();
+		CLgameCenterManager gameCenterManager = GameManager.GetInstance ().GetComponent<CLgameCenterManager> ();
+		if (gameCenterManager.IsAuthenticated_Google ()) {
+			gameCenterManager.SignOut_Google ();
 
 			// Remembering an explicit sign-out stops the start screen from signing in
 			// automatically on later launches.
 			CLsaveData.GetInstance().SetDidGPGSSignOut(true);
 			CLsaveData.GetInstance().Save();
 		} else {
-			gc_manager.StartAuthenticate_Google ();
+			gameCenterManager.StartAuthenticate_Google ();
 
 			CLsaveData.GetInstance().SetDidGPGSSignOut(false);
 			CLsaveData.GetInstance().Save();
