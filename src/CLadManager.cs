@@ -113,7 +113,7 @@ public class CLadManager : MonoBehaviour {
             switch (adProvider)
             {
             case e_adProvider.UnityAds:
-                    ShowOptions so = new ShowOptions ()
+                    ShowOptions options = new ShowOptions ()
                     {
                         resultCallback = handleAdResult_UnityAds
                     };
@@ -123,7 +123,7 @@ public class CLadManager : MonoBehaviour {
                     failCallback    = _failCallback;
 
                     adInProgress    = true;
-                    Advertisement.Show (stringForLocation(location), so);
+                    Advertisement.Show (stringForLocation(location), options);
                     break;
 		
 		    case e_adProvider.Chartboost:

@@ -22,10 +22,10 @@ public class GameUI_Risers : MonoBehaviour
 		risersContainer.SetActive (false);
 
 		// delete all existing text risers
-		int num = risersContainer.transform.childCount;
+		int childCount = risersContainer.transform.childCount;
 		// Children are destroyed from the last index down so the indices still to visit stay
 		// valid; Unity defers destruction, so childCount is read once beforehand.
-		for(int i = num - 1; i >= 0; i--) {
+		for(int i = childCount - 1; i >= 0; i--) {
 			Destroy(risersContainer.transform.GetChild(i).gameObject);
 		}
 	}
