@@ -22,17 +22,17 @@ public class GameUI_Risers : MonoBehaviour
 		risersContainer.SetActive (false);
 
 		// delete all existing text risers
-		int num = risersContainer.transform.childCount;
+		int childCount = risersContainer.transform.childCount;
 		// Children are destroyed from the last index down so the indices still to visit stay
 		// valid; Unity defers destruction, so childCount is read once beforehand.
-		for(int i = num - 1; i >= 0; i--) {
+		for(int i = childCount - 1; i >= 0; i--) {
 			Destroy(risersContainer.transform.GetChild(i).gameObject);
 		}
 	}
 
 	// Instantiate a text riser prefab at specified position
 	public void AddRiser(Vector3 pos, string text, Color color, float fromY, float toY, float duration) {
-		GameObject newRiser = Instantiate(prefab_text_riser) as GameObject;
+		GameObject newRiser = Instantiate(prefab_text_riser);
 		// Passing false keeps the prefab's local layout instead of preserving its world position
 		// under the new parent.
 		newRiser.transform.SetParent(risersContainer.transform, false);
