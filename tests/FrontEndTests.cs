@@ -3,7 +3,7 @@ using UnityEngine.Purchasing;
 using Xunit;
 using S = Game.e_gameState;
 
-// Issue 8: the front-end screens (ground types, trains, coin store, free gift, prize machine,
+// The front-end screens (ground types, trains, coin store, free gift, prize machine,
 // album, settings, credits, debug menu, the start screen's status) in the example's scene. The
 // language screen: LocalizationTests.
 public class FrontEndTests

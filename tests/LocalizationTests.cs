@@ -4,7 +4,7 @@ using System.Linq;
 using SmartLocalization;
 using Xunit;
 
-// Issue 10: the game's language files, through the SmartLocalization replacement.
+// The game's language files, through the SmartLocalization replacement.
 public class LocalizationTests
 {
 	[Fact]

@@ -4,7 +4,7 @@ using SmartLocalization;
 using UnityEngine;
 using Xunit;
 
-// Issue 6: passengers, pickups and the tutorial (CharacterGroup, CharacterDropoff,
+// Passengers, pickups and the tutorial (CharacterGroup, CharacterDropoff,
 // CharacterGroupsLookahead, Pickup, TutorialTrigger) in the example's scene.
 // Seed 29: a normal run laid straight ahead collects a coin, boards 2 at a group, gets a box,
 // boards 2 more, then drops all 4 at a station. Seed 3: a third group meets a full train.

@@ -5,7 +5,7 @@ using Xunit;
 using D = Game.e_direction;
 using S = Game.e_gameState;
 
-// Issue 5: the run (TrackList, TrackLocators, Train) in the example's scene: steering, score,
+// The run (TrackList, TrackLocators, Train) in the example's scene: steering, score,
 // ground ahead, the buffer, crashes and the reverse after a continue. Seeds fix the ground.
 public class RunTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Issue 4: the player's progress (CLsaveData) as the scene loads it.
+// The player's progress (CLsaveData) as the scene loads it.
 public class SaveDataTests
 {
 	static TrainTypes.TrainType[] trainTypes { get { return GameManager.GetInstance().trainTypes.trainTypes; } }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
-// Issue 7: the in-game and game-over screens (pause, countdown, continue, end, dialogs) in the
+// The in-game and game-over screens (pause, countdown, continue, end, dialogs) in the
 // example's scene, driven by typed commands.
 public class ScreenTests
 {

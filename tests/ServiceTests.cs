@@ -7,7 +7,7 @@ using UnityEngine.Purchasing;
 using UnityEngine.SocialPlatforms;
 using Xunit;
 
-// Issue 9: billing, sign-in and leaderboard, notifications, and the ads and analytics joined,
+// Billing, sign-in and leaderboard, notifications, and the ads and analytics joined,
 // reached through the example's screens.
 public class ServiceTests
 {

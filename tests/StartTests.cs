@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the start (GameManager and the example host).
+// The start (GameManager and the example host).
 public class StartTests
 {
 	static int framesToStartScreen(TestGame g)
