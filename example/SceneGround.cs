@@ -73,9 +73,9 @@ public static partial class SceneBuilder
 		{
 			File.WriteAllText(Path.Combine(streamingFolder, bundleNames[i]), "placeholder for asset bundle " + bundleNames[i] + "\n");
 		}
-		AssetBundle.Register(bundleNames[0], () => groundTypeAssets(GroundAlpine));
-		AssetBundle.Register(bundleNames[1], () => groundTypeAssets(GroundDesert));
-		AssetBundle.Register(bundleNames[2], () => groundTypeAssets(GroundIce));
+		AssetBundle.Register(bundleNames[GroundAlpine], () => groundTypeAssets(GroundAlpine));
+		AssetBundle.Register(bundleNames[GroundDesert], () => groundTypeAssets(GroundDesert));
+		AssetBundle.Register(bundleNames[GroundIce], () => groundTypeAssets(GroundIce));
 	}
 
 	// ---------- the pieces of each type ----------

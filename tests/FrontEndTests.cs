@@ -41,11 +41,11 @@ public class FrontEndTests
 
 			Assert.Contains("ground: Desert\n", toStart(g, "GroundTypePanel[2].OnSelectOrBuyButtonPressed"));
 			g.Run("up", "frames 30");
-			Assert.Equal(1, game.groundList.GetGroundTypeAtZ(game.train.GetFrontZ()));
+			Assert.Equal(SceneBuilder.GroundDesert, game.groundList.GetGroundTypeAtZ(game.train.GetFrontZ()));
 
 			g.Restart();
 			int money = save.money;
-			save.AddMoney(250, false, false);
+			save.AddMoney(SceneBuilder.IceUnlockCost, false, false);
 			enter(g, "StartScreen.OnGroundTypesButtonPressed", S.GroundTypesScreen);
 			Assert.Contains("ground: Ice\n", toStart(g, "GroundTypePanel[3].OnSelectOrBuyButtonPressed"));
 			Assert.Equal(money, save.money);

@@ -22,10 +22,10 @@ public class StartTests
 		using (TestGame g = new TestGame(0))
 		{
 			Assert.Contains("state: Loading\n", g.Run("frames 1", "screen"));
-			Assert.False(Game.GetInstance().groundList.IsGroundTypeLoaded(0));
+			Assert.False(Game.GetInstance().groundList.IsGroundTypeLoaded(SceneBuilder.GroundAlpine));
 
 			Assert.True(framesToStartScreen(g) < 300);
-			Assert.True(Game.GetInstance().groundList.IsGroundTypeLoaded(0));
+			Assert.True(Game.GetInstance().groundList.IsGroundTypeLoaded(SceneBuilder.GroundAlpine));
 			Assert.NotEmpty(Object.FindObjectsOfType<Ground>());
 			Assert.Equal(30, CLsaveData.GetInstance().perfSettingsFrameRate);
 			Assert.Equal(30, Application.targetFrameRate);
