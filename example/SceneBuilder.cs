@@ -428,10 +428,10 @@ public static partial class SceneBuilder
 		{
 			GameObject go = UI(f.Name, parent);
 			made = (t == typeof(GameObject) || t == typeof(Transform) || t == typeof(RectTransform))
-				? (Component)go.transform
+				? go.transform
 				: go.AddComponent(t);
 		}
-		f.SetValue(c, t == typeof(GameObject) ? (object)made.gameObject : made);
+		f.SetValue(c, t == typeof(GameObject) ? made.gameObject : made);
 		return made.transform;
 	}
 
