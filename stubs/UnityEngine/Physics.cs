@@ -68,8 +68,7 @@ namespace UnityEngine
         /// <summary>-1 when the host's layer table has no such name.</summary>
         public static int NameToLayer(string layerName)
         {
-            int i = Array.IndexOf(EngineHost.s_Layers, layerName);
-            return string.IsNullOrEmpty(layerName) ? -1 : i;
+            return string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(EngineHost.s_Layers, layerName);
         }
 
         public static string LayerToName(int layer) => layer >= 0 && layer < EngineHost.s_Layers.Length ? EngineHost.s_Layers[layer] : "";
