@@ -35,9 +35,9 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;
-            bool was = activeInHierarchy;
+            bool wasActive = activeInHierarchy;
             m_ActiveSelf = value;
-            if (was != activeInHierarchy) EngineHost.ActivationChanged(this, !was);
+            if (wasActive != activeInHierarchy) EngineHost.ActivationChanged(this, !wasActive);
         }
 
         // Creates and attaches a component without any message.
