@@ -320,14 +320,14 @@ public static partial class SceneBuilder
 		return go;
 	}
 
-	public static Text T(string name, Transform parent)
+	public static Text BlankText(string name, Transform parent)
 	{
 		Text t = UI(name, parent).AddComponent<Text>();
 		t.text = "";
 		return t;
 	}
 
-	public static Button B(string name, Transform parent)
+	public static Button BlankButton(string name, Transform parent)
 	{
 		return addButton(UI(name, parent));
 	}
@@ -418,11 +418,11 @@ public static partial class SceneBuilder
 		Component made;
 		if (t == typeof(Text))
 		{
-			made = T(f.Name, parent);
+			made = BlankText(f.Name, parent);
 		}
 		else if (t == typeof(Button) || (t == typeof(GameObject) && f.Name.EndsWith("Button")))
 		{
-			made = B(f.Name, parent);
+			made = BlankButton(f.Name, parent);
 		}
 		else
 		{
@@ -450,7 +450,7 @@ public static partial class SceneBuilder
 			{
 				continue;
 			}
-			Button b = B(char.ToLowerInvariant(handler.Groups[1].Value[0]) + handler.Groups[1].Value.Substring(1), under);
+			Button b = BlankButton(char.ToLowerInvariant(handler.Groups[1].Value[0]) + handler.Groups[1].Value.Substring(1), under);
 			Transform text = FindEnding(under, handler.Groups[1].Value + "Text");
 			if (text != null)
 			{

@@ -120,7 +120,7 @@ public static partial class SceneBuilder
 
 		GameObject plane = prefabRoot("Plane", false);
 		Banner banner = plane.AddComponent<Banner>();
-		banner.numberText = T("numberText", plane.transform);
+		banner.numberText = BlankText("numberText", plane.transform);
 		game.prefab_plane = asset(plane);
 	}
 
@@ -164,7 +164,7 @@ public static partial class SceneBuilder
 	{
 		game.ui_3d = new GameObject("UI 3D");
 		GameObject marker = prefabRoot("ScoreMarker", false);
-		T("label", marker.transform);
+		BlankText("label", marker.transform);
 		gameUI3D.prefab_scoreMarker = asset(marker);
 	}
 }

@@ -53,7 +53,7 @@ public static partial class SceneBuilder
 		// The 2D score text drawn into the screenshot; not part of the player's canvas.
 		GameObject shotCanvas = UI("ScreenShotCanvas", null);
 		shotCanvas.AddComponent<Canvas>();
-		game.screenShotScoreText = T("screenShotScoreText", shotCanvas.transform);
+		game.screenShotScoreText = BlankText("screenShotScoreText", shotCanvas.transform);
 	}
 
 	// ---------- screen helpers ----------
@@ -173,17 +173,17 @@ public static partial class SceneBuilder
 		Transform root = c.startScreenUI.transform;
 
 		c.logoAnimator = UI("logo", root).AddComponent<Animator>();
-		T("title", c.logoAnimator.transform).gameObject.AddComponent<SmartLocalization.LocalizedText>().localizedKey = "FrontEnd.Title";
+		BlankText("title", c.logoAnimator.transform).gameObject.AddComponent<SmartLocalization.LocalizedText>().localizedKey = "FrontEnd.Title";
 		scene.offscreenWhenFalse.Add(c.logoAnimator);
 
 		GameObject sale = UI("saleButton", root);
 		c.saleButtonAnimator = sale.AddComponent<Animator>();
 		addButton(sale);
-		c.saleButtonText = T("saleButtonText", sale.transform);
+		c.saleButtonText = BlankText("saleButtonText", sale.transform);
 		scene.offscreenWhenFalse.Add(c.saleButtonAnimator);
 
 		Fill(c, root);
-		B("trainScreenButton", c.trainButtonUI.transform);
+		BlankButton("trainScreenButton", c.trainButtonUI.transform);
 		addScreen("StartScreen", go, () => c.startScreenUI.activeInHierarchy);
 		return c;
 	}
@@ -248,8 +248,8 @@ public static partial class SceneBuilder
 		c.storeUI = UI("storeUI", go.transform);
 		// The products are on the part shown once the store is ready.
 		c.activeUI = UI("activeUI", c.storeUI.transform);
-		c.coinMultiplierButton = B("coinMultiplierButton", c.activeUI.transform);
-		c.disableAdsButton = B("disableAdsButton", c.activeUI.transform);
+		c.coinMultiplierButton = BlankButton("coinMultiplierButton", c.activeUI.transform);
+		c.disableAdsButton = BlankButton("disableAdsButton", c.activeUI.transform);
 		Fill(c, c.storeUI.transform);
 		handlerButtons(c, c.storeUI.transform);
 		addScreen("Store", go, () => c.storeUI.activeInHierarchy);
@@ -262,7 +262,7 @@ public static partial class SceneBuilder
 		GameObject button = prefabRoot("LanguageButton", true);
 		((RectTransform)button.transform).sizeDelta = new Vector2(400f, 80f);
 		addButton(button);
-		T("name", button.transform);
+		BlankText("name", button.transform);
 		c.prefab_languageButton = asset(button);
 		return c;
 	}
@@ -294,9 +294,9 @@ public static partial class SceneBuilder
 		c.coinPackPriceTexts = new Text[3];
 		for (int i = 0; i < 3; i++)
 		{
-			c.coinPackButtons[i] = B("coinPack" + (i + 1), c.coinStoreUI.transform);
-			c.coinPackTitleTexts[i] = T("coinPack" + (i + 1) + "Title", c.coinPackButtons[i].transform);
-			c.coinPackPriceTexts[i] = T("coinPack" + (i + 1) + "Price", c.coinPackButtons[i].transform);
+			c.coinPackButtons[i] = BlankButton("coinPack" + (i + 1), c.coinStoreUI.transform);
+			c.coinPackTitleTexts[i] = BlankText("coinPack" + (i + 1) + "Title", c.coinPackButtons[i].transform);
+			c.coinPackPriceTexts[i] = BlankText("coinPack" + (i + 1) + "Price", c.coinPackButtons[i].transform);
 		}
 		Fill(c, c.coinStoreUI.transform);
 		handlerButtons(c, c.coinStoreUI.transform);
