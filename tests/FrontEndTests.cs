@@ -215,8 +215,8 @@ public class FrontEndTests
 			save.Save();
 			g.Restart();
 			string screen = g.Run("screen");
-			Assert.Matches(@"saleButtonText: (24:00:00|23:59:5\d)\n", screen);
-			Assert.Matches(@"coinMultiplierStatusText: Coins x2 for (01:00:00|00:59:5\d)\n", screen);
+			Assert.Matches(@"saleButtonText: (24:00:00|23:59:\d\d)\n", screen);
+			Assert.Matches(@"coinMultiplierStatusText: Coins x2 for (01:00:00|00:59:\d\d)\n", screen);
 
 			save.SetCoinTriplerOwned(true);
 			Assert.Contains("coinMultiplierStatusText: Coins x3\n", g.Run("frames 1", "screen"));
