@@ -550,7 +550,7 @@ public class GroundList : MonoBehaviour {
 					loadedAssetBundles.Remove(groundType);
 					loadedAssetBundleObjects.Remove(groundType);
 				}
-				wantGroundTypes.Remove(groundType);
+				SetGroundTypeNotRequired(groundType);
 			}
 		
 		Debug.Log("processLoadedGroundType END");
